@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.Threading;
 using System.Globalization;
 using MotorizedLensControl.Resources;

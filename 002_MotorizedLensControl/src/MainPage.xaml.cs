@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 using MotorizedLensControl.Resources;
 namespace MotorizedLensControl

@@ -1,0 +1,30 @@
+// Stand-in for the Silverlight runtime: mouse input.
+namespace System.Windows.Input
+{
+    public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
+
+    public class MouseEventArgs : RoutedEventArgs
+    {
+        readonly Point _position;
+        internal MouseEventArgs(Point position) { _position = position; }
+        public bool Handled { get; set; }
+
+        /// <summary>The host gives the point in the coordinates of the element it named.</summary>
+        public Point GetPosition(UIElement relativeTo) { return _position; }
+    }
+
+    public class MouseButtonEventArgs : MouseEventArgs
+    {
+        internal MouseButtonEventArgs(Point position) : base(position) { }
+    }
+}
+
+namespace System.Windows
+{
+    public struct Point
+    {
+        public Point(double x, double y) : this() { X = x; Y = y; }
+        public double X { get; set; }
+        public double Y { get; set; }
+    }
+}

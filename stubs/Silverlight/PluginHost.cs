@@ -1,0 +1,239 @@
+// Stand-in for the browser plug-in and its page: starts an Application with InitParams, runs page commands
+// on the UI thread and prints what the page would see. Not part of Silverlight's API.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows;
+using System.Windows.Browser;
+using System.Windows.Input;
+using System.Windows.Interop;
+using System.Windows.Threading;
+
+namespace SilverlightStandIn
+{
+    public sealed class PluginHost
+    {
+        static readonly object OutputLock = new object();
+        static TextWriter _output = Console.Out;
+
+        /// <summary>ChildWindows that are open, newest last; their names are looked up first.</summary>
+        internal static readonly List<FrameworkElement> OpenWindows = new List<FrameworkElement>();
+
+        readonly Dispatcher _dispatcher;
+
+        PluginHost()
+        {
+            _dispatcher = new Dispatcher(OnUnhandledException);
+            Deployment.Current = new Deployment(_dispatcher);
+        }
+
+        public static void Print(string line)
+        {
+            lock (OutputLock)
+            {
+                _output.WriteLine(line);
+                _output.Flush();
+            }
+        }
+
+        /// <summary>Program entry used by the generated App.Main: key=value arguments are the InitParams, page commands come from standard input.</summary>
+        public static void Main(string[] args, Func<Application> createApp)
+        {
+            PluginHost host = Start(createApp, Console.Out, args);
+            string line;
+            while ((line = Console.In.ReadLine()) != null && line.Trim() != "quit")
+            {
+                host.Run(line);
+            }
+            host.Exit();
+        }
+
+        public static PluginHost Start(Func<Application> createApp, TextWriter output, params string[] initParams)
+        {
+            _output = output;
+            OpenWindows.Clear();
+            HtmlPage.Scriptable.Clear();
+            Dictionary<string, string> parameters = initParams.Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
+            PluginHost host = new PluginHost();
+            host.OnUiThread(() =>
+            {
+                Application app = createApp();
+                app.Host = new SilverlightHost(parameters);
+                app.RaiseStartup(new StartupEventArgs(parameters));
+                FrameworkElement root = app.RootVisual as FrameworkElement;
+                if (root != null) root.RaiseLoaded();
+            });
+            return host;
+        }
+
+        /// <summary>Raises Exit, as the plug-in does when the page goes away, and stops the UI thread.</summary>
+        public void Exit()
+        {
+            OnUiThread(() => Application.Current.RaiseExit());
+            _dispatcher.Shutdown();
+        }
+
+        /// <summary>Runs one page command and returns once it and what it queued on the UI thread are done.</summary>
+        public void Run(string command)
+        {
+            string[] words = command.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return;
+            if (words[0] == "wait")
+            {
+                Thread.Sleep(int.Parse(words[1], CultureInfo.InvariantCulture));
+                return;
+            }
+            OnUiThread(() =>
+            {
+                try
+                {
+                    Execute(words[0], words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
+                }
+                catch (HostException ex)
+                {
+                    Print("error: " + ex.Message);
+                }
+            });
+        }
+
+        void Execute(string verb, string name, string rest)
+        {
+            switch (verb)
+            {
+                case "click":
+                    Mouse(name, "down", rest);
+                    Mouse(name, "up", rest);
+                    System.Windows.Controls.Primitives.ButtonBase button = Element(name) as System.Windows.Controls.Primitives.ButtonBase;
+                    if (button != null) button.OnClick();
+                    break;
+                case "down":
+                case "up":
+                case "move":
+                case "rup":
+                    Mouse(name, verb, rest);
+                    break;
+                case "select": SetProperty(Element(name), "SelectedIndex", rest); break;
+                case "value": SetProperty(Element(name), "Value", rest); break;
+                case "text": SetProperty(Element(name), "Text", rest); break;
+                case "check": SetProperty(Element(name), "IsChecked", rest); break;
+                case "show": Show(name); break;
+                case "set":
+                case "get":
+                case "call":
+                    Script(verb, name, rest);
+                    break;
+                default: throw new HostException("unknown command " + verb);
+            }
+        }
+
+        FrameworkElement Element(string name)
+        {
+            IEnumerable<FrameworkElement> scopes = Enumerable.Reverse(OpenWindows).Concat(new[] { Application.Current.RootVisual as FrameworkElement });
+            foreach (FrameworkElement scope in scopes)
+            {
+                FrameworkElement found = scope == null ? null : scope.FindName(name) as FrameworkElement;
+                if (found != null) return found;
+            }
+            throw new HostException("no element named " + name);
+        }
+
+        void Mouse(string name, string kind, string point)
+        {
+            double[] xy = point.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+            Point position = xy.Length == 2 ? new Point(xy[0], xy[1]) : new Point();
+            Element(name).RaiseMouse(kind, kind == "move" ? new MouseEventArgs(position) : new MouseButtonEventArgs(position));
+        }
+
+        static readonly string[] Shown = { "Text", "Content", "Header", "SelectedIndex", "Value", "IsChecked", "IsEnabled", "Visibility", "SamplesDrawn" };
+
+        void Show(string name)
+        {
+            FrameworkElement element = Element(name);
+            IEnumerable<string> parts = Shown.Select(p => element.GetType().GetProperty(p, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                .Where(p => p != null).Select(p => p.Name + "=" + Format(p.GetValue(element)));
+            Print(name + ": " + string.Join("; ", parts));
+        }
+
+        static void SetProperty(object target, string property, string value)
+        {
+            PropertyInfo prop = target.GetType().GetProperty(property);
+            if (prop == null) throw new HostException(target.GetType().Name + " has no " + property);
+            prop.SetValue(target, ToType(value, prop.PropertyType));
+        }
+
+        /// <summary>set/get/call on an object the application registered with HtmlPage.RegisterScriptableObject.</summary>
+        void Script(string verb, string target, string rest)
+        {
+            string[] parts = target.Split(new[] { '.' }, 2);
+            object obj;
+            if (parts.Length != 2 || !HtmlPage.Scriptable.TryGetValue(parts[0], out obj)) throw new HostException("no scriptable object for " + target);
+            bool allPublic = obj.GetType().IsDefined(typeof(ScriptableTypeAttribute), true);
+            try
+            {
+                if (verb == "call")
+                {
+                    string[] args = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    MethodInfo method = obj.GetType().GetMethods().FirstOrDefault(m => m.Name == parts[1] && m.GetParameters().Length == args.Length);
+                    if (method == null || !(allPublic || method.IsDefined(typeof(ScriptableMemberAttribute), true))) throw new HostException("no scriptable method " + target);
+                    object result = method.Invoke(obj, method.GetParameters().Select((p, i) => ToType(args[i], p.ParameterType)).ToArray());
+                    if (method.ReturnType != typeof(void)) Print(target + " = " + Format(result));
+                    return;
+                }
+                PropertyInfo prop = obj.GetType().GetProperty(parts[1]);
+                if (prop == null || !(allPublic || prop.IsDefined(typeof(ScriptableMemberAttribute), true))) throw new HostException("no scriptable property " + target);
+                if (verb == "get") Print(target + " = " + Format(prop.GetValue(obj)));
+                else prop.SetValue(obj, ToType(rest, prop.PropertyType));
+            }
+            catch (TargetInvocationException ex)
+            {
+                // A managed exception in a scriptable member reaches the page's script as an error.
+                Print("script error: " + ex.InnerException.Message);
+            }
+        }
+
+        static object ToType(string value, Type type)
+        {
+            if (type == typeof(string)) return value;
+            if (type.IsEnum) return Enum.Parse(type, value, true);
+            if (type == typeof(bool?)) type = typeof(bool);
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        static string Format(object value)
+        {
+            return value == null ? "null" : Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        void OnUiThread(Action action)
+        {
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                _dispatcher.BeginInvoke(() =>
+                {
+                    try { action(); }
+                    catch (Exception ex) { OnUnhandledException(ex); }
+                    _dispatcher.BeginInvoke(done.Set);
+                });
+                done.Wait();
+            }
+        }
+
+        /// <summary>An exception on the UI thread goes to Application.UnhandledException; unhandled there, the plug-in reports it.</summary>
+        static void OnUnhandledException(Exception ex)
+        {
+            if (Application.Current == null || !Application.Current.RaiseUnhandledException(ex))
+            {
+                Print("unhandled: " + ex.GetType().Name + ": " + ex.Message);
+            }
+        }
+
+        sealed class HostException : Exception
+        {
+            public HostException(string message) : base(message) { }
+        }
+    }
+}
