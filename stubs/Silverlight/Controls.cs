@@ -62,7 +62,20 @@ namespace System.Windows.Controls
 
     public class Control : FrameworkElement
     {
-        public bool IsEnabled { get; set; } = true;
+        bool _isEnabled = true;
+
+        public event DependencyPropertyChangedEventHandler IsEnabledChanged;
+
+        public bool IsEnabled
+        {
+            get { return _isEnabled; }
+            set
+            {
+                if (_isEnabled == value) return;
+                _isEnabled = value;
+                if (IsEnabledChanged != null) IsEnabledChanged(this, new DependencyPropertyChangedEventArgs(!value, value));
+            }
+        }
     }
 
     public class ContentControl : Control

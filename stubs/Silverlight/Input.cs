@@ -2,6 +2,9 @@
 namespace System.Windows.Input
 {
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
+    public delegate void MouseEventHandler(object sender, MouseEventArgs e);
+    public delegate void MouseWheelEventHandler(object sender, MouseWheelEventArgs e);
+    public delegate void KeyEventHandler(object sender, KeyEventArgs e);
 
     public class MouseEventArgs : RoutedEventArgs
     {
@@ -16,6 +19,17 @@ namespace System.Windows.Input
     public class MouseButtonEventArgs : MouseEventArgs
     {
         internal MouseButtonEventArgs(Point position) : base(position) { }
+    }
+
+    public class MouseWheelEventArgs : MouseEventArgs
+    {
+        internal MouseWheelEventArgs(int delta) : base(new Point()) { Delta = delta; }
+        public int Delta { get; private set; }
+    }
+
+    public class KeyEventArgs : RoutedEventArgs
+    {
+        public bool Handled { get; set; }
     }
 }
 

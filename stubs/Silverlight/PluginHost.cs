@@ -80,7 +80,7 @@ namespace SilverlightStandIn
         /// <summary>Runs one page command and returns once it and what it queued on the UI thread are done.</summary>
         public void Run(string command)
         {
-            string[] words = command.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = command.TrimStart().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return;
             if (words[0] == "wait")
             {
@@ -113,8 +113,21 @@ namespace SilverlightStandIn
                 case "down":
                 case "up":
                 case "move":
+                case "rdown":
                 case "rup":
                     Mouse(name, verb, rest);
+                    break;
+                case "key":
+                    // a key nobody handled reaches a text box as typed text
+                    KeyEventArgs keyArgs = new KeyEventArgs();
+                    Element(name).RaiseInput("key", keyArgs);
+                    if (!keyArgs.Handled && Element(name) is System.Windows.Controls.TextBox) SetProperty(Element(name), "Text", ((System.Windows.Controls.TextBox)Element(name)).Text + rest);
+                    break;
+                case "wheel":
+                    // a wheel turn nobody handled scrolls the page
+                    MouseWheelEventArgs wheelArgs = new MouseWheelEventArgs(int.Parse(rest, CultureInfo.InvariantCulture));
+                    Element(name).RaiseInput("wheel", wheelArgs);
+                    if (!wheelArgs.Handled) Print("page: scroll(" + rest + ")");
                     break;
                 case "select": SetProperty(Element(name), "SelectedIndex", rest); break;
                 case "value": SetProperty(Element(name), "Value", rest); break;
@@ -145,7 +158,7 @@ namespace SilverlightStandIn
         {
             double[] xy = point.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             Point position = xy.Length == 2 ? new Point(xy[0], xy[1]) : new Point();
-            Element(name).RaiseMouse(kind, kind == "move" ? new MouseEventArgs(position) : new MouseButtonEventArgs(position));
+            Element(name).RaiseInput(kind, kind == "move" ? new MouseEventArgs(position) : new MouseButtonEventArgs(position));
         }
 
         static readonly string[] Shown = { "Text", "Content", "Header", "SelectedIndex", "Value", "IsChecked", "IsEnabled", "Visibility", "SamplesDrawn" };

@@ -62,26 +62,43 @@ namespace System.Windows
 
         public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
+        public event MouseButtonEventHandler MouseRightButtonDown;
+        public event MouseButtonEventHandler MouseRightButtonUp;
+        public event MouseEventHandler MouseMove;
+        public event MouseEventHandler MouseEnter;
+        public event MouseEventHandler MouseLeave;
+        public event MouseWheelEventHandler MouseWheel;
+        public event KeyEventHandler KeyDown;
 
-        /// <summary>Raises a mouse event ("down", "up", ...) here and on each parent until one marks it handled.</summary>
-        internal void RaiseMouse(string kind, MouseEventArgs e)
+        /// <summary>Raises an input event ("down", "up", "rdown", "rup", "move", "wheel", "key") here and on each parent until one marks it handled.</summary>
+        internal void RaiseInput(string kind, RoutedEventArgs e)
         {
             e.OriginalSource = this;
-            for (UIElement element = this; element != null && !e.Handled; element = element.Parent)
+            for (UIElement element = this; element != null && !IsHandled(e); element = element.Parent)
             {
-                element.OnMouse(kind, e);
+                element.OnInput(kind, e);
             }
         }
 
-        void OnMouse(string kind, MouseEventArgs e)
+        internal static bool IsHandled(RoutedEventArgs e)
         {
-            MouseButtonEventHandler handler = null;
+            return e is MouseEventArgs ? ((MouseEventArgs)e).Handled : ((KeyEventArgs)e).Handled;
+        }
+
+        void OnInput(string kind, RoutedEventArgs e)
+        {
+            MouseButtonEventHandler button = null;
             switch (kind)
             {
-                case "down": handler = MouseLeftButtonDown; break;
-                case "up": handler = MouseLeftButtonUp; break;
+                case "down": button = MouseLeftButtonDown; break;
+                case "up": button = MouseLeftButtonUp; break;
+                case "rdown": button = MouseRightButtonDown; break;
+                case "rup": button = MouseRightButtonUp; break;
+                case "move": if (MouseMove != null) MouseMove(this, (MouseEventArgs)e); break;
+                case "wheel": if (MouseWheel != null) MouseWheel(this, (MouseWheelEventArgs)e); break;
+                case "key": if (KeyDown != null) KeyDown(this, (KeyEventArgs)e); break;
             }
-            if (handler != null) handler(this, (MouseButtonEventArgs)e);
+            if (button != null) button(this, (MouseButtonEventArgs)e);
         }
 
         internal virtual UIElement Parent { get { return null; } }
@@ -114,6 +131,22 @@ namespace System.Windows
         }
 
         internal virtual IEnumerable<FrameworkElement> LogicalChildren { get { yield break; } }
+
+        internal FrameworkElement Root()
+        {
+            FrameworkElement root = this;
+            while (root.ParentElement != null) root = root.ParentElement;
+            return root;
+        }
+
+        internal IEnumerable<FrameworkElement> Descendants()
+        {
+            foreach (FrameworkElement child in LogicalChildren)
+            {
+                yield return child;
+                foreach (FrameworkElement d in child.Descendants()) yield return d;
+            }
+        }
 
         /// <summary>Raises Loaded on this element and everything under it, as the plug-in does when the tree is shown.</summary>
         internal void RaiseLoaded()

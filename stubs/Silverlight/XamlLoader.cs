@@ -44,6 +44,33 @@ namespace System.Windows
         void Fill(object target, XElement el)
         {
             Type type = target.GetType();
+            // content first, so that e.g. SelectedIndex="1" finds the items it selects
+            foreach (XNode node in el.Nodes())
+            {
+                XText text = node as XText;
+                if (text != null)
+                {
+                    if (text.Value.Trim().Length > 0) AddContent(target, text.Value.Trim());
+                    continue;
+                }
+                XElement child = node as XElement;
+                if (child == null) continue;
+                if (child.Name.LocalName.Contains('.'))
+                {
+                    // property element, e.g. Grid.RowDefinitions; an empty one for a property the stand-in lacks is skipped
+                    PropertyInfo prop = type.GetProperty(child.Name.LocalName.Split('.')[1]);
+                    if (prop == null && !child.HasElements) continue;
+                    if (prop == null) throw new MissingMemberException(type.Name, child.Name.LocalName);
+                    IList list = prop.GetValue(target) as IList;
+                    foreach (XElement item in child.Elements())
+                    {
+                        if (list != null) list.Add(Create(item));
+                        else prop.SetValue(target, Create(item));
+                    }
+                    continue;
+                }
+                AddContent(target, Create(child));
+            }
             foreach (XAttribute attr in el.Attributes())
             {
                 if (attr.IsNamespaceDeclaration) continue;
@@ -73,33 +100,6 @@ namespace System.Windows
                 PropertyInfo prop = type.GetProperty(name);
                 if (prop == null) throw new MissingMemberException(type.Name, name);
                 prop.SetValue(target, Convert(attr.Value, prop.PropertyType));
-            }
-
-            foreach (XNode node in el.Nodes())
-            {
-                XText text = node as XText;
-                if (text != null)
-                {
-                    if (text.Value.Trim().Length > 0) AddContent(target, text.Value.Trim());
-                    continue;
-                }
-                XElement child = node as XElement;
-                if (child == null) continue;
-                if (child.Name.LocalName.Contains('.'))
-                {
-                    // property element, e.g. Grid.RowDefinitions; an empty one for a property the stand-in lacks is skipped
-                    PropertyInfo prop = type.GetProperty(child.Name.LocalName.Split('.')[1]);
-                    if (prop == null && !child.HasElements) continue;
-                    if (prop == null) throw new MissingMemberException(type.Name, child.Name.LocalName);
-                    IList list = prop.GetValue(target) as IList;
-                    foreach (XElement item in child.Elements())
-                    {
-                        if (list != null) list.Add(Create(item));
-                        else prop.SetValue(target, Create(item));
-                    }
-                    continue;
-                }
-                AddContent(target, Create(child));
             }
         }
 
@@ -158,7 +158,7 @@ namespace System.Windows
             if (type == typeof(Color)) return ParseColor(value);
             if (type == typeof(ImageSource)) return new BitmapImage(new Uri(value, UriKind.RelativeOrAbsolute));
             if (type == typeof(GridLength)) return new GridLength(value);
-            return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            return System.Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture);
         }
 
         static Color ParseColor(string value)
