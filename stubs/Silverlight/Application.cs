@@ -63,5 +63,12 @@ namespace System.Windows.Interop
     {
         internal SilverlightHost(IDictionary<string, string> initParams) { InitParams = initParams; }
         public IDictionary<string, string> InitParams { get; private set; }
+        public Settings Settings { get; } = new Settings();
+    }
+
+    public class Settings
+    {
+        /// <summary>The stand-in plug-in draws nothing, so it offers no GPU acceleration.</summary>
+        public bool EnableGPUAcceleration { get { return false; } }
     }
 }

@@ -37,6 +37,7 @@ namespace System.Windows.Browser
     {
         internal HtmlWindow() : base("window") { }
         public object Eval(string code) { PluginHost.Print("eval: " + code); return null; }
+        public void Alert(string alertText) { PluginHost.Print("alert: " + alertText); }
     }
 
     public static class HtmlPage

@@ -116,11 +116,22 @@ namespace System.Windows.Controls
     public class TextBlock : FrameworkElement
     {
         public string Text { get; set; } = "";
+        public Brush Foreground { get; set; } = new SolidColorBrush(Colors.Black);
     }
 
     public class Image : FrameworkElement
     {
-        public ImageSource Source { get; set; }
+        ImageSource _source;
+        int _framesShown;
+
+        public ImageSource Source
+        {
+            get { return _source; }
+            set { _source = value; if (value != null) _framesShown++; }
+        }
+
+        /// <summary>Pictures shown so far (printed by the host's show).</summary>
+        internal int FramesShown { get { return _framesShown; } }
     }
 }
 
@@ -148,15 +159,6 @@ namespace System.Windows.Media
     public class ImageSource : DependencyObject { }
 }
 
-namespace System.Windows.Media.Imaging
-{
-    public class BitmapImage : ImageSource
-    {
-        public BitmapImage(Uri uriSource) { UriSource = uriSource; }
-        public Uri UriSource { get; set; }
-    }
-}
-
 namespace System.Windows.Media
 {
     public struct Color
@@ -166,6 +168,10 @@ namespace System.Windows.Media
         public byte G { get; set; }
         public byte B { get; set; }
         public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color { A = a, R = r, G = g, B = b }; }
+        public static bool operator ==(Color c1, Color c2) { return c1.Equals(c2); }
+        public static bool operator !=(Color c1, Color c2) { return !c1.Equals(c2); }
+        public override bool Equals(object o) { return o is Color && ((Color)o).A == A && ((Color)o).R == R && ((Color)o).G == G && ((Color)o).B == B; }
+        public override int GetHashCode() { return (A << 24) | (R << 16) | (G << 8) | B; }
     }
 
     public class SolidColorBrush : Brush

@@ -16,6 +16,13 @@ namespace System.Windows.Input
         public Point GetPosition(UIElement relativeTo) { return _position; }
     }
 
+    public sealed class Cursor { }
+
+    public static class Cursors
+    {
+        public static Cursor Hand { get; } = new Cursor();
+    }
+
     public class MouseButtonEventArgs : MouseEventArgs
     {
         internal MouseButtonEventArgs(Point position) : base(position) { }

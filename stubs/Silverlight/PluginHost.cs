@@ -105,6 +105,7 @@ namespace SilverlightStandIn
             switch (verb)
             {
                 case "click":
+                    if (Element(name) is System.Windows.Controls.Control && !((System.Windows.Controls.Control)Element(name)).IsEnabled) break;
                     Mouse(name, "down", rest);
                     Mouse(name, "up", rest);
                     System.Windows.Controls.Primitives.ButtonBase button = Element(name) as System.Windows.Controls.Primitives.ButtonBase;
@@ -161,7 +162,7 @@ namespace SilverlightStandIn
             Element(name).RaiseInput(kind, kind == "move" ? new MouseEventArgs(position) : new MouseButtonEventArgs(position));
         }
 
-        static readonly string[] Shown = { "Text", "Content", "Header", "SelectedIndex", "Value", "IsChecked", "IsEnabled", "Visibility", "SamplesDrawn" };
+        static readonly string[] Shown = { "Text", "Content", "Header", "SelectedIndex", "Value", "IsChecked", "IsEnabled", "Visibility", "SamplesDrawn", "FramesShown" };
 
         void Show(string name)
         {

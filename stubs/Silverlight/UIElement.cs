@@ -102,6 +102,9 @@ namespace System.Windows
         }
 
         internal virtual UIElement Parent { get { return null; } }
+
+        public bool CaptureMouse() { return true; }
+        public void ReleaseMouseCapture() { }
     }
 
     public class FrameworkElement : UIElement
@@ -110,6 +113,8 @@ namespace System.Windows
         internal FrameworkElement ParentElement;
 
         public string Name { get; set; }
+        public object Tag { get; set; }
+        public Cursor Cursor { get; set; }
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
         public Thickness Margin { get; set; }
