@@ -2,19 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
-using System.Runtime.InteropServices.Automation;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Resources;
 using System.Windows.Shapes;
-using VNPMedia;
-using VNPStreamer;
-using System.Windows.Markup;
 namespace WebViewer
 {
     public partial class MainPage : UserControl

@@ -3,14 +3,10 @@ using System.IO;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
-using VNPMedia;
 using System.Text;
 using System.Xml;
-using System.Windows.Media.Effects;
 using System.Diagnostics;
 using System.Windows.Shapes;
 

@@ -1,12 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using VNPStreamer;
 using System.Net.Sockets;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;

@@ -1,14 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using System.Security.Cryptography;
-using SOLVIVIK.IP_Camera.Util;
 using WebViewer.Resources;
 using System.Windows.Interop;
 using System.Net.Sockets;
-using SOLVIVIK.CGIParser;
 
 namespace WebViewer
 {

@@ -42,6 +42,12 @@ namespace System.Windows.Input
 
 namespace System.Windows
 {
+    public struct Size
+    {
+        public double Width { get; set; }
+        public double Height { get; set; }
+    }
+
     public struct Point
     {
         public Point(double x, double y) : this() { X = x; Y = y; }
