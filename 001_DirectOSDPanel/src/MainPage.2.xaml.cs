@@ -1,14 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.Windows.Browser;
 using System.Diagnostics;
 using System.IO;
 using System.Xml;
-using System.Windows.Resources;
-using System.Windows.Threading;
 
 namespace DirectOSDPanel
 {

@@ -2,10 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.Windows.Browser;
-using System.Net.Browser ;
 using System.Xml;
 
 namespace DirectOSDPanel {

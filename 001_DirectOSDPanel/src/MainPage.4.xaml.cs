@@ -7,9 +7,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 #endregion
 

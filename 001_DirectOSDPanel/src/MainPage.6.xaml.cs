@@ -1,12 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
-using System.Windows.Threading;
-using System.Windows.Browser;
-using System.Runtime.InteropServices.Automation;
 
 
 namespace DirectOSDPanel

@@ -1,16 +1,12 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using System.Text;
 using System.Windows.Browser;
 using DirectOSDPanel.Resources;
 using System.Diagnostics;
-using System.Windows.Resources;
 using System.Resources;
-using System.Windows.Threading;
 
 namespace DirectOSDPanel
 {

@@ -3,12 +3,8 @@ using System.Diagnostics;
 
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using System.Windows.Browser;
-using System.Windows.Controls.Primitives;
-using System.Windows.Resources;
 
 
 using System.Xml.Serialization;
@@ -20,7 +16,6 @@ using System.Security.Cryptography;
 
 namespace DirectOSDPanel
 {
-    [ScriptableTypeAttribute]
     public partial class MainPage : UserControl
     {
         private string _xmldata;
@@ -77,6 +72,7 @@ namespace DirectOSDPanel
         ScriptObject script = (ScriptObject)HtmlPage.Window.GetProperty("settimeout");
 
         string _latestCamTitle = "";
+        string _PanPulseString, _TiltPulseString;
         bool _isSettingMotoPTZ = false;
         private bool _isMotoZoomForceStop = false;
         private bool _isMotoFocusForceStop = false;
