@@ -263,6 +263,7 @@ namespace DirectOSDPanel {
                                 // The title must be read before CamTitlePosX, because the X
                                 // maximum below depends on its length.
                                 specialinput_title.Text = reader.ReadElementContentAsString();
+                                _latestCamTitle = specialinput_title.Text;
                             }
                             if (reader.ReadToFollowing("CamTitlePosX"))
                             {
@@ -772,20 +773,20 @@ namespace DirectOSDPanel {
 
 
         /// <summary>
-        /// Looks up a zoom step in zoom_tbl from text such as "3.2". The part before the dot is a
-        /// one-based row, and the part after it is a zero-based column, so "3.2" reads zoom_tbl[2,
-        /// 2].
+        /// Looks up a zoom step in zoom_tbl from text such as "3.2" (or "3,2" in a culture that writes
+        /// a decimal comma). The part before the separator is a one-based row, and the part after it
+        /// is a zero-based column, so "3.2" reads zoom_tbl[2, 2].
         /// </summary>
         private int ZoomPulseCal(string param)
         {
             string[] sData = new string[2];
             int[] nData = new int[2];
-            char[] sep = { '.' };
+            char[] sep = { '.', ',' };
 
             int cnt = 0;
             string temp;
 
-            // The text must contain exactly one dot. With no dot sData[1] stays null, and
+            // The text must contain exactly one separator. With none sData[1] stays null, and
             // Convert.ToInt32 then gives 0, i.e. column 0. Three or more parts overrun sData and
             // throw.
             string[] tempData = param.Split(sep);

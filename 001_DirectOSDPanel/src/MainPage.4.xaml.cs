@@ -62,7 +62,7 @@ namespace DirectOSDPanel {
 				if (_isZoomChanged) {
 					// Zoom keeps one decimal place. A slider at 3.46 rounds to 3.5, which gives
 					// ZoomReal 350, and ZoomPulseCal is given the string "3.5".
-					logic.Append("<ZoomReal>" + Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100 + "</ZoomReal>\r\n");
+					logic.Append("<ZoomReal>" + Convert.ToInt32(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100) + "</ZoomReal>\r\n");
 					logic.Append("<ZoomNorm>" + ZoomPulseCal(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1).ToString()) +
 					             "</ZoomNorm>\r\n");
 					// Convert.ToInt32 throws if ZoomPulseCal returns text that is not an integer.
@@ -70,7 +70,7 @@ namespace DirectOSDPanel {
 						Convert.ToInt32(ZoomPulseCal(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1).ToString()));
 					_isZoomChanged = false;
 				} else {
-					logic.Append("<ZoomReal>" + Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100 + "</ZoomReal>\r\n");
+					logic.Append("<ZoomReal>" + Convert.ToInt32(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100) + "</ZoomReal>\r\n");
 					logic.Append("<ZoomNorm>" + _ZoomPulseInit + "</ZoomNorm>\r\n");
 				}
 
@@ -135,7 +135,7 @@ namespace DirectOSDPanel {
 			
 					logic.Append("<ShutterSpeed>" + Math.Abs(exposureCombo_shutter_3MMode.SelectedIndex) + "</ShutterSpeed>\r\n");
 			
-				} else if (exposureCombo_shutter_indoor.Visibility == Visibility.Visible) {
+				} else if (exposureCombo_shutter_3MMode_indoor.Visibility == Visibility.Visible) {
 			
 					logic.Append("<ShutterSpeed>" + Math.Abs(exposureCombo_shutter_3MMode_indoor.SelectedIndex) + "</ShutterSpeed>\r\n");
 			

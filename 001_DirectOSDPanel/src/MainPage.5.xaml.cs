@@ -55,7 +55,7 @@ namespace DirectOSDPanel
                             sbuilder.Append("<TiltNorm>" + _TiltPulseInit + "</TiltNorm>\r\n");
                             // Zoom keeps one decimal before scaling, so 2.5 is sent as 250, unlike
                             // pan and tilt, which are rounded to whole numbers first.
-                            sbuilder.Append("<ZoomReal>" + Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100 + "</ZoomReal>\r\n");
+                            sbuilder.Append("<ZoomReal>" + Convert.ToInt32(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100) + "</ZoomReal>\r\n");
                             sbuilder.Append("<ZoomNorm>" + _ZoomPulseInit + "</ZoomNorm>\r\n");
                             // Focus is always sent as the fixed pair 100 / 0 and does not read any
                             // control.
@@ -115,14 +115,14 @@ namespace DirectOSDPanel
                             if (_isZoomChanged)
                             {
 
-                                sbuilder.Append("<ZoomReal>" + (Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1)) * 100 + "</ZoomReal>\r\n");
+                                sbuilder.Append("<ZoomReal>" + Convert.ToInt32((Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1)) * 100) + "</ZoomReal>\r\n");
                                 sbuilder.Append("<ZoomNorm>" + ZoomPulseCal((Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1)).ToString()) + "</ZoomNorm>\r\n");
                                 _ZoomPulseInit = Convert.ToInt32(ZoomPulseCal((Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1)).ToString()));
                                 _isZoomChanged = false;
                             }
                             else
                             {
-                                sbuilder.Append("<ZoomReal>" + Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100 + "</ZoomReal>\r\n");
+                                sbuilder.Append("<ZoomReal>" + Convert.ToInt32(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100) + "</ZoomReal>\r\n");
                                 sbuilder.Append("<ZoomNorm>" + _ZoomPulseInit + "</ZoomNorm>\r\n");
                             }
 
