@@ -238,6 +238,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
             Debug.WriteLine("VNP Device Session connection was successful");
             _loginMonitor = new Thread(LoginMonitorHandler);
+            _loginMonitor.IsBackground = true;
             _loginMonitor.Start();
             vnpDeviceSession.SendLogInRequest(username, password);
         }
@@ -342,7 +343,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         /// </summary>
         private void LoginMonitorHandler()
         { 
-            while (_isRunning)
+            while (_isRunning && !_isLogin)
             {
                 if (!_isLogin)
                 {
@@ -555,7 +556,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
                     OnVideoFrameCompleted(abytAVHeader, abytFrame);
 
-                    if (codecType == CodecType.MJPEG)
+                    if (codecType == CodecType.CODEC_QUAVILOR_MJPEG)
                     {
                         int year;
                         int month;
@@ -624,8 +625,8 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
         /// <summary>
         /// Common teardown path for session drops, watchdogs and buffer overflows. It stops the
-        /// loops and unhooks the media session so no further frames arrive. It then waits for the
-        /// heartbeat thread before telling the host. The mode value is passed through to
+        /// loops and unhooks the media session so no further frames arrive. It then waits (6 s at
+        /// most) for the heartbeat thread before telling the host. The mode value is passed through to
         /// OnDisconnected unchanged.
         /// </summary>
         private void vnpSession_OnDisconnected(int mode)
@@ -644,8 +645,9 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                 // Blocks until the heartbeat thread has left its loop and set the event. That
                 // thread exits within one 5 s sleep of _isRunning going false, so OnDisconnected
                 // is raised only after heartbeats have stopped. The pair-connection response also
-                // sets this event, so a pending Set can let this pass at once.
-                _heartBeatEvent.WaitOne();
+                // sets this event, so a pending Set can let this pass at once. Before the first
+                // pairing nobody sets it, hence the time limit.
+                _heartBeatEvent.WaitOne(6000);
             }
             catch (Exception e)
             {
@@ -801,6 +803,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                                 {
                                     Debug.WriteLine("MediaMonitor Started in PLAYBACK");
                                     _mediaMonitor = new Thread(MediaMonitorHandler);
+                                    _mediaMonitor.IsBackground = true;
                                     _mediaMonitor.Start();
                                 }     
                             }
@@ -813,6 +816,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                                 {
                                     Debug.WriteLine("MediaMonitor Started : 11");
                                     _mediaMonitor = new Thread(MediaMonitorHandler);
+                                    _mediaMonitor.IsBackground = true;
                                     _mediaMonitor.Start();
                                 }
                             }

@@ -9,12 +9,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 
-#if WPF
-using System.Windows.Controls.Primitives;
-#else
-using System.Windows.Controls.Primitives;
-#endif
-
 #endregion
 
 namespace SELRELIA.DRAMEREL.VNPStreamer

@@ -8,12 +8,6 @@ using SilverSuite.Network.Interface;
 using SilverSuite.Network;
 using System.Diagnostics;
 
-#if WPF
-using System.Windows.Controls.Primitives;
-#else
-using System.Windows.Controls.Primitives;
-#endif
-
 #endregion
 
 
@@ -281,7 +275,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
                     if (VNPMediaHeader.GetMediaType(_abytBuffer, _startBufferOffset) == MediaType.MEDIA_VIDEO)
                     {
-                        if (VNPMediaHeader.IsFirstPacket(_abytBuffer) && VNPMediaHeader.IsLastPacket(_abytBuffer))
+                        if (VNPMediaHeader.IsFirstPacket(_abytBuffer, _startBufferOffset) && VNPMediaHeader.IsLastPacket(_abytBuffer, _startBufferOffset))
                         {
                             _isCompletedFrame = true;
                             header = new byte[MediaVideoHeader.GetSize()];
@@ -291,7 +285,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
                             _oneFrameSize = nPayloadLength - MediaVideoHeader.GetSize();
                         }
-                        else if (VNPMediaHeader.IsFirstPacket(_abytBuffer) && !VNPMediaHeader.IsLastPacket(_abytBuffer))
+                        else if (VNPMediaHeader.IsFirstPacket(_abytBuffer, _startBufferOffset) && !VNPMediaHeader.IsLastPacket(_abytBuffer, _startBufferOffset))
                         {
                             _isCompletedFrame = false;
                             header = new byte[MediaVideoHeader.GetSize()];
@@ -306,7 +300,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
                             Buffer.BlockCopy(header, 0, _tmpAVHeader, 0, header.Length);
                         }
-                        else if (!VNPMediaHeader.IsFirstPacket(_abytBuffer) && !VNPMediaHeader.IsLastPacket(_abytBuffer))
+                        else if (!VNPMediaHeader.IsFirstPacket(_abytBuffer, _startBufferOffset) && !VNPMediaHeader.IsLastPacket(_abytBuffer, _startBufferOffset))
                         {
                             _isCompletedFrame = false;
                             chunk = new byte[nPayloadLength];
@@ -322,14 +316,15 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                             header = new byte[MediaVideoHeader.GetSize()];
                             Buffer.BlockCopy(_tmpAVHeader, 0, header, 0, _tmpAVHeader.Length);
                             chunk = new byte[nPayloadLength + _tmpOffset];
-                            Buffer.BlockCopy(_abytBuffer, _startBufferOffset + VNPMediaHeader.GetSize(), chunk, 0, chunk.Length - _tmpOffset);
-                            Buffer.BlockCopy(_tmpBuf, 0, chunk, chunk.Length - _tmpOffset, _tmpOffset);   
+                            Buffer.BlockCopy(_tmpBuf, 0, chunk, 0, _tmpOffset);
+                            Buffer.BlockCopy(_abytBuffer, _startBufferOffset + VNPMediaHeader.GetSize(), chunk, _tmpOffset, nPayloadLength);
                             _oneFrameSize = nPayloadLength;
                             _tmpOffset = 0;
                         }
                     }
                     else if (VNPMediaHeader.GetMediaType(_abytBuffer, _startBufferOffset) == MediaType.MEDIA_AUDIO)
                     {
+                        _isCompletedFrame = true;
                         header = new byte[MediaAudioHeader.GetSize()];
                         Buffer.BlockCopy(_abytBuffer, _startBufferOffset + VNPMediaHeader.GetSize(), header, 0, header.Length);
                         chunk = new byte[nPayloadLength - MediaAudioHeader.GetSize()];
@@ -380,7 +375,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             int nMinLength = 0;
             MediaType mediaType = VNPMediaHeader.GetMediaType(_abytBuffer, _startBufferOffset);
             if (mediaType == MediaType.MEDIA_VIDEO)
-                nMinLength = (splitFrames && !VNPMediaHeader.IsFirstPacket(_abytBuffer)) ? 0 : MediaVideoHeader.GetSize();
+                nMinLength = (splitFrames && !VNPMediaHeader.IsFirstPacket(_abytBuffer, _startBufferOffset)) ? 0 : MediaVideoHeader.GetSize();
             else if (mediaType == MediaType.MEDIA_AUDIO)
                 nMinLength = MediaAudioHeader.GetSize();
 
