@@ -1253,6 +1253,32 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
 
         /// <summary>
+        /// Turns a client started for live view to searching recordings of the given event types
+        /// on the same device, with the credentials of that start. ReqFindPlaybackList sets the range.
+        /// </summary>
+        public void ConnectToSearchEngine(string ipAddress, int vlID, int eventTypes, int dateIndex, int devicePort)
+        {
+            Debug.WriteLine("ConnectToSearchEngine VL {0} events {1} date {2}", vlID, eventTypes, dateIndex);
+            Stop();
+            _ipAddress = ipAddress;
+            _devicePort = devicePort;
+            _eventType = eventTypes;
+        }
+
+        /// <summary>
+        /// Plays back (mode 48) the recordings from the start of the given day over the span that
+        /// dateIndex names: 1 is 20 hours, 2 is 8 hours, 3 is 7 days, 4 is 24 days, any other 1 day.
+        /// </summary>
+        public void ReqFindPlaybackList(int year, int month, int day, int dateIndex, int count)
+        {
+            DateTime start = new DateTime(year, month, day);
+            TimeSpan span = dateIndex == 1 ? TimeSpan.FromHours(20) : dateIndex == 2 ? TimeSpan.FromHours(8)
+                : dateIndex == 3 ? TimeSpan.FromDays(7) : dateIndex == 4 ? TimeSpan.FromDays(24) : TimeSpan.FromDays(1);
+            Debug.WriteLine("ReqFindPlaybackList {0:yyyy-MM-dd} + {1}, at most {2}", start, span, count);
+            Start(48, _ipAddress, _devicePort, VNPMediaRequest.TimeToByte(start), VNPMediaRequest.TimeToByte(start + span), _eventType, _username, _password);
+        }
+
+        /// <summary>
         /// Uses the start time saved by the time-range Start overload and the media session ID from
         /// the last media reply.
         /// </summary>

@@ -73,4 +73,12 @@ namespace WebViewer
             _ArrowCount = 0;
         }
     }
+
+    /// <summary>
+    /// One mask polygon: a DefArea that also records whether its dialog deleted it.
+    /// </summary>
+    public class MaskPolygon : DefArea
+    {
+        public bool _isDeleted = false;
+    }
 }

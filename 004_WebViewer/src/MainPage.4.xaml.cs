@@ -269,6 +269,7 @@ namespace WebViewer
             _VNPClient.OnAreazoomPositionReceived += OnAreazoomPositionReceived;
             _VNPClient.OnTemperatureReceived += _VNPClient_OnTemperatureReceived;//add low temp alarm
             _VNPMediaVideoSource.OnError += VNPClient_OnError;
+            _VNPMediaVideoSource.OnFrameTimeDisplayed += OnFrameTimeDisplayed;
 
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (s, e) =>
@@ -513,7 +514,6 @@ namespace WebViewer
                 _VNPClient.OnAreazoomPositionReceived -= OnAreazoomPositionReceived;
                 _VNPClient.OnTemperatureReceived -= _VNPClient_OnTemperatureReceived;//low temp alarm
                 _VNPMediaVideoSource.OnError -= VNPClient_OnError;
-                // Removing a handler that was never added has no effect.
                 _VNPMediaVideoSource.OnFrameTimeDisplayed -= OnFrameTimeDisplayed;
                 _VNPClient = null;
             }
@@ -545,26 +545,6 @@ namespace WebViewer
                 }
             }
         }
-        private void OnEvent(EventType evtType, int alarmPort)
-        {
-            // Only these event types go on. All others are dropped before any UI work.
-            if (evtType != EventType.MOTION_DETECTION
-                && evtType != EventType.TAMPERING_DETECTED
-                && evtType != EventType.VIDEO_LOSS
-                && evtType != EventType.FACE_DETECTION
-                && evtType != EventType.MULTIPLE_FACES
-                && evtType != EventType.ALARM_IN1)
-                return;
-
-            if (_pageMode == PageMode.Live)
-            {
-                Dispatcher.BeginInvoke(() =>
-                {
-                });
-            }
-        }
-
-
         private void _VNPClient_OnTemperatureReceived(int temperature)
         {
             // Each temperature report starts a fresh 10-second LowTempReconnect thread. Clearing
@@ -619,16 +599,6 @@ namespace WebViewer
             Dispatcher.BeginInvoke(() =>
             {
                 StartLivePlay();
-            });
-        }
-
-        private void OnAreazoomPositionReceived(int mode, int x, int y, int zoom)
-        {
-            Dispatcher.BeginInvoke(() =>
-            {
-                // The event is signalled from the UI thread, so anything waiting on it must not be
-                // holding the UI thread.
-                _areazoomPositionReceivedEvent.Set();
             });
         }
 
@@ -693,13 +663,6 @@ namespace WebViewer
             });
         }
 
-        private void OnCommandResponsed(CommandID commandID, int resCode)
-        {
-            Dispatcher.BeginInvoke(() =>
-            {
-             
-            });
-        }
         private void VNPClient_OnError()
         {
             Dispatcher.BeginInvoke(() =>
@@ -712,13 +675,6 @@ namespace WebViewer
             });
         }
 
-
-        private void OnPresetListReceived(string presetList)
-        {
-            Dispatcher.BeginInvoke(() =>
-            {
-            });
-        }
 
         private void OnDisconnect(int mode)
         {

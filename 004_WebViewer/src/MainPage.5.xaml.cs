@@ -294,6 +294,7 @@ namespace WebViewer
         {
             Dispatcher.BeginInvoke(() =>
             {
+                _areazoomPositionReceivedEvent.Set();
                 System.Diagnostics.Debug.WriteLine("[Areazoom] AZ Pos Received! {0:X}, {1:X}, {2:X}, mode={3}", x, y, zoom, mode);
                 // Mode 2 removes the box and disables area-zoom moves. Mode 4 re-requests the
                 // position. Both return before any position fields change.

@@ -393,7 +393,7 @@ namespace WebViewer
             }
         }
 
-        private double GetAreaSize(MainPage.DefArea target)
+        private double GetAreaSize(DefArea target)
         {
             double size = 0;
             int pointCnt = target._polylineCount;
@@ -475,12 +475,12 @@ namespace WebViewer
 
                 if (eaWin.DialogResult == true)
                 {
-                    if (_entArea_appearing != eaWin._appearing || _entArea_disappearing != eaWin._disappearing || _entArea_scenechange != eaWin._scenechange || _isEntAreaEnabled != eaWin._enabled)
+                    if (_entArea_appearing != eaWin._appearing || _entArea_disappearing != eaWin._disappearing || _entArea_scenechange != eaWin._scenechange || _isEntAreaEnabled != eaWin._isEnabled)
                     {
                         _entArea_appearing = eaWin._appearing;
                         _entArea_disappearing = eaWin._disappearing;
                         _entArea_scenechange = eaWin._scenechange;
-                        _isEntAreaEnabled = eaWin._enabled;
+                        _isEntAreaEnabled = eaWin._isEnabled;
 
                         SendXmlToServer(ENTIREAREA_ACTION);
                     }
@@ -572,16 +572,16 @@ namespace WebViewer
                     // nothing. An existing line is updated only when a direction flag changed.
                     if (!this._vLine[i]._isValid)
                     {                        
-                        if (vlWin._rtValue == true && vlWin._ltValue == false)
-                            this.ReDoVirtualLine(vlWin._rtValue, vlWin._ltValue);
-                        else if (vlWin._rtValue == false && vlWin._ltValue == true)
-                            this.ReDoVirtualLine(vlWin._rtValue, vlWin._ltValue);                        
-                        else if (vlWin._rtValue == false && vlWin._ltValue == false)                        
-                            this.ReDoVirtualLine(vlWin._rtValue, vlWin._ltValue);                        
+                        if (vlWin._rt == true && vlWin._lt == false)
+                            this.ReDoVLine(vlWin._rt, vlWin._lt);
+                        else if (vlWin._rt == false && vlWin._lt == true)
+                            this.ReDoVLine(vlWin._rt, vlWin._lt);                        
+                        else if (vlWin._rt == false && vlWin._lt == false)                        
+                            this.ReDoVLine(vlWin._rt, vlWin._lt);                        
                     }
                     else
                     {
-                        if (this._vLine[i]._vl_lt != vlWin._ltValue || this._vLine[i]._vl_rt != vlWin._rtValue)
+                        if (this._vLine[i]._vl_lt != vlWin._lt || this._vLine[i]._vl_rt != vlWin._rt)
                         {
                             this.UpdateDeleteEvent2(i);
                         }

@@ -1,0 +1,37 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using WebViewer.Resources;
+
+namespace WebViewer
+{
+    /// <summary>
+    /// Asks for the name and colour of a mask area. The page's index of the area is in the title.
+    /// </summary>
+    public partial class MaskPolygonWindow : ChildWindow
+    {
+        public MaskPolygonWindow(bool isModifying, int id)
+        {
+            InitializeComponent();
+
+            // MOUSE RIGHT BUTTON DOWN
+            this.MouseRightButtonDown += new MouseButtonEventHandler
+                ((s, e) => { e.Handled = true; });
+
+            // WINDOW TITLE
+            this.Title = (isModifying ? "Mask area " : "New mask area ") + id;
+            OKButton.Content = Strings.BTNTXT_OK;
+            CancelButton.Content = Strings.BTNTXT_CANCEL;
+        }
+
+        private void OKButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = true;
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = false;
+        }
+    }
+}
