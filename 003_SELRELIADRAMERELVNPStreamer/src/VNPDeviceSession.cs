@@ -123,7 +123,6 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             {
                 _tcpClient.Close();
             }
-            _bufferOffset = 0;
         }
 
         private void Send(CommandID commandID, int subCommand, byte[] abytObjectID, byte[] abytDeviceSessionID, byte[] abytPayload)

@@ -143,6 +143,16 @@ namespace WebViewer
         }
 
         /// <summary>
+        /// Asks the camera for its presets; the list comes back to the page's SetPresetList.
+        /// </summary>
+        [ScriptableMember]
+        public void GetPresetList()
+        {
+            if (_VNPClient != null)
+                _VNPClient.GetPresetList();
+        }
+
+        /// <summary>
         /// Called by App on Exit: stops talk and live play.
         /// </summary>
         public void Close()

@@ -16,7 +16,10 @@ namespace Camera
     /// </summary>
     public class CameraServer
     {
-        public const int BASE_TEMPERATURE = 0;
+        /// <summary>
+        /// Below this the heater is still warming up: viewers are refused and the temperature is reported.
+        /// </summary>
+        public const int BASE_TEMPERATURE = 10;
         const int AUDIO_CHUNK = 160;
         const int FRAME_MS = 40;
 
@@ -38,6 +41,10 @@ namespace Camera
         /// </summary>
         public string AudioFile { get; set; }
         public int Temperature { get; set; } = 25;
+        /// <summary>
+        /// Logins beyond this many open sessions are refused as full; 0 is no limit.
+        /// </summary>
+        public int MaxUsers { get; set; }
 
         public event Action<string> Printed;
 
@@ -216,10 +223,16 @@ namespace Camera
         {
             string user = VNPHeader.GetLoginText(packet, 0);
             bool ok = User == null || (user == User && VNPHeader.GetLoginText(packet, 1) == Password);
-            Print("login {0}: {1}", user, ok ? "ok" : "refused");
-            if (!ok)
+            bool full;
+            lock (_sessions)
             {
-                stream.Write(new VNPHeader(2, CommandID.CMD_LOGIN, new byte[10], new byte[2], 0, (int)ResponseCode.FAILURE_AUTHENTICATION_).ToByte());
+                full = MaxUsers > 0 && _sessions.Count >= MaxUsers;
+            }
+            Print("login {0}: {1}", user, !ok ? "refused" : full ? "full" : "ok");
+            if (!ok || full)
+            {
+                stream.Write(new VNPHeader(2, CommandID.CMD_LOGIN, new byte[10], new byte[2], 0,
+                    (int)(ok ? ResponseCode.FAILURE_CURRENT_USER_FULL_ : ResponseCode.FAILURE_AUTHENTICATION_)).ToByte());
                 return null;
             }
             Session session = new Session { ID = Interlocked.Increment(ref _lastID), Device = stream };
@@ -363,10 +376,16 @@ namespace Camera
                 Print("media request ignored: pair {0} not connected", request.ConnPairID);
                 return;
             }
+            bool isStream = request.Mode != (int)MediaRequestMode.TALK && request.Mode != (int)MediaRequestMode.UPGRADE;
+            if (isStream && Temperature < BASE_TEMPERATURE)
+            {
+                Print("media request refused: warming up at {0}", Temperature);
+                Send(session, CommandID.CMD_MEDIA_REQUEST, 0, 0, (int)ResponseCode.FAILURE_EXCEED_USER_, request.ToByte());
+                return;
+            }
             request.MediaSessionID = Interlocked.Increment(ref _lastID);
             pair.Mode = request.Mode;
             pair.MediaSessionID = request.MediaSessionID;
-            bool isStream = request.Mode != (int)MediaRequestMode.TALK && request.Mode != (int)MediaRequestMode.UPGRADE;
             if (isStream && session.StreamThread != null)
             {
                 // The old stream ends and the client reads what was sent of it before the reply

@@ -162,7 +162,7 @@ namespace SilverlightStandIn
             Element(name).RaiseInput(kind, kind == "move" ? new MouseEventArgs(position) : new MouseButtonEventArgs(position));
         }
 
-        static readonly string[] Shown = { "Text", "Content", "Header", "SelectedIndex", "Value", "IsChecked", "IsEnabled", "Visibility", "SamplesDrawn", "FramesShown" };
+        static readonly string[] Shown = { "Text", "Content", "Header", "SelectedIndex", "Value", "IsChecked", "IsEnabled", "Visibility", "SamplesDrawn", "FramesShown", "Children" };
 
         void Show(string name)
         {
@@ -219,7 +219,8 @@ namespace SilverlightStandIn
 
         static string Format(object value)
         {
-            return value == null ? "null" : Convert.ToString(value, CultureInfo.InvariantCulture);
+            System.Collections.ICollection collection = value as System.Collections.ICollection;
+            return value == null ? "null" : collection != null ? collection.Count.ToString(CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         void OnUiThread(Action action)
