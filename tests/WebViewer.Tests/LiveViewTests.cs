@@ -1,0 +1,158 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using SELRELIA.DRAMEREL.VNPMedia;
+using SELRELIA.DRAMEREL.VNPStreamer;
+using Xunit;
+
+namespace WebViewer.Tests
+{
+    public class LiveViewTests
+    {
+        [Fact]
+        public void LiveH264WithAudio_FramesReachTheViewerAndAudioTheSound()
+        {
+            using Viewer viewer = new Viewer("H264").Start("videocodec=H264", "audiocodec=G726");
+            Viewer.Until(() => int.Parse(viewer.Show("VNPViewer", "SamplesDrawn")) > 5 && int.Parse(viewer.Show("VNPSound", "SamplesDrawn")) > 5);
+            Assert.Contains("camera: media request mode 3 pair 100 profile 1", viewer.CameraLines);
+        }
+
+        [Fact]
+        public void LiveMjpeg_FramesAreDecodedIntoTheJpegViewer()
+        {
+            using Viewer viewer = new Viewer("MJPEG").Start("videocodec=MJPEG");
+            Viewer.Until(() => int.Parse(viewer.Show("VNPJpgViewer", "FramesShown")) > 5);
+            Assert.Equal("Visible", viewer.Show("VNPJpgViewer", "Visibility"));
+            Assert.Equal("Collapsed", viewer.Show("VNPViewer", "Visibility"));
+        }
+
+        [Fact]
+        public void Quit_RaisesExitAndStopsPlay()
+        {
+            using Viewer viewer = new Viewer("H264").Start("videocodec=H264");
+            Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
+            viewer.Host.Exit();
+            viewer.Host = null;
+            Viewer.Until(() => viewer.CameraLines.Any(l => l.StartsWith("camera: session") && l.EndsWith("closed")), 3000);
+        }
+
+        [Fact]
+        public void CameraGoingAway_ShowsNoNetwork_ThenReconnects()
+        {
+            using Viewer viewer = new Viewer("H264").Start("videocodec=H264");
+            Viewer.Until(() => int.Parse(viewer.Show("VNPViewer", "SamplesDrawn")) > 0);
+            viewer.Camera.Stop();
+            Viewer.Until(() => viewer.Show("StatusBlock", "Text") == "No network connection.");
+            Assert.Equal("Visible", viewer.Show("OPMain", "Visibility"));
+
+            Camera.CameraServer back = new Camera.CameraServer { Port = viewer.Camera.Port, User = "admin", Password = "4321", VideoFiles = viewer.Camera.VideoFiles };
+            System.Collections.Concurrent.ConcurrentQueue<string> lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            back.Printed += lines.Enqueue;
+            back.Start();
+            try
+            {
+                Viewer.Until(() => lines.Contains("camera: media request mode 1 pair 100 profile 1"), 15000);
+            }
+            finally
+            {
+                back.Stop();
+            }
+        }
+
+        [Fact]
+        public void CommandFailures_AlertThePage_AndOtherFailuresRefreshIt()
+        {
+            using (Viewer full = new Viewer("H264", c => c.MaxUsers = 1))
+            {
+                VNPClient other = new VNPClient();
+                other.Start(1, "127.0.0.1", full.Camera.Port, 1, "admin", "4321");
+                Viewer.Until(() => full.CameraLines.Contains("camera: login admin: ok"));
+                full.Start("videocodec=H264");
+                Viewer.Until(() => full.Page.Lines.Contains("alert: The maximum number of users is connected."));
+                other.Stop();
+            }
+            using (Viewer refused = new Viewer("H264").Start("videocodec=H264", "password=wrong"))
+            {
+                Viewer.Until(() => refused.Page.Lines.Contains("page: Refresh()"));
+                Assert.Contains("alert: Failed.", refused.Page.Lines);
+            }
+        }
+
+        [Fact]
+        public void LowTemperature_ShowsIt_StopsAtZero_AndStartsAgainTenSecondsLater()
+        {
+            using Viewer viewer = new Viewer("H264", c => c.Temperature = 0).Start("videocodec=H264");
+            Viewer.Until(() => viewer.Show("StatusBlock", "Text") == "The camera is warming up.");
+            Assert.Equal("0°C", viewer.Show("TemperatureDisplay", "Text"));
+            Assert.Single(viewer.CameraLines, l => l.StartsWith("camera: login"));
+            Viewer.Until(() => viewer.CameraLines.Count(l => l.StartsWith("camera: login")) == 2, 14000);
+        }
+
+        [Fact]
+        public void DeviceEvents_DrawTheBorder_AndSwitchRelayOrAuxByPort()
+        {
+            using Viewer viewer = new Viewer("H264").Start("videocodec=H264", "relaycount=2");
+            Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
+            string children = viewer.Show("LayoutRoot", "Children");
+            viewer.Camera.SendEvent(EventType.MOTION_DETECTION, 0);
+            Viewer.Until(() => viewer.Show("LayoutRoot", "Children") != children);
+            viewer.Camera.SendEvent(EventType.MOTION_DETECTION, 0);
+            viewer.Camera.SendEvent(EventType.DISCONNECT, 2);
+            viewer.Camera.SendEvent(EventType.DISCONNECT, 1);
+            viewer.Camera.SendEvent(EventType.CLEAR, 1);
+            Viewer.Until(() => viewer.Page.Lines.Contains("page: RelayOnOff(\"Off\", 1)"));
+            Assert.Equal(new[] { "page: AuxOnOff(\"On\", 0)", "page: RelayOnOff(\"On\", 1)", "page: RelayOnOff(\"Off\", 1)" }, viewer.Page.Lines.Where(l => l.StartsWith("page:")));
+            // one border at a time, however many events came
+            Assert.Equal(int.Parse(children) + 1, int.Parse(viewer.Show("LayoutRoot", "Children")));
+        }
+
+        [Fact]
+        public void PresetList_FromTheCamera_GoesToThePage()
+        {
+            using Viewer viewer = new Viewer("H264").Start("videocodec=H264");
+            Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
+            viewer.Host.Run("call WebViewer.GetPresetList");
+            string list = string.Concat(Enumerable.Range(1, 20).Select(i => i + ":,"));
+            Viewer.Until(() => viewer.Page.Lines.Contains("page: SetPresetList(\"" + list + "\")"));
+        }
+
+        [Fact]
+        public void StartUp_SetsTheCulture_AndReportsUnhandledErrorsToThePage()
+        {
+            using Viewer viewer = new Viewer("H264").Start("culture=fr-FR", "videocodec=H264");
+            string culture = null;
+            Deployment.Current.Dispatcher.BeginInvoke(() => culture = Thread.CurrentThread.CurrentUICulture.Name);
+            Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException("Bad \"x\"\r\nnext"); });
+            Viewer.Until(() => viewer.Page.Lines.Any(l => l.StartsWith("eval: ")));
+            Assert.Equal("fr-FR", culture);
+            Assert.StartsWith("eval: throw new Error(\"Unhandled Error in Silverlight 2 Application Bad 'x'\\nnext", viewer.Page.Lines.Single(l => l.StartsWith("eval: ")));
+        }
+
+        [Fact]
+        public void JpegThinning_DropsTheFramesOfTheRateTable()
+        {
+            int[][] table = { new[] { 29, 0, 25 }, new[] { 30, 0, 22 }, new[] { 26, 0, 28 }, new[] { 30, 1, 15 } };
+            foreach (int[] row in table)
+            {
+                using Viewer viewer = new Viewer("").Start("videocodec=MJPEG", "jpegfps=" + row[0]);
+                if (row[1] == 1) viewer.Host.Run("call WebViewer.SetReduceJPEGFrame");
+                MainPage page = (MainPage)Application.Current.RootVisual;
+                for (int i = 0; i < 30; i++)
+                {
+                    page.OnFrameTimeDisplayed(new FrameInfo { AVMediaType = MediaType.MEDIA_VIDEO, Frame = Viewer.Jpeg() });
+                }
+                Assert.Equal(row[2].ToString(), viewer.Show("VNPJpgViewer", "FramesShown"));
+            }
+        }
+
+        [Fact]
+        public void G726_DecodesCodesFromTheInitialState()
+        {
+            Assert.Equal(new byte[] { 88, 0 }, new G726Decoder().Decode(new byte[] { 0x07 }, 0, 1).Take(2));
+            Assert.Equal(BitConverter.GetBytes((short)-88), new G726Decoder().Decode(new byte[] { 0x08 }, 0, 1).Take(2));
+            Assert.Equal(new byte[4], new G726Decoder().Decode(new byte[] { 0x00 }, 0, 1));
+        }
+    }
+}
