@@ -97,7 +97,7 @@ namespace DirectOSDPanel.Tests
             Start(initParams);
             string[] names = { "tab_Add5190", "tab_OSD", "tab_OSDinChina", "tab_PTZCoor", "tab_IRMode", "IRISArea", "AGCValArea", "IndoorArea", "bl_wdrlevel", "BLCombo_WDR",
                 "CAMIDIndexArea", "SpecialCombo_DIS", "SPECIAL_TITLEArea", "exposureCombo_AGC_MANUAL", "OSDCombo_CamTitle_Color" };
-            Assert.Equal(visible.Split(' '), names.Where(n => Show(n).EndsWith("Visibility=Visible")));
+            Assert.Equal(visible.Split(' '), names.Where(n => Show(n).Contains("Visibility=Visible")));
             Assert.DoesNotContain(Lines, l => l.StartsWith("page: ") || l.StartsWith("unhandled: "));
         }
 
