@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
-using System.Threading;
 using System.Windows.Media;
 using SELRELIA.DRAMEREL.VNPStreamer;
 using StbImageSharp;
@@ -14,7 +12,7 @@ namespace SELRELIA.DRAMEREL.VNPMedia
     /// handed to the MediaElement as samples. MJPEG frames go to the OnFrameTimeDisplayed subscriber
     /// when there is one, otherwise they are decoded for GetNextVideoFrame.
     /// </summary>
-    public class VNPMediaVideoStreamSource : MediaStreamSource
+    public class VNPMediaVideoStreamSource : VNPMediaStreamSource
     {
         public delegate void OnErrorEventHandler();
         public event OnErrorEventHandler OnError;
@@ -25,14 +23,10 @@ namespace SELRELIA.DRAMEREL.VNPMedia
         int _width;
         int _height;
         CodecType _codecType;
-        // most frames kept waiting; older ones are dropped beyond it
-        int _maxFrames;
         int _prevCount = 1;
-        volatile bool _isClosed = false;
         Queue<long> _arrivals = new Queue<long>();
         long _timestamp;
         VNPMediaVideoFrameInfo _lastFrame;
-        MediaStreamDescription _streamDescription;
 
         public VNPMediaVideoStreamSource(int width, int height, CodecType codecType, int maxFrames)
             : this(width, height, codecType, maxFrames, 0, false)
@@ -45,11 +39,11 @@ namespace SELRELIA.DRAMEREL.VNPMedia
         }
 
         public VNPMediaVideoStreamSource(int width, int height, CodecType codecType, int maxFrames, int bitrate, bool isLowBitrate)
+            : base(maxFrames, StreamVideoBuffer.Instance.GetCount, StreamVideoBuffer.Instance.GetFrame, StreamVideoBuffer.Instance.PutFrame)
         {
             _width = width;
             _height = height;
             _codecType = codecType;
-            _maxFrames = maxFrames;
             Debug.WriteLine("VNPMediaVideoStreamSource " + width + "x" + height + " " + codecType + " bitrate " + bitrate + " low " + isLowBitrate);
         }
 
@@ -66,27 +60,17 @@ namespace SELRELIA.DRAMEREL.VNPMedia
             if (_isClosed)
                 return;
 
-            FrameInfo fInfo = new FrameInfo();
-            fInfo.AVMediaType = MediaType.MEDIA_VIDEO;
-            fInfo.AVHeader = abytAVHeader;
-            fInfo.Frame = abytFrame;
-            fInfo.FrameTime = DateTime.Now.Ticks;
-
             OnFrameTimeDisplayedEventHandler handler = OnFrameTimeDisplayed;
             if (_codecType == CodecType.CODEC_QUAVILOR_MJPEG && handler != null)
             {
+                FrameInfo fInfo = new FrameInfo();
+                fInfo.AVMediaType = MediaType.MEDIA_VIDEO;
+                fInfo.AVHeader = abytAVHeader;
+                fInfo.Frame = abytFrame;
                 handler(fInfo);
                 return;
             }
-
-            lock (StreamVideoBuffer.Instance)
-            {
-                while (StreamVideoBuffer.Instance.GetCount() >= _maxFrames)
-                {
-                    StreamVideoBuffer.Instance.GetFrame();
-                }
-                StreamVideoBuffer.Instance.PutFrame(fInfo);
-            }
+            PutFrame(MediaType.MEDIA_VIDEO, abytAVHeader, abytFrame);
         }
 
         /// <summary>
@@ -125,77 +109,32 @@ namespace SELRELIA.DRAMEREL.VNPMedia
             }
         }
 
-        FrameInfo NextFrame()
-        {
-            while (!_isClosed)
-            {
-                try
-                {
-                    lock (StreamVideoBuffer.Instance)
-                    {
-                        if (StreamVideoBuffer.Instance.GetCount() > 0)
-                            return StreamVideoBuffer.Instance.GetFrame();
-                    }
-                }
-                catch (InvalidOperationException)
-                {
-                    // VNPClient cleared the buffer in between
-                }
-                Thread.Sleep(10);
-            }
-            return null;
-        }
-
-        public void Close()
-        {
-            _isClosed = true;
-        }
-
         protected override void OpenMediaAsync()
         {
             Dictionary<MediaStreamAttributeKeys, string> streamAttributes = new Dictionary<MediaStreamAttributeKeys, string>();
             streamAttributes[MediaStreamAttributeKeys.VideoFourCC] = "H264";
             streamAttributes[MediaStreamAttributeKeys.Width] = _width.ToString();
             streamAttributes[MediaStreamAttributeKeys.Height] = _height.ToString();
-            _streamDescription = new MediaStreamDescription(MediaStreamType.Video, streamAttributes);
-
-            Dictionary<MediaSourceAttributesKeys, string> sourceAttributes = new Dictionary<MediaSourceAttributesKeys, string>();
-            sourceAttributes[MediaSourceAttributesKeys.CanSeek] = "False";
-            sourceAttributes[MediaSourceAttributesKeys.Duration] = "0";
             // MJPEG is not played by the MediaElement: the viewer draws it from GetNextVideoFrame.
-            List<MediaStreamDescription> streams = new List<MediaStreamDescription>();
-            if (_codecType == CodecType.CODEC_QUAVILOR_H264)
-                streams.Add(_streamDescription);
-            ReportOpenMediaCompleted(sourceAttributes, streams);
-        }
-
-        protected override void SeekAsync(long seekToTime)
-        {
-            ReportSeekCompleted(seekToTime);
+            ReportOpened(MediaStreamType.Video, streamAttributes, _codecType == CodecType.CODEC_QUAVILOR_H264);
         }
 
         /// <summary>
-        /// Waits for the next H.264 frame; a sample with no stream ends the media once the source is closed.
+        /// Waits for the next H.264 frame.
         /// </summary>
         protected override void GetSampleAsync(MediaStreamType mediaStreamType)
         {
             FrameInfo fInfo = NextFrame();
             if (fInfo == null)
             {
-                ReportGetSampleCompleted(new MediaStreamSample(_streamDescription, null, 0, 0, 0, new Dictionary<MediaSampleAttributeKeys, string>()));
+                ReportSample(null, 0);
                 return;
             }
             _arrivals.Enqueue(fInfo.FrameTime);
             while (_arrivals.Count > _prevCount + 1)
                 _arrivals.Dequeue();
             _timestamp += (fInfo.FrameTime - _arrivals.Peek()) / Math.Max(_arrivals.Count - 1, 1);
-            ReportGetSampleCompleted(new MediaStreamSample(_streamDescription, new MemoryStream(fInfo.Frame), 0, fInfo.Frame.Length,
-                _timestamp, new Dictionary<MediaSampleAttributeKeys, string>()));
-        }
-
-        protected override void CloseMedia()
-        {
-            Close();
+            ReportSample(fInfo.Frame, _timestamp);
         }
     }
 }
