@@ -119,6 +119,21 @@ namespace WebViewer.Tests
         }
 
         [Fact]
+        public void Talk_SendsTheMicrophoneALawEncodedToTheCamera()
+        {
+            string pcm = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(pcm, new byte[1280]);
+            Environment.SetEnvironmentVariable("MICROPHONE_PCM", pcm);
+            using Viewer viewer = new Viewer("H264").Start("videocodec=H264");
+            Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
+            viewer.Host.Run("call WebViewer.SetTalkButtonVisible 1");
+            viewer.Host.Run("click TalkBtn");
+            Viewer.Until(() => viewer.CameraLines.Any(l => l.StartsWith("camera: talk:") && l.EndsWith("(640 in all)")));
+            viewer.Host.Run("click TalkBtn");
+            Viewer.Until(() => viewer.CameraLines.Contains("camera: pair 200 closed"));
+        }
+
+        [Fact]
         public void StartUp_SetsTheCulture_AndReportsUnhandledErrorsToThePage()
         {
             using Viewer viewer = new Viewer("H264").Start("culture=fr-FR", "videocodec=H264");
