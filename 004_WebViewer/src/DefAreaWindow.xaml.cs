@@ -144,13 +144,13 @@ namespace WebViewer
         }
 
         /// <summary>
-        /// Delete closes with false, just like Cancel, so _isDel is the only thing that separates
-        /// them.
+        /// Delete closes like OK with every event cleared, which the page takes as removing the area.
         /// </summary>
         private void DelButton_Click(object sender, RoutedEventArgs e)
         {
             _isDel = true;
-            this.DialogResult = false;
+            _entering = _exiting = _appearing = false;
+            this.DialogResult = true;
         }
         /// <summary>
         /// On 3371 models, entering/exiting and appearing cannot both be set. The first block runs

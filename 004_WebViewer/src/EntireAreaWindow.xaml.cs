@@ -105,8 +105,8 @@ namespace WebViewer
         }
 
         /// <summary>
-        /// OK and Delete both set _isEnabled, while Cancel leaves it at the constructor value.
-        /// Because Delete also returns false, _isEnabled is what tells Delete apart from Cancel.
+        /// OK and Delete both set _isEnabled and close with true, while Cancel leaves it at the
+        /// constructor value and closes with false.
         /// </summary>
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
@@ -162,7 +162,7 @@ namespace WebViewer
         private void DelButton_Click(object sender, RoutedEventArgs e)
         {
             _isEnabled = false;
-            this.DialogResult = false;
+            this.DialogResult = true;
         }
 
         /// <summary>

@@ -350,7 +350,7 @@ namespace WebViewer
                             _imageAreaRect[_currentImageArea].Opacity = 0.4;
                             TransformCanvas.Children.Add(_imageAreaRect[_currentImageArea]);
                             TransformCanvas.Children.Remove(_rect);
-                        
+                            return;
                         }
                         else if (_pageMode == PageMode.ROIArea)
                         {
@@ -558,6 +558,9 @@ namespace WebViewer
                         _privacyRect[_rectcount].Fill = new SolidColorBrush(_currentPrivacyColor);
                         _privacyRect[_rectcount].Stroke = new SolidColorBrush(_currentPrivacyColor);
                         _privacyRect[_rectcount].StrokeThickness = 0;
+                        // A right-click on the mask opens its dialog again (VAMask_popUp).
+                        _privacyRect[_rectcount].Tag = _rectcount;
+                        _privacyRect[_rectcount].MouseRightButtonUp += new MouseButtonEventHandler(this.VAMask_MouseRightButtonUp);
 
                         //Copy _rect into a new_privaryRect, this is OverlayRect that will persist after MouseLeftButtonUp!
                         TransformCanvas.Children.Add(_privacyRect[_rectcount]);

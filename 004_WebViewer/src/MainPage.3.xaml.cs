@@ -8,6 +8,7 @@ using System.Windows.Media;
 using System.Text;
 using System.Xml;
 using System.Diagnostics;
+using System.Globalization;
 using System.Windows.Shapes;
 
 namespace WebViewer
@@ -266,14 +267,14 @@ namespace WebViewer
 
             if (_megaMode == 2 || _megaMode == 3)
             {
-                sb.Append("<X>" + aX[0] + "</X>");
-                sb.Append("<Y>" + aY[0] + "</Y>");
+                sb.Append("<X>" + aX[0].ToString(CultureInfo.InvariantCulture) + "</X>");
+                sb.Append("<Y>" + aY[0].ToString(CultureInfo.InvariantCulture) + "</Y>");
                 sb.Append("</Point>");
 
                 //右下
                 sb.Append("<Point>");
-                sb.Append("<X>" + aX[2] + "</X>");
-                sb.Append("<Y>" + aY[2] + "</Y>");
+                sb.Append("<X>" + aX[2].ToString(CultureInfo.InvariantCulture) + "</X>");
+                sb.Append("<Y>" + aY[2].ToString(CultureInfo.InvariantCulture) + "</Y>");
 
                 sb.Append("</Point>");
 
@@ -290,28 +291,28 @@ namespace WebViewer
             }
             else
             {
-                sb.Append("<X>" + aX[0] + "</X>");
-                sb.Append("<Y>" + aY[0] + "</Y>");
+                sb.Append("<X>" + aX[0].ToString(CultureInfo.InvariantCulture) + "</X>");
+                sb.Append("<Y>" + aY[0].ToString(CultureInfo.InvariantCulture) + "</Y>");
                 sb.Append("</Point>");
 
                 //右上
                 sb.Append("<Point>");
-                sb.Append("<X>" + aX[1] + "</X>");
-                sb.Append("<Y>" + aY[1] + "</Y>");
+                sb.Append("<X>" + aX[1].ToString(CultureInfo.InvariantCulture) + "</X>");
+                sb.Append("<Y>" + aY[1].ToString(CultureInfo.InvariantCulture) + "</Y>");
 
                 sb.Append("</Point>");
 
                 //右下
                 sb.Append("<Point>");
-                sb.Append("<X>" + aX[2] + "</X>");
-                sb.Append("<Y>" + aY[2] + "</Y>");
+                sb.Append("<X>" + aX[2].ToString(CultureInfo.InvariantCulture) + "</X>");
+                sb.Append("<Y>" + aY[2].ToString(CultureInfo.InvariantCulture) + "</Y>");
 
                 sb.Append("</Point>");
 
                 //左下
                 sb.Append("<Point>");
-                sb.Append("<X>" + aX[3] + "</X>");
-                sb.Append("<Y>" + aY[3] + "</Y>");
+                sb.Append("<X>" + aX[3].ToString(CultureInfo.InvariantCulture) + "</X>");
+                sb.Append("<Y>" + aY[3].ToString(CultureInfo.InvariantCulture) + "</Y>");
 
                 sb.Append("</Point>");
 
@@ -464,9 +465,12 @@ namespace WebViewer
                 }
             }
             _defAreaCount = 0;
+            _areaCount = 0;
             // The XML is parsed forward only. Each ReadToFollowing skips ahead, so the elements
-            // must appear in the order they are read here.
-            XmlReader reader = XmlReader.Create(new StringReader(_xmldata));
+            // must appear in the order they are read here. ReadToFollowing starts past the node the
+            // reader is on, and ReadElementContentAs... stops on the next element when nothing lies
+            // between them, so a space is put between elements first.
+            XmlReader reader = XmlReader.Create(new StringReader(_xmldata.Replace("><", "> <")));
             //指標指向XmlData中的IVAreaObject節點，找節點屬性count並尋回總數
             //並產生對應DI
             try
@@ -587,8 +591,8 @@ namespace WebViewer
                     _defArea[defIdnum]._polygonPath.MouseRightButtonUp += new MouseButtonEventHandler(_polygonPath_MouseRightButtonUp);
 
                     _defAreaCount++;
-                    // _areaCount is never reset here. SetCGIDefinedArea uses it to decide how many
-                    // empty AreaObject entries to pad with.
+                    // SetCGIDefinedArea uses _areaCount to decide how many empty AreaObject entries
+                    // to pad with.
                     ++_areaCount;
 
                 } while (reader.ReadToFollowing("LineObject"));
@@ -742,13 +746,13 @@ namespace WebViewer
                     sb.Append("</Valid>");
                     sb.Append("<PosX>");
                     if (j < _defArea[i]._polylineCount)
-                        sb.Append(x);
+                        sb.Append(x.ToString(CultureInfo.InvariantCulture));
                     else
                         sb.Append(0);
                     sb.Append("</PosX>");
                     sb.Append("<PosY>");
                     if (j < _defArea[i]._polylineCount)
-                        sb.Append(y);
+                        sb.Append(y.ToString(CultureInfo.InvariantCulture));
                     else
                         sb.Append(0);
                     sb.Append("</PosY>");

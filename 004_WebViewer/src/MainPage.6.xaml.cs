@@ -76,7 +76,7 @@ namespace WebViewer
         /// <summary>
         /// Reads the connection and stream settings from the InitParams (ip, port, profile, user,
         /// password, videocodec H264|MJPEG, audiocodec G726, width, height, h264fps, jpegfps,
-        /// relaycount, standed) and starts live play.
+        /// relaycount, standed, wide=1 for the letterboxed wide picture) and starts live play.
         /// </summary>
         public MainPage()
         {
@@ -106,6 +106,7 @@ namespace WebViewer
             _jpegfps = Convert.ToInt32(InitParam("jpegfps", "30"));
             _relayCount = Convert.ToInt32(InitParam("relaycount", "0"));
             _standed = Convert.ToInt32(InitParam("standed", "0"));
+            _iswide = (InitParam("wide", "0") == "1");
 
             for (int i = 0; i < _defArea.Length; i++)
             {

@@ -12,6 +12,55 @@ namespace WebViewer
     {
         const int ENTIREAREA_ACTION = 1;
 
+        /// <summary>
+        /// The page puts the viewer into a set-up mode. pageMode is a PageMode name; shape is what
+        /// the mouse draws: Rect, Polygon (detection area), Line (virtual line), MaskPolygon, Entire
+        /// (right-click for the whole-frame rule) or None. setmode ("VAMask", "Privacy_5190" or
+        /// "-") and maskMode (the XML name infix: "VA", "Privacy", ...) are for the mask pages;
+        /// maxCount is how many mask rectangles or polygons the camera takes (4 for motion areas).
+        /// </summary>
+        [ScriptableMember]
+        public void SetPageMode(string pageMode, string shape, string setmode, string maskMode, int maxCount)
+        {
+            _pageMode = (PageMode)Enum.Parse(typeof(PageMode), pageMode, true);
+            _setmode = setmode;
+            _maskMode = maskMode;
+            _maxMaskRect = maxCount;
+            _maxMaskPolygon = maxCount;
+            _isShape = (shape == "Rect");
+            _isDrawingPolygon = (shape == "Polygon");
+            _isDrawingVLine = (shape == "Line");
+            _isDrawingMaskPolygon = (shape == "MaskPolygon");
+            EntireRuleRect.Visibility = (shape == "Entire" ? Visibility.Visible : Visibility.Collapsed);
+            if (_isDrawingPolygon)
+                DoDefArea();
+            if (_isDrawingVLine)
+                DoVLine();
+            if (_isDrawingMaskPolygon)
+            {
+                // The next mask goes into the first slot that holds no kept mask.
+                _maskPolygonCount = 0;
+                for (int i = _maskPolygon.Length - 1; i >= 0; i--)
+                {
+                    if (_maskPolygon[i]._polylineCount < 4 || _maskPolygon[i]._isDeleted)
+                        _currentMaskPolygon = i;
+                    else
+                        _maskPolygonCount++;
+                }
+                if (_maskPolygonCount < _maxMaskPolygon)
+                    _maskPolygon[_currentMaskPolygon] = NewArea(_maskPolygon[_currentMaskPolygon]);
+            }
+        }
+
+        /// <summary>
+        /// The page has applied the mask XML it was given (ApplyMaskPolygon): masks can be drawn again.
+        /// </summary>
+        [ScriptableMember]
+        public void SetCGIApplied()
+        {
+            _isCGIApplying = false;
+        }
+
         #region Drawing helpers
 
         /// <summary>
@@ -60,78 +109,81 @@ namespace WebViewer
         }
 
         /// <summary>
-        /// Keeps a finished detection area and makes the first free slot the one to draw next.
+        /// Keeps the area just drawn when its dialog gave it an event (without one it is dropped),
+        /// then makes the first free slot an empty path on the canvas for the next clicks.
         /// </summary>
         private void DoDefArea()
         {
             DefArea area = _defArea[_currentArea];
-            if (!area._isValid && area._polylineCount >= 4)
+            TransformCanvas.Children.Remove(area._tempLine);
+            if (!area._isValid && area._polylineCount >= 4 && (area._defArea_entering || area._defArea_exiting || area._defArea_appearing))
             {
                 area._isValid = true;
                 _defAreaCount++;
                 _areaCount++;
             }
-            _isDrawingPolygon = false;
             for (int i = 0; i < _defArea.Length; i++)
             {
                 if (!_defArea[i]._isValid)
                 {
                     _currentArea = i;
-                    area = _defArea[i];
-                    TransformCanvas.Children.Remove(area._tempLine);
-                    area._pf.Segments.Clear();
-                    area._pg.Figures.Clear();
-                    area._pg.Figures.Add(area._pf);
-                    area._polygonPath.Data = area._pg;
-                    area._polygonPath.Stroke = new SolidColorBrush(Colors.Yellow);
-                    area._polygonPath.StrokeThickness = 3.0;
-                    area._polylineCount = 0;
-                    if (!TransformCanvas.Children.Contains(area._polygonPath))
-                        TransformCanvas.Children.Add(area._polygonPath);
-                    _isDrawingPolygon = (_pageMode == PageMode.IVRule || _pageMode == PageMode.IVandMDRule);
+                    _defArea[i] = NewArea(_defArea[i]);
                     break;
                 }
             }
         }
 
         /// <summary>
-        /// Keeps a finished virtual line and makes the first free slot the one to draw next.
+        /// The same for virtual lines: a line with a direction is kept.
         /// </summary>
         private void DoVLine()
         {
             VLine line = _vLine[_currentVLine];
-            if (!line._isValid && line._polylineCount2 >= 2)
+            TransformCanvas.Children.Remove(line._tempLine2);
+            if (!line._isValid && line._polylineCount2 >= 2 && (line._vl_rt || line._vl_lt))
             {
                 line._isValid = true;
                 _vlineCount++;
-                _areaCount++;
             }
-            _isDrawingVLine = false;
             for (int i = 0; i < _vLine.Length; i++)
             {
                 if (!_vLine[i]._isValid)
                 {
                     _currentVLine = i;
-                    line = _vLine[i];
-                    TransformCanvas.Children.Remove(line._tempLine2);
-                    line._pf2.Segments.Clear();
-                    line._pg2.Figures.Clear();
-                    line._pg2.Figures.Add(line._pf2);
-                    line._polygonPath2.Data = line._pg2;
-                    line._polygonPath2.Stroke = new SolidColorBrush(Colors.Yellow);
-                    line._polygonPath2.StrokeThickness = 3.0;
-                    line._polylineCount2 = 0;
-                    if (!TransformCanvas.Children.Contains(line._polygonPath2))
-                        TransformCanvas.Children.Add(line._polygonPath2);
-                    _isDrawingVLine = (_pageMode == PageMode.IVRule || _pageMode == PageMode.IVandMDRule);
+                    TransformCanvas.Children.Remove(_vLine[i]._tempLine2);
+                    TransformCanvas.Children.Remove(_vLine[i]._polygonPath2);
+                    _vLine[i] = new VLine();
+                    _vLine[i].id = i;
+                    AddDrawingPath(_vLine[i]._polygonPath2, _vLine[i]._pg2, _vLine[i]._pf2);
                     break;
                 }
             }
         }
 
         /// <summary>
-        /// A kept area whose dialog changed it: with no event left it is deleted, otherwise it keeps
-        /// its new flags.
+        /// A new, empty area for old's slot; old's drawing leaves the canvas.
+        /// </summary>
+        private T NewArea<T>(T old) where T : DefArea, new()
+        {
+            TransformCanvas.Children.Remove(old._tempLine);
+            TransformCanvas.Children.Remove(old._polygonPath);
+            T area = new T();
+            area.id = old.id;
+            AddDrawingPath(area._polygonPath, area._pg, area._pf);
+            return area;
+        }
+
+        private void AddDrawingPath(Path path, PathGeometry pg, PathFigure pf)
+        {
+            pg.Figures.Add(pf);
+            path.Data = pg;
+            path.Stroke = new SolidColorBrush(Colors.Yellow);
+            path.StrokeThickness = 3.0;
+            TransformCanvas.Children.Add(path);
+        }
+
+        /// <summary>
+        /// A kept area whose dialog changed its events: with none left (Delete) it is removed.
         /// </summary>
         private void UpdateDeleteEvent(int id)
         {
@@ -147,7 +199,7 @@ namespace WebViewer
         }
 
         /// <summary>
-        /// A kept virtual line whose dialog changed it: with no direction left it is deleted.
+        /// A kept virtual line whose dialog changed its direction: with none left (Delete) it is removed.
         /// </summary>
         private void UpdateDeleteEvent2(int id)
         {
@@ -157,7 +209,6 @@ namespace WebViewer
                 TransformCanvas.Children.Remove(line._polygonPath2);
                 line._isValid = false;
                 _vlineCount--;
-                _areaCount--;
                 DoVLine();
             }
         }

@@ -33,6 +33,9 @@ namespace WebViewer
                         + ";" + id.ToString();
                         slk.Send(param);
                         isMaskAreaDraw = false;
+                        // A new area's corners go to the page's ApplyMaskPolygon as CGI XML.
+                        if (!isModifying)
+                            SetCGIAddVAMask(_privacyRect[id], vaMaskWin.NameTextBox.Text);
                     }
                 });
         }
@@ -40,15 +43,27 @@ namespace WebViewer
         #region Redo callback - Send settings to streamer
 
         /// <summary>
-        /// The flag arguments are ignored; every redo resends the whole current area setting.
+        /// The flags chosen for the area being drawn are stored in it (an area already kept keeps
+        /// its own); DoDefArea then keeps or drops it and readies the next slot.
         /// </summary>
         private void ReDoDefArea(bool entering, bool exiting, bool appearing)
         {
+            if (!_defArea[_currentArea]._isValid)
+            {
+                _defArea[_currentArea]._defArea_entering = entering;
+                _defArea[_currentArea]._defArea_exiting = exiting;
+                _defArea[_currentArea]._defArea_appearing = appearing;
+            }
             DoDefArea();
         }
 
         private void ReDoVLine(bool rt, bool lt)
         {
+            if (!_vLine[_currentVLine]._isValid)
+            {
+                _vLine[_currentVLine]._vl_rt = rt;
+                _vLine[_currentVLine]._vl_lt = lt;
+            }
             DoVLine();
         }
 

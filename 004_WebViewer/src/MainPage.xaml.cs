@@ -196,8 +196,8 @@ namespace WebViewer
                     _defArea[_currentArea]._polygonPath.Fill = new SolidColorBrush(Color.FromArgb(0x64, 200, 200, 200));
                     _isDrawingPolygon = false;
                     _defArea[_currentArea]._polygonPath.Tag = _defArea[_currentArea].id;
-                    // The right-click handler is attached each time a polygon closes, so a slot
-                    // that is redrawn gains another subscription.
+                    // The right-click handler is attached each time a polygon closes; a slot is
+                    // drawn again on a new DefArea (DoDefArea), so it has one subscription.
                     _defArea[_currentArea]._polygonPath.MouseRightButtonUp += new MouseButtonEventHandler(this._polygonPath_MouseRightButtonUp);
 
                     _isDrawingProgress = false;
@@ -382,8 +382,7 @@ namespace WebViewer
                     _maskPolygon[_currentMaskPolygon]._pf.IsClosed = true;
                     _maskPolygon[_currentMaskPolygon]._pf.IsFilled = true;
 
-                    // Unlike detection areas, no right-click handler is attached here when the
-                    // mask closes.
+                    _maskPolygon[_currentMaskPolygon]._polygonPath.MouseRightButtonUp += new MouseButtonEventHandler(this.MaskPolygon_MouseRightButtonUp);
                     _maskPolygon[_currentMaskPolygon]._polygonPath.Fill = new SolidColorBrush(Colors.Gray);
                     _isDrawingMaskPolygon = false;
                     _maskPolygon[_currentMaskPolygon]._polygonPath.Tag = _maskPolygon[_currentMaskPolygon].id;
@@ -548,6 +547,9 @@ namespace WebViewer
                         }
                         else if (((this._defArea[i]._defArea_entering != defAreaWin._entering || this._defArea[i]._defArea_exiting != defAreaWin._exiting) || this._defArea[i]._defArea_appearing != defAreaWin._appearing))
                         {
+                            this._defArea[i]._defArea_entering = defAreaWin._entering;
+                            this._defArea[i]._defArea_exiting = defAreaWin._exiting;
+                            this._defArea[i]._defArea_appearing = defAreaWin._appearing;
                             this.UpdateDeleteEvent(i);
                         }
                     }
@@ -567,9 +569,9 @@ namespace WebViewer
                 HtmlPage.Window.Invoke("DisableIVSelect", "0");
                 if (vlWin.DialogResult == true)
                 {
-                    // The same scheme as the detection area: a new line is redone only for the
-                    // single-direction or no-direction choices, and both directions together does
-                    // nothing. An existing line is updated only when a direction flag changed.
+                    // The same scheme as the detection area: a new line is redone for each
+                    // direction choice or none. An existing line is updated only when a direction
+                    // flag changed.
                     if (!this._vLine[i]._isValid)
                     {                        
                         if (vlWin._rt == true && vlWin._lt == false)
@@ -578,11 +580,15 @@ namespace WebViewer
                             this.ReDoVLine(vlWin._rt, vlWin._lt);                        
                         else if (vlWin._rt == false && vlWin._lt == false)                        
                             this.ReDoVLine(vlWin._rt, vlWin._lt);                        
+                        else if (vlWin._rt == true && vlWin._lt == true)
+                            this.ReDoVLine(vlWin._rt, vlWin._lt);
                     }
                     else
                     {
                         if (this._vLine[i]._vl_lt != vlWin._lt || this._vLine[i]._vl_rt != vlWin._rt)
                         {
+                            this._vLine[i]._vl_rt = vlWin._rt;
+                            this._vLine[i]._vl_lt = vlWin._lt;
                             this.UpdateDeleteEvent2(i);
                         }
                     }

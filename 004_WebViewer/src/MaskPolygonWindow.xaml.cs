@@ -6,7 +6,7 @@ using WebViewer.Resources;
 namespace WebViewer
 {
     /// <summary>
-    /// Asks for the name and colour of a mask area. The page's index of the area is in the title.
+    /// Asks for the name and colour of a mask area. The area's index is in the title.
     /// </summary>
     public partial class MaskPolygonWindow : ChildWindow
     {
@@ -19,7 +19,7 @@ namespace WebViewer
                 ((s, e) => { e.Handled = true; });
 
             // WINDOW TITLE
-            this.Title = (isModifying ? "Mask area " : "New mask area ") + id;
+            this.Title = (isModifying ? Strings.MASKWIN_TITLE : Strings.MASKWIN_NEWTITLE) + " " + id;
             OKButton.Content = Strings.BTNTXT_OK;
             CancelButton.Content = Strings.BTNTXT_CANCEL;
         }

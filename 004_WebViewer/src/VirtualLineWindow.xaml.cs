@@ -86,13 +86,13 @@ namespace WebViewer
         }
 
         /// <summary>
-        /// Delete closes with false, just like Cancel, so _isDel is the only thing that separates
-        /// them.
+        /// Delete closes like OK with no direction, which the page takes as removing the line.
         /// </summary>
         private void DeleteBtn_Click(object sender, RoutedEventArgs e)
         {
             _isDel = true;
-            this.DialogResult = false;
+            _rt = _lt = false;
+            this.DialogResult = true;
         }
 
     }  //_CLASS

@@ -9,8 +9,11 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Browser;
+using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Shapes;
 using System.Windows.Threading;
 
 namespace SilverlightStandIn
@@ -159,7 +162,42 @@ namespace SilverlightStandIn
         {
             double[] xy = point.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             Point position = xy.Length == 2 ? new Point(xy[0], xy[1]) : new Point();
-            Element(name).RaiseInput(kind, kind == "move" ? new MouseEventArgs(position) : new MouseButtonEventArgs(position));
+            UIElement target = Element(name);
+            if (xy.Length == 2 && target is Panel) target = ShapeAt((Panel)target, position) ?? target;
+            target.RaiseInput(kind, kind == "move" ? new MouseEventArgs(position) : new MouseButtonEventArgs(position));
+        }
+
+        /// <summary>
+        /// The shape of the panel under a point, last drawn first: a visible, hit-test-visible Rectangle
+        /// (Canvas.Left/Top, Width/Height) or Path with a closed figure of line segments around it.
+        /// </summary>
+        static UIElement ShapeAt(Panel panel, Point point)
+        {
+            foreach (UIElement child in Enumerable.Reverse(panel.Children))
+            {
+                if (child.Visibility != Visibility.Visible || !child.IsHitTestVisible) continue;
+                double left = (double)child.GetValue(Canvas.LeftProperty), top = (double)child.GetValue(Canvas.TopProperty);
+                Rectangle rectangle = child as Rectangle;
+                if (rectangle != null && point.X >= left && point.X <= left + rectangle.Width && point.Y >= top && point.Y <= top + rectangle.Height) return child;
+                System.Windows.Shapes.Path path = child as System.Windows.Shapes.Path;
+                PathGeometry geometry = path == null ? null : path.Data as PathGeometry;
+                if (geometry != null && geometry.Figures.Any(f => f.IsClosed && Inside(f, point))) return child;
+            }
+            return null;
+        }
+
+        /// <summary>Even-odd rule: a ray from the point crosses the figure's edges an odd number of times.</summary>
+        static bool Inside(PathFigure figure, Point point)
+        {
+            Point[] corners = new[] { figure.StartPoint }.Concat(figure.Segments.OfType<LineSegment>().Select(s => s.Point)).ToArray();
+            bool inside = false;
+            for (int i = 0, j = corners.Length - 1; i < corners.Length; j = i++)
+            {
+                if ((corners[i].Y > point.Y) != (corners[j].Y > point.Y)
+                    && point.X < corners[i].X + (corners[j].X - corners[i].X) * (point.Y - corners[i].Y) / (corners[j].Y - corners[i].Y))
+                    inside = !inside;
+            }
+            return inside;
         }
 
         static readonly string[] Shown = { "Text", "Content", "Header", "SelectedIndex", "Value", "IsChecked", "IsEnabled", "Visibility", "SamplesDrawn", "FramesShown", "Children" };
