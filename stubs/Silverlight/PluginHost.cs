@@ -178,7 +178,7 @@ namespace SilverlightStandIn
                 if (child.Visibility != Visibility.Visible || !child.IsHitTestVisible) continue;
                 double left = (double)child.GetValue(Canvas.LeftProperty), top = (double)child.GetValue(Canvas.TopProperty);
                 Rectangle rectangle = child as Rectangle;
-                if (rectangle != null && point.X >= left && point.X <= left + rectangle.Width && point.Y >= top && point.Y <= top + rectangle.Height) return child;
+                if (rectangle != null && new Rect(left, top, rectangle.Width, rectangle.Height).Contains(point)) return child;
                 System.Windows.Shapes.Path path = child as System.Windows.Shapes.Path;
                 PathGeometry geometry = path == null ? null : path.Data as PathGeometry;
                 if (geometry != null && geometry.Figures.Any(f => f.IsClosed && Inside(f, point))) return child;
