@@ -1253,21 +1253,19 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
 
         /// <summary>
-        /// Turns a client started for live view to searching recordings of the given event types
-        /// on the same device, with the credentials of that start. ReqFindPlaybackList sets the range.
+        /// The search runs on the sessions the live start opened, on the same device: the event
+        /// types are kept for ReqFindPlaybackList, which turns the stream to playback.
         /// </summary>
         public void ConnectToSearchEngine(string ipAddress, int vlID, int eventTypes, int dateIndex, int devicePort)
         {
             Debug.WriteLine("ConnectToSearchEngine VL {0} events {1} date {2}", vlID, eventTypes, dateIndex);
-            Stop();
-            _ipAddress = ipAddress;
-            _devicePort = devicePort;
             _eventType = eventTypes;
         }
 
         /// <summary>
-        /// Plays back (mode 48) the recordings from the start of the given day over the span that
-        /// dateIndex names: 1 is 20 hours, 2 is 8 hours, 3 is 7 days, 4 is 24 days, any other 1 day.
+        /// Asks for playback (mode 48) of the recordings from the start of the given day over the
+        /// span that dateIndex names: 1 is 20 hours, 2 is 8 hours, 3 is 7 days, 4 is 24 days, any
+        /// other 1 day. The reply starts it with SearchPlay.
         /// </summary>
         public void ReqFindPlaybackList(int year, int month, int day, int dateIndex, int count)
         {
@@ -1275,7 +1273,10 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             TimeSpan span = dateIndex == 1 ? TimeSpan.FromHours(20) : dateIndex == 2 ? TimeSpan.FromHours(8)
                 : dateIndex == 3 ? TimeSpan.FromDays(7) : dateIndex == 4 ? TimeSpan.FromDays(24) : TimeSpan.FromDays(1);
             Debug.WriteLine("ReqFindPlaybackList {0:yyyy-MM-dd} + {1}, at most {2}", start, span, count);
-            Start(48, _ipAddress, _devicePort, VNPMediaRequest.TimeToByte(start), VNPMediaRequest.TimeToByte(start + span), _eventType, _username, _password);
+            _mode = 48;
+            _abytStarttime = VNPMediaRequest.TimeToByte(start);
+            _abytEndtime = VNPMediaRequest.TimeToByte(start + span);
+            MediaRequest(_mode, vnpMediaSession.GetSessionPairID(), _abytStarttime, _abytEndtime, _eventType);
         }
 
         /// <summary>

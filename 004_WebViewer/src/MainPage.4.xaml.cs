@@ -353,6 +353,15 @@ namespace WebViewer
         }
         private void StartSearch()
         {
+            // The live sources take no more frames and are closed, which also ends a JPEG decode
+            // thread waiting on them; the playback sources below take their place.
+            _VNPClient.OnVideoFrameCompleted -= _VNPMediaVideoSource.OnVideo;
+            if (!_isNoAudio)
+                _VNPClient.OnAudioFrameCompleted -= _VNPMediaAudioSource.OnAudio;
+            _VNPMediaVideoSource.OnFrameTimeDisplayed -= OnFrameTimeDisplayed;
+            _VNPMediaVideoSource.Close();
+            if (!_isNoAudio)
+                _VNPMediaAudioSource.Close();
             if (_videoCodecType == CodecType.CODEC_INVALID)
             {
                 MessageBox.Show(WebViewer.Resources.Strings.FAILURE);
@@ -382,6 +391,13 @@ namespace WebViewer
                 if (!_isNoAudio)
                     _VNPMediaAudioSource = new VNPMediaAudioStreamSource(CodecType.CODEC_G726, 50);
             }
+
+            // The client's frames go to the playback sources, and its frame times drive the clock
+            // and the end of playback.
+            _VNPClient.OnVideoFrameCompleted += _VNPMediaVideoSource.OnVideo;
+            if (!_isNoAudio)
+                _VNPClient.OnAudioFrameCompleted += _VNPMediaAudioSource.OnAudio;
+            _VNPClient.OnFrameTimeDisplayed += OnFrameTime;
 
             if (_videoCodecType == CodecType.CODEC_QUAVILOR_H264)
             {

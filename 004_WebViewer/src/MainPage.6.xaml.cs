@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Browser;
@@ -163,7 +164,56 @@ namespace WebViewer
             StopPlay();
         }
 
+        #region Playback
+
+        /// <summary>
+        /// The page plays back what the camera recorded for virtual line vlID and the event types:
+        /// dateIndex picks the range searched from startDate (see VNPClient.ReqFindPlaybackList);
+        /// playback stops at endTime (yyyy-MM-ddTHH:mm:ss), and StopinPLAYBACK returns to live.
+        /// </summary>
+        [ScriptableMember]
+        public void StartPlayback(int vlID, int eventTypes, int dateIndex, string startDate, string endTime)
+        {
+            DateTime start = DateTime.Parse(startDate, CultureInfo.InvariantCulture);
+            DateTime end = DateTime.Parse(endTime, CultureInfo.InvariantCulture);
+            _vlID = vlID;
+            _eventTypes = eventTypes;
+            _dateIndex = dateIndex;
+            _startYear = start.Year;
+            _startMonth = start.Month;
+            _startDay = start.Day;
+            _endyear = end.Year;
+            _endmonth = end.Month;
+            _endday = end.Day;
+            _endhour = end.Hour;
+            _endminute = end.Minute;
+            _endsecond = end.Second;
+            _pageMode = PageMode.Playback;
+            ReqPlayback = true;
+            OPMain.Visibility = Visibility.Collapsed;
+            PlayBackPanel.Visibility = Visibility.Visible;
+            StartSearch();
+        }
+
+        #endregion
+
         #region Area zoom
+
+        /// <summary>
+        /// The page turns area zoom on: mode 0 moves the camera (optical), 1 has it zoom into the
+        /// picture (digital). A drag draws the box to zoom to, a click re-centres; SetPageMode
+        /// turns it off.
+        /// </summary>
+        [ScriptableMember]
+        public void StartAreaZoom(int mode)
+        {
+            SetPageMode("PTZ", "Rect", "-", "", 0);
+            _AZMode = mode;
+            _isDrawingAreaZoom = true;
+            _azStart = true;
+            if (_VNPClient != null)
+                _VNPClient.SendGetAreaZoomPositionRequest();
+        }
 
         private void SetAreaZoom(double pan, double tilt, int zoom)
         {

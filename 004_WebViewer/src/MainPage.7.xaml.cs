@@ -28,6 +28,7 @@ namespace WebViewer
             _maxMaskRect = maxCount;
             _maxMaskPolygon = maxCount;
             _isShape = (shape == "Rect");
+            _isDrawingAreaZoom = false;
             _isDrawingPolygon = (shape == "Polygon");
             _isDrawingVLine = (shape == "Line");
             _isDrawingMaskPolygon = (shape == "MaskPolygon");

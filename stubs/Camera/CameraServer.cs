@@ -22,6 +22,8 @@ namespace Camera
         public const int BASE_TEMPERATURE = 10;
         const int AUDIO_CHUNK = 160;
         const int FRAME_MS = 40;
+        /// <summary>The zoom position of the widest view.</summary>
+        const int ZOOM_WIDE = 32768;
 
         /// <summary>
         /// 0 picks a free port; after Start, the port listened on.
@@ -45,6 +47,10 @@ namespace Camera
         /// Logins beyond this many open sessions are refused as full; 0 is no limit.
         /// </summary>
         public int MaxUsers { get; set; }
+        /// <summary>
+        /// The A-law talk audio received is appended to this file, if set.
+        /// </summary>
+        public string TalkFile { get; set; }
 
         public event Action<string> Printed;
 
@@ -55,7 +61,7 @@ namespace Camera
         readonly List<Session> _sessions = new List<Session>();
         readonly List<TcpClient> _connections = new List<TcpClient>();
         readonly string[] _presets = new string[VNPPresetUnit.LIST_COUNT];
-        int[] _position = new int[3];
+        int[] _position = { 0, 0, ZOOM_WIDE };
         int _lastID;
 
         /// <summary>
@@ -314,7 +320,12 @@ namespace Camera
                     ReceiveFirmware(session, stream);
                     continue;
                 }
-                stream.ReadExactly(new byte[length]);
+                byte[] talk = new byte[length];
+                stream.ReadExactly(talk);
+                if (TalkFile != null)
+                {
+                    File.AppendAllBytes(TalkFile, talk);
+                }
                 received += length;
                 Print("talk: {0} bytes ({1} in all)", length, received);
             }
@@ -545,8 +556,9 @@ namespace Camera
         }
 
         /// <summary>
-        /// MOVE_POSITION goes to x, y, zoom (reply mode 1); MOVE_AREA goes to the centre of a
-        /// source rectangle, zoomed to fill the width in percent (reply mode 2, as MOVE_POSITION);
+        /// MOVE_POSITION goes to x, y and a zoom given as the step past the wide end ZOOM_WIDE
+        /// (reply mode 1); MOVE_AREA goes to the centre of a source rectangle, zoomed to fill the
+        /// width in percent, or at the same zoom for a point (reply mode 1, as MOVE_POSITION);
         /// GET_POSITION tells where it is (mode 0).
         /// </summary>
         byte[] AreaZoom(byte[] packet, ref int sub)
@@ -555,16 +567,16 @@ namespace Camera
             int mode = 0;
             if (command == AreazoomCommand.MOVE_POSITION)
             {
-                _position = new[] { VNPHeader.GetValue(packet, 0), VNPHeader.GetValue(packet, 1), VNPHeader.GetValue(packet, 2) };
+                _position = new[] { VNPHeader.GetValue(packet, 0), VNPHeader.GetValue(packet, 1), ZOOM_WIDE + VNPHeader.GetValue(packet, 2) };
                 mode = 1;
             }
             else if (command == AreazoomCommand.MOVE_AREA)
             {
                 int left = VNPHeader.GetValue(packet, 0), top = VNPHeader.GetValue(packet, 1);
                 int right = VNPHeader.GetValue(packet, 2), bottom = VNPHeader.GetValue(packet, 3);
-                _position = new[] { (left + right) / 2, (top + bottom) / 2, VNPHeader.GetValue(packet, 4) * 100 / Math.Max(1, right - left) };
+                _position = new[] { (left + right) / 2, (top + bottom) / 2, right > left ? VNPHeader.GetValue(packet, 4) * 100 / (right - left) : _position[2] };
                 sub = (int)AreazoomCommand.MOVE_POSITION;
-                mode = 2;
+                mode = 1;
             }
             Print("area zoom {0}: x {1} y {2} zoom {3}", command, _position[0], _position[1], _position[2]);
             return VNPHeader.ValuesToByte(mode, _position[0], _position[1], _position[2]);

@@ -9,7 +9,7 @@ namespace Camera
     public static class Program
     {
         /// <summary>
-        /// --port P [--user U --password W] [--video FILE…] [--audio FILE] [--temperature T] [--max-users N];
+        /// --port P [--user U --password W] [--video FILE…] [--audio FILE] [--temperature T] [--max-users N] [--talk FILE];
         /// then reads "event TYPE PORT" and "quit" from standard input.
         /// </summary>
         public static void Main(string[] args)
@@ -26,6 +26,7 @@ namespace Camera
                     case "--audio": camera.AudioFile = args[++i]; break;
                     case "--temperature": camera.Temperature = int.Parse(args[++i]); break;
                     case "--max-users": camera.MaxUsers = int.Parse(args[++i]); break;
+                    case "--talk": camera.TalkFile = args[++i]; break;
                     case "--video":
                         while (i + 1 < args.Length && !args[i + 1].StartsWith("--"))
                         {

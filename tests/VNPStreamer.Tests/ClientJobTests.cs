@@ -179,9 +179,9 @@ namespace VNPStreamer.Tests
             using Harness h = new Harness(c => c.VideoFiles = new string[0]).StartLive();
 
             h.Client.SetAreaZoom(90, 40, 32768 + 100, 0);
-            h.WaitReply("4 9600 4000 100");
+            h.WaitReply("4 9600 4000 32868");
             h.Client.SetAreaZoom2(100, 50, 300, 150, 400, 300, 800, 600);
-            h.WaitReply("2 400 200 200");
+            h.WaitReply("4 400 200 200");
             h.Client.SendGetAreaZoomPositionRequest();
             h.WaitReply("0 400 200 200");
         }

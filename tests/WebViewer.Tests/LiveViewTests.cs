@@ -121,16 +121,40 @@ namespace WebViewer.Tests
         [Fact]
         public void Talk_SendsTheMicrophoneALawEncodedToTheCamera()
         {
-            string pcm = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllBytes(pcm, new byte[1280]);
+            short[] samples = Enumerable.Range(0, 640).Select(i => (short)(i * 101 - 32000)).ToArray();
+            string pcm = System.IO.Path.GetTempFileName(), talk = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(pcm, samples.SelectMany(BitConverter.GetBytes).ToArray());
             Environment.SetEnvironmentVariable("MICROPHONE_PCM", pcm);
-            using Viewer viewer = new Viewer("H264").Start("videocodec=H264");
+            using Viewer viewer = new Viewer("H264", c => c.TalkFile = talk).Start("videocodec=H264");
             Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
             viewer.Host.Run("call WebViewer.SetTalkButtonVisible 1");
             viewer.Host.Run("click TalkBtn");
             Viewer.Until(() => viewer.CameraLines.Any(l => l.StartsWith("camera: talk:") && l.EndsWith("(640 in all)")));
             viewer.Host.Run("click TalkBtn");
             Viewer.Until(() => viewer.CameraLines.Contains("camera: pair 200 closed"));
+            byte[] alaw = System.IO.File.ReadAllBytes(talk);
+            Assert.Equal(samples.Length, alaw.Length);
+            // A-law keeps 4 bits below the leading one: within 1/32 of the sample, or 8 near zero
+            for (int i = 0; i < samples.Length; i++)
+                Assert.InRange(ALawDecode(alaw[i]) - samples[i], -Math.Max(8, Math.Abs(samples[i] / 32)), Math.Max(8, Math.Abs(samples[i] / 32)));
+        }
+
+        static int ALawDecode(byte code)
+        {
+            code ^= 0x55;
+            int segment = (code & 0x70) >> 4;
+            int value = ((code & 0x0F) << 4) + (segment == 0 ? 8 : 0x108);
+            if (segment > 1) value <<= segment - 1;
+            return (code & 0x80) != 0 ? value : -value;
+        }
+
+        [Fact]
+        public void ALaw_EncodesKnownSamples_AndOnlyTheLow16Bits()
+        {
+            Assert.Equal(new byte[] { 0xD5, 0xFA, 0x7A, 0xAA, 0x2A },
+                new short[] { 0, 1000, -1000, 32767, -32768 }.Select(s => G711aEncoder.ALawEncode(s)));
+            Assert.Equal(0x2D, G711aEncoder.ALawEncode(40000));
+            Assert.Equal(new byte[] { 0xFA }, G711aEncoder.ALawEncode(new byte[] { 0xE8, 0x03 }));
         }
 
         [Fact]
