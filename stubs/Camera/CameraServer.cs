@@ -96,7 +96,8 @@ namespace Camera
             _listener = new TcpListener(IPAddress.Loopback, Port);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            StartThread(AcceptLoop);
+            TcpListener listener = _listener;
+            StartThread(() => AcceptLoop(listener));
         }
 
         /// <summary>
@@ -138,13 +139,16 @@ namespace Camera
             new Thread(start) { IsBackground = true }.Start();
         }
 
-        void AcceptLoop()
+        /// <summary>
+        /// Serves one listener until it stops; a camera that comes back gets its own loop.
+        /// </summary>
+        void AcceptLoop(TcpListener listener)
         {
             try
             {
                 while (true)
                 {
-                    TcpClient client = _listener.AcceptTcpClient();
+                    TcpClient client = listener.AcceptTcpClient();
                     client.NoDelay = true;
                     lock (_connections)
                     {
@@ -158,6 +162,10 @@ namespace Camera
             }
             catch (ObjectDisposedException)
             {
+            }
+            catch (InvalidOperationException)
+            {
+                // stopped before the loop began to wait
             }
         }
 
