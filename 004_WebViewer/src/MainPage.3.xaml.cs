@@ -465,7 +465,7 @@ namespace WebViewer
                 }
             }
             _defAreaCount = 0;
-            _areaCount = 0;
+            _areaCount = _vlineCount;
             // The XML is parsed forward only. Each ReadToFollowing skips ahead, so the elements
             // must appear in the order they are read here. ReadToFollowing starts past the node the
             // reader is on, and ReadElementContentAs... stops on the next element when nothing lies
@@ -689,80 +689,27 @@ namespace WebViewer
                 sb.Append(Convert.ToInt32(_defArea[i]._defArea_disappearing));
                 sb.Append("</AreaDisappear>");
 
-                double x, y;
-                // Every area always writes exactly four points. Points beyond _polylineCount are
-                // written with Valid 0 and coordinates 0.
-                for (int j = 0; j < 4; j++)//共4點可以設定，設定4個，包含無值
-                {
-                    x = 0;
-                    y = 0;
-
-                    //當定義區域點數大於0
-                    if (j < _defArea[i]._polylineCount)
-                    {
-                        x = _defArea[i]._polyline[j].Point.X * xScale;
-                        // Writing inverts the reading: the point is scaled first and then the
-                        // offset is added. For example, a Y of 100 in widescreen gives 433.25.
-                        y = _defArea[i]._polyline[j].Point.Y * yScale + Y_offset;
-
-                        // The reflections are the same 2*edge - value as in SetCGIAddVAMask, and
-                        // they are applied only to real points.
-                        if (mirror)
-                        {
-                            if (x >= width_)
-                                x = width_ - (x - width_);
-                            else
-                                x = width_ + (width_ - x);
-                        }
-                        if (flip)
-                        {
-                            if (y >= height_)
-                                y = height_ - (y - height_);
-                            else
-                                y = height_ + (height_ - y);
-                        }
-                    }
-                    //當座標值超出範圍，轉存到最大邊界值
-                    if (_megaMode != 2 && _megaMode != 3)
-                    {
-                        // Outside modes 2 and 3, X is capped at 1279, and Y is kept between 32 and
-                        // 992. Any Y of 993 or more becomes 992. Padding points at 0 are lifted to
-                        // Y = 32 before the Valid check, but they are still written out as 0.
-                        if (x >= 1280)
-                            x = 1279;
-                        if (y >= 1024 - 31)
-                            y = 1024 - 32;
-                        if (y < 32)
-                            y = 32;
-                    }
-                    //設每個點是否有效
-                    sb.Append("<Point" + j + ">");
-                    sb.Append("<Valid>");
-                    //如果點數大於0才寫入SID、X、Y資訊
-                    if (j < _defArea[i]._polylineCount)
-                        sb.Append(1);
-                    else
-                        sb.Append(0);
-                    sb.Append("</Valid>");
-                    sb.Append("<PosX>");
-                    if (j < _defArea[i]._polylineCount)
-                        sb.Append(x.ToString(CultureInfo.InvariantCulture));
-                    else
-                        sb.Append(0);
-                    sb.Append("</PosX>");
-                    sb.Append("<PosY>");
-                    if (j < _defArea[i]._polylineCount)
-                        sb.Append(y.ToString(CultureInfo.InvariantCulture));
-                    else
-                        sb.Append(0);
-                    sb.Append("</PosY>");
-                    //設Point tag
-                    sb.Append("</Point" + j + ">");
-                }
+                AppendPoints(_defArea[i]._polyline, _defArea[i]._polylineCount);
                 //設Cgi XML中的節點名稱
                 sb.Append("</AreaObject" + areaCurrentID + ">");
 
             }//end for
+
+            // The kept virtual lines follow the areas in the same layout: Type 1, two points, the
+            // area flags 0 and the direction chosen in their dialog (Right, Left or both).
+            foreach (VLine line in _vLine)
+            {
+                if (line == null || !line._isValid)
+                    continue;
+                areaCurrentID = areaCurrentID + 1;
+                sb.Append("<AreaObject" + areaCurrentID + ">");
+                sb.Append("<Type>1</Type><PointCount>2</PointCount>");
+                sb.Append("<AreaEnter>0</AreaEnter><AreaExit>0</AreaExit><AreaAppear>0</AreaAppear><AreaDisappear>0</AreaDisappear>");
+                sb.Append("<LineRight>" + Convert.ToInt32(line._vl_rt) + "</LineRight>");
+                sb.Append("<LineLeft>" + Convert.ToInt32(line._vl_lt) + "</LineLeft>");
+                AppendPoints(line._polyline2, line._polylineCount2);
+                sb.Append("</AreaObject" + areaCurrentID + ">");
+            }
 
             //補完剩下的AreaObject資訊，均以0補之
             int ys = 3 - _areaCount;
@@ -813,6 +760,81 @@ namespace WebViewer
 
             // The result is only stored in _xmldata. Nothing is sent to the page from this method.
             _xmldata = sb.ToString();
+
+            // Writes the four points of an area or line (count of them real) in camera units.
+            void AppendPoints(LineSegment[] polyline, int count)
+            {
+                double x, y;
+                // Every area or line always writes exactly four points. Points beyond count are
+                // written with Valid 0 and coordinates 0.
+                for (int j = 0; j < 4; j++)//共4點可以設定，設定4個，包含無值
+                {
+                    x = 0;
+                    y = 0;
+
+                    //當定義區域點數大於0
+                    if (j < count)
+                    {
+                        x = polyline[j].Point.X * xScale;
+                        // Writing inverts the reading: the point is scaled first and then the
+                        // offset is added. For example, a Y of 100 in widescreen gives 433.25.
+                        y = polyline[j].Point.Y * yScale + Y_offset;
+
+                        // The reflections are the same 2*edge - value as in SetCGIAddVAMask, and
+                        // they are applied only to real points.
+                        if (mirror)
+                        {
+                            if (x >= width_)
+                                x = width_ - (x - width_);
+                            else
+                                x = width_ + (width_ - x);
+                        }
+                        if (flip)
+                        {
+                            if (y >= height_)
+                                y = height_ - (y - height_);
+                            else
+                                y = height_ + (height_ - y);
+                        }
+                    }
+                    //當座標值超出範圍，轉存到最大邊界值
+                    if (_megaMode != 2 && _megaMode != 3)
+                    {
+                        // Outside modes 2 and 3, X is capped at 1279, and Y is kept between 32 and
+                        // 992. Any Y of 993 or more becomes 992. Padding points at 0 are lifted to
+                        // Y = 32 before the Valid check, but they are still written out as 0.
+                        if (x >= 1280)
+                            x = 1279;
+                        if (y >= 1024 - 31)
+                            y = 1024 - 32;
+                        if (y < 32)
+                            y = 32;
+                    }
+                    //設每個點是否有效
+                    sb.Append("<Point" + j + ">");
+                    sb.Append("<Valid>");
+                    //如果點數大於0才寫入SID、X、Y資訊
+                    if (j < count)
+                        sb.Append(1);
+                    else
+                        sb.Append(0);
+                    sb.Append("</Valid>");
+                    sb.Append("<PosX>");
+                    if (j < count)
+                        sb.Append(x.ToString(CultureInfo.InvariantCulture));
+                    else
+                        sb.Append(0);
+                    sb.Append("</PosX>");
+                    sb.Append("<PosY>");
+                    if (j < count)
+                        sb.Append(y.ToString(CultureInfo.InvariantCulture));
+                    else
+                        sb.Append(0);
+                    sb.Append("</PosY>");
+                    //設Point tag
+                    sb.Append("</Point" + j + ">");
+                }
+            }
         }
         #endregion
     }

@@ -135,7 +135,7 @@ namespace WebViewer
         }
 
         /// <summary>
-        /// The same for virtual lines: a line with a direction is kept.
+        /// The same for virtual lines: a line with a direction is kept; _areaCount counts areas and lines.
         /// </summary>
         private void DoVLine()
         {
@@ -145,6 +145,7 @@ namespace WebViewer
             {
                 line._isValid = true;
                 _vlineCount++;
+                _areaCount++;
             }
             for (int i = 0; i < _vLine.Length; i++)
             {
@@ -210,6 +211,7 @@ namespace WebViewer
                 TransformCanvas.Children.Remove(line._polygonPath2);
                 line._isValid = false;
                 _vlineCount--;
+                _areaCount--;
                 DoVLine();
             }
         }

@@ -169,7 +169,8 @@ namespace SilverlightStandIn
 
         /// <summary>
         /// The shape of the panel under a point, last drawn first: a visible, hit-test-visible Rectangle
-        /// (Canvas.Left/Top, Width/Height) or Path with a closed figure of line segments around it.
+        /// (Canvas.Left/Top, Width/Height) or Path with a closed figure of line segments around it, or
+        /// an open one whose stroke (half its thickness and a pixel) covers it.
         /// </summary>
         static UIElement ShapeAt(Panel panel, Point point)
         {
@@ -181,7 +182,7 @@ namespace SilverlightStandIn
                 if (rectangle != null && new Rect(left, top, rectangle.Width, rectangle.Height).Contains(point)) return child;
                 System.Windows.Shapes.Path path = child as System.Windows.Shapes.Path;
                 PathGeometry geometry = path == null ? null : path.Data as PathGeometry;
-                if (geometry != null && geometry.Figures.Any(f => f.IsClosed && Inside(f, point))) return child;
+                if (geometry != null && geometry.Figures.Any(f => f.IsClosed ? Inside(f, point) : OnStroke(f, point, path.StrokeThickness / 2 + 1))) return child;
             }
             return null;
         }
@@ -189,7 +190,7 @@ namespace SilverlightStandIn
         /// <summary>Even-odd rule: a ray from the point crosses the figure's edges an odd number of times.</summary>
         static bool Inside(PathFigure figure, Point point)
         {
-            Point[] corners = new[] { figure.StartPoint }.Concat(figure.Segments.OfType<LineSegment>().Select(s => s.Point)).ToArray();
+            Point[] corners = Corners(figure);
             bool inside = false;
             for (int i = 0, j = corners.Length - 1; i < corners.Length; j = i++)
             {
@@ -198,6 +199,26 @@ namespace SilverlightStandIn
                     inside = !inside;
             }
             return inside;
+        }
+
+        /// <summary>True when the point lies within distance of one of the open figure's segments.</summary>
+        static bool OnStroke(PathFigure figure, Point point, double distance)
+        {
+            Point[] corners = Corners(figure);
+            for (int i = 1; i < corners.Length; i++)
+            {
+                Point a = corners[i - 1], b = corners[i];
+                double dx = b.X - a.X, dy = b.Y - a.Y, length = dx * dx + dy * dy;
+                double t = length == 0 ? 0 : Math.Clamp(((point.X - a.X) * dx + (point.Y - a.Y) * dy) / length, 0, 1);
+                double ex = a.X + t * dx - point.X, ey = a.Y + t * dy - point.Y;
+                if (ex * ex + ey * ey <= distance * distance) return true;
+            }
+            return false;
+        }
+
+        static Point[] Corners(PathFigure figure)
+        {
+            return new[] { figure.StartPoint }.Concat(figure.Segments.OfType<LineSegment>().Select(s => s.Point)).ToArray();
         }
 
         static readonly string[] Shown = { "Text", "Content", "Header", "SelectedIndex", "Value", "IsChecked", "IsEnabled", "Visibility", "SamplesDrawn", "FramesShown", "Children" };

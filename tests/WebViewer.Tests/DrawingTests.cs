@@ -58,6 +58,11 @@ namespace WebViewer.Tests
                 + $"</AreaObject{n}>";
         }
 
+        static string Line(int n, int right, int left, string points)
+        {
+            return Area(n, 1, NoFlags + $"<LineRight>{right}</LineRight><LineLeft>{left}</LineLeft>", points);
+        }
+
         const string NoFlags = "<AreaEnter>0</AreaEnter><AreaExit>0</AreaExit><AreaAppear>0</AreaAppear><AreaDisappear>0</AreaDisappear>";
         static readonly string Empty = Area(1, 0, NoFlags, "");
 
@@ -126,25 +131,48 @@ namespace WebViewer.Tests
         }
 
         [Fact]
-        public void VirtualLines_RightLeftAndBothAreKept_TooShortAndAFourthAreRefused()
+        public void VirtualLines_KeptWithTheirDirection_AfterTheAreas_TooShortAndAFourthAreRefused()
         {
             using Viewer viewer = Start();
-            foreach (string choice in new[] { "Radio_rt", "Radio_lt", "Radio_both" })
+            string[] choices = { "Radio_rt", "Radio_lt", "Radio_both" };
+            for (int k = 0; k < 3; k++)
             {
+                int y = 10 + 40 * k;
                 Run(viewer, "call WebViewer.SetPageMode IVRule Line - - 4");
-                string[] printed = Printed(viewer, () => Clicks(viewer, "10,10 30,30 42,10 43,10"));
+                string[] printed = Printed(viewer, () => Clicks(viewer, $"10,{y} 30,{y + 20} 42,{y} 43,{y}"));
                 // each click locks the page's selector, and so does the dialog; the second and third are too close
                 Assert.Equal(Enumerable.Repeat("page: DisableIVSelect(\"1\")", 5).Append("window: Virtual line"), printed);
-                Run(viewer, "check " + choice + " true", "click OKButton");
+                Run(viewer, "check " + choices[k] + " true", "click OKButton");
             }
             Run(viewer, "call WebViewer.SetPageMode IVRule Line - - 4");
-            Assert.Empty(Printed(viewer, () => Clicks(viewer, "10,100 100,100")));
+            Assert.Empty(Printed(viewer, () => Clicks(viewer, "10,200 100,200")));
+            Run(viewer, "call WebViewer.SetCGIDefinedArea false false");
+            Assert.Equal(Line(0, 1, 0, "40 40 172 40") + Line(1, 0, 1, "40 200 172 200") + Line(2, 1, 1, "40 360 172 360"), Xml(viewer));
 
-            // the page opens a line's dialog again; Delete frees its slot
-            Run(viewer, "call WebViewer._polygonPath2_popUp 1 true");
+            // a right-click on a line opens its dialog: a new direction is kept, Delete frees its slot for an area
+            Run(viewer, "rup TransformCanvas 30 51");
             Assert.Equal("True", viewer.Show("Radio_lt", "IsChecked"));
-            Run(viewer, "click DeleteBtn", "call WebViewer.SetPageMode IVRule Line - - 4");
-            Assert.Contains("window: Virtual line", Printed(viewer, () => Clicks(viewer, "10,100 100,100")));
+            Run(viewer, "check Radio_rt true", "click OKButton", "call WebViewer.SetCGIDefinedArea false false");
+            Assert.Contains(Line(1, 1, 0, "40 200 172 200"), Xml(viewer));
+            Run(viewer, "rup TransformCanvas 30 51", "click DeleteBtn", "call WebViewer.SetPageMode IVRule Polygon - - 4");
+            Clicks(viewer, "60,100 160,100 160,150 60,150");
+            Run(viewer, "check Chkbox_exiting true", "click OKButton", "call WebViewer.SetCGIDefinedArea false false");
+            Assert.Equal(Area(0, 2, NoFlags.Replace("<AreaExit>0", "<AreaExit>1"), "240 400 640 400 640 600 240 600")
+                + Line(1, 1, 0, "40 40 172 40") + Line(2, 1, 1, "40 360 172 360"), Xml(viewer));
+        }
+
+        [Fact]
+        public void Snv3371_OneAreaOrLineInTotal()
+        {
+            using Viewer viewer = Start("model=SNV-3371");
+            Run(viewer, "call WebViewer.SetPageMode IVRule Line - - 4");
+            Clicks(viewer, "10,10 110,60");
+            Run(viewer, "check Radio_rt true", "click OKButton", "call WebViewer.SetCGIDefinedArea false false");
+            Assert.Equal(Line(0, 1, 0, "40 40 440 240") + Empty + Area(2, 0, NoFlags, ""), Xml(viewer));
+            Run(viewer, "call WebViewer.SetPageMode IVRule Polygon - - 4");
+            Assert.Empty(Printed(viewer, () => Clicks(viewer, "60,100 160,100 160,150 60,150")));
+            Run(viewer, "rup TransformCanvas 60 35", "click DeleteBtn");
+            Assert.Contains("window: Detection area", Printed(viewer, () => Clicks(viewer, "60,100 160,100 160,150 60,150")));
         }
 
         [Theory]
