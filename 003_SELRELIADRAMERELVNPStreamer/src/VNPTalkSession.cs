@@ -50,6 +50,9 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
         public void Send(byte[] abytTalkPacket)
         {
+            // Until the TALK reply names the media session, the camera would take the packet as invalid.
+            if (_mediaSessionID == 0)
+                return;
             VNPMediaHeader header = new VNPMediaHeader(_mediaSessionID, (int)MediaType.MEDIA_AUDIO,
                 VNPMediaHeader.FIRST_PACKET | VNPMediaHeader.LAST_PACKET, abytTalkPacket.Length);
             byte[] abytPacket = new byte[VNPMediaHeader.GetSize() + abytTalkPacket.Length];

@@ -269,7 +269,10 @@ namespace WebViewer
             _VNPClient.OnAreazoomPositionReceived += OnAreazoomPositionReceived;
             _VNPClient.OnTemperatureReceived += _VNPClient_OnTemperatureReceived;//add low temp alarm
             _VNPMediaVideoSource.OnError += VNPClient_OnError;
-            _VNPMediaVideoSource.OnFrameTimeDisplayed += OnFrameTimeDisplayed;
+            // With the jpegfps thinning on, MJPEG frames go through its rate table; otherwise the
+            // JPEG decode thread takes them.
+            if (_isJpegFrameControl)
+                _VNPMediaVideoSource.OnFrameTimeDisplayed += OnFrameTimeDisplayed;
 
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (s, e) =>

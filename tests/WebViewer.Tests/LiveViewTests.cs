@@ -20,12 +20,24 @@ namespace WebViewer.Tests
         }
 
         [Fact]
-        public void LiveMjpeg_FramesAreDecodedIntoTheJpegViewer()
+        public void LiveMjpeg_FramesAreDecodedIntoTheJpegViewer_SetReduceJPEGFrameThinsThem()
         {
             using Viewer viewer = new Viewer("MJPEG").Start("videocodec=MJPEG");
             Viewer.Until(() => int.Parse(viewer.Show("VNPJpgViewer", "FramesShown")) > 5);
             Assert.Equal("Visible", viewer.Show("VNPJpgViewer", "Visibility"));
             Assert.Equal("Collapsed", viewer.Show("VNPViewer", "Visibility"));
+            int all = ShownIn(viewer, 1000);
+            viewer.Host.Run("call WebViewer.SetReduceJPEGFrame");
+            Thread.Sleep(300);
+            // the camera sends 25 a second: all of them, then one in four
+            Assert.InRange(ShownIn(viewer, 1000), 1, all / 2);
+        }
+
+        static int ShownIn(Viewer viewer, int ms)
+        {
+            int before = int.Parse(viewer.Show("VNPJpgViewer", "FramesShown"));
+            Thread.Sleep(ms);
+            return int.Parse(viewer.Show("VNPJpgViewer", "FramesShown")) - before;
         }
 
         [Fact]
@@ -119,7 +131,7 @@ namespace WebViewer.Tests
         }
 
         [Fact]
-        public void Talk_SendsTheMicrophoneALawEncodedToTheCamera()
+        public void Talk_EachPressSendsTheMicrophoneALawEncodedToTheCamera()
         {
             short[] samples = Enumerable.Range(0, 640).Select(i => (short)(i * 101 - 32000)).ToArray();
             string pcm = System.IO.Path.GetTempFileName(), talk = System.IO.Path.GetTempFileName();
@@ -128,15 +140,23 @@ namespace WebViewer.Tests
             using Viewer viewer = new Viewer("H264", c => c.TalkFile = talk).Start("videocodec=H264");
             Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
             viewer.Host.Run("call WebViewer.SetTalkButtonVisible 1");
-            viewer.Host.Run("click TalkBtn");
-            Viewer.Until(() => viewer.CameraLines.Any(l => l.StartsWith("camera: talk:") && l.EndsWith("(640 in all)")));
-            viewer.Host.Run("click TalkBtn");
-            Viewer.Until(() => viewer.CameraLines.Contains("camera: pair 200 closed"));
-            byte[] alaw = System.IO.File.ReadAllBytes(talk);
-            Assert.Equal(samples.Length, alaw.Length);
-            // A-law keeps 4 bits below the leading one: within 1/32 of the sample, or 8 near zero
-            for (int i = 0; i < samples.Length; i++)
-                Assert.InRange(ALawDecode(alaw[i]) - samples[i], -Math.Max(8, Math.Abs(samples[i] / 32)), Math.Max(8, Math.Abs(samples[i] / 32)));
+            for (int press = 1; press <= 2; press++)
+            {
+                int before = System.IO.File.ReadAllBytes(talk).Length, lines = viewer.CameraLines.Count(l => l.StartsWith("camera: talk:"));
+                viewer.Host.Run("click TalkBtn");
+                Viewer.Until(() => viewer.CameraLines.Count(l => l.StartsWith("camera: talk:")) > lines);
+                Thread.Sleep(300);
+                viewer.Host.Run("click TalkBtn");
+                Viewer.Until(() => viewer.CameraLines.Count(l => l == "camera: pair 200 closed") == press);
+                // audio captured before the camera named the talk session is not sent: each press sends the
+                // microphone from one of its 20 ms chunks to the end
+                byte[] alaw = System.IO.File.ReadAllBytes(talk).Skip(before).ToArray();
+                int start = samples.Length - alaw.Length;
+                Assert.Equal(0, start % 160);
+                // A-law keeps 4 bits below the leading one: within 1/32 of the sample, or 8 near zero
+                for (int i = 0; i < alaw.Length; i++)
+                    Assert.InRange(ALawDecode(alaw[i]) - samples[start + i], -Math.Max(8, Math.Abs(samples[start + i] / 32)), Math.Max(8, Math.Abs(samples[start + i] / 32)));
+            }
         }
 
         static int ALawDecode(byte code)

@@ -78,15 +78,14 @@ namespace SELRELIA.DRAMEREL.VNPMedia
         /// </summary>
         public VNPMediaVideoFrameInfo GetNextVideoFrame()
         {
+            FrameInfo fInfo = NextFrame();
+            // The viewer sets the skip count on the last frame once it has shown it, so it is read
+            // after the next frame has arrived.
             int skip = (_lastFrame == null) ? 0 : _lastFrame.ShortFramesCount;
-            FrameInfo fInfo;
-            do
-            {
+            while (fInfo != null && skip-- > 0)
                 fInfo = NextFrame();
-                if (fInfo == null)
-                    return null;
-            }
-            while (skip-- > 0);
+            if (fInfo == null)
+                return null;
 
             try
             {
