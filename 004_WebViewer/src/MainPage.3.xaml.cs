@@ -699,7 +699,7 @@ namespace WebViewer
             // area flags 0 and the direction chosen in their dialog (Right, Left or both).
             foreach (VLine line in _vLine)
             {
-                if (line == null || !line._isValid)
+                if (!line._isValid)
                     continue;
                 areaCurrentID = areaCurrentID + 1;
                 sb.Append("<AreaObject" + areaCurrentID + ">");
