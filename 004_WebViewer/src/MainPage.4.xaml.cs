@@ -660,8 +660,8 @@ namespace WebViewer
                         _isVlChanged = false;
                         _isPlaybackStopping = false;
                         _isDisconnect = false;
-                        // Leaving playback always returns to live view and starts a new live
-                        // connection.
+                        // Leaving playback always stops the playback connection, returns to live
+                        // view and starts a new live connection.
                         _pageMode = PageMode.PlaybackCard;
                         ReqPlayback = false;
 
@@ -676,6 +676,7 @@ namespace WebViewer
                         ContrastBlock.Text = String.Format("{0:000}", _contrast);
                         SaturationBlock.Text = String.Format("{0:000}", _saturation);
                         Debug.WriteLine("START LIVE");
+                        StopPlay();
                         StartLivePlay();
                     });
                 };

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace WebViewer.Tests
@@ -25,6 +26,21 @@ namespace WebViewer.Tests
             viewer.Host.Run("call WebViewer.StopinPLAYBACK");
             Viewer.Until(() => viewer.CameraLines.Count(l => l == "camera: media request mode 1 pair 100 profile 1") == 2);
             Assert.Equal("Collapsed", viewer.Show("PlayBackPanel", "Visibility"));
+
+            // Left before its END, the playback session closes and live outlasts that END time.
+            viewer.Host.Run("call WebViewer.StartPlayback 0 2 2 2024-05-06 2024-05-06T00:00:03");
+            Viewer.Until(() => viewer.Show("TimeDisplay", "Text") == "2024/05/06 00:00:01");
+            viewer.Host.Run("call WebViewer.StopinPLAYBACK");
+            Viewer.Until(() => viewer.CameraLines.Count(l => l == "camera: media request mode 1 pair 100 profile 1") == 3);
+            Thread.Sleep(3000);
+            string clock = viewer.Show("TimeDisplay", "Text");
+            shown = int.Parse(viewer.Show("VNPJpgViewer", "FramesShown"));
+            Thread.Sleep(500);
+            Assert.True(int.Parse(viewer.Show("VNPJpgViewer", "FramesShown")) > shown);
+            Assert.Equal(clock, viewer.Show("TimeDisplay", "Text"));
+            string live = viewer.CameraLines.Last(l => l.StartsWith("camera: pair 100 with session ")).Substring(30);
+            Assert.Contains("camera: session 4 closed", viewer.CameraLines);
+            Assert.DoesNotContain("camera: session " + live + " closed", viewer.CameraLines);
         }
 
         [Theory]
