@@ -12,15 +12,15 @@ namespace WebViewer.Tests
             Viewer viewer = new Viewer("").Start(initParams);
             Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
             viewer.Host.Run("call WebViewer.StartAreaZoom " + mode);
-            Viewer.Until(() => viewer.CameraLines.Contains("camera: area zoom GET_POSITION: x 0 y 0 zoom 32768"));
+            PositionTaken(viewer, 0, 0, 32768);
             return viewer;
         }
 
-        static void Drag(Viewer viewer, int x1, int y1, int x2, int y2)
+        /// <summary>The camera reported the position and the page has taken it in, before the mouse is used.</summary>
+        static void PositionTaken(Viewer viewer, int x, int y, int zoom)
         {
-            viewer.Host.Run("down TransformCanvas " + x1 + " " + y1);
-            viewer.Host.Run("move TransformCanvas " + x2 + " " + y2);
-            viewer.Host.Run("up TransformCanvas " + x2 + " " + y2);
+            Viewer.Until(() => viewer.CameraLines.Contains($"camera: area zoom GET_POSITION: x {x} y {y} zoom {zoom}"));
+            Viewer.Until(() => viewer.Debug.Lines.Contains($"[Areazoom] AZ Pos Received! {x:X}, {y:X}, {zoom:X}, mode=0"));
         }
 
         [Fact]
@@ -28,8 +28,8 @@ namespace WebViewer.Tests
         {
             using Viewer viewer = Start(0, "videocodec=H264");
             // centre (192,144): pan 5.5, tilt -5 + 2.625, a box a quarter of the view: zoom step 4
-            Drag(viewer, 152, 112, 232, 176);
-            Viewer.Until(() => viewer.CameraLines.Contains("camera: area zoom GET_POSITION: x 587 y 233 zoom 34894"));
+            viewer.Drag(152, 112, 232, 176);
+            PositionTaken(viewer, 587, 233, 34894);
             // at step 4, 80 pixels right of the centre is 3.4375 degrees more pan
             viewer.Host.Run("click TransformCanvas 240 128");
             Viewer.Until(() => viewer.CameraLines.Contains("camera: area zoom MOVE_POSITION: x 954 y 233 zoom 34894"));
@@ -42,7 +42,7 @@ namespace WebViewer.Tests
         public void Optical_BoxSizeSetsTheZoomStep(int width, int height, int zoom)
         {
             using Viewer viewer = Start(0, "videocodec=H264");
-            Drag(viewer, 160 - width / 2, 128 - height / 2, 160 + width / 2, 128 + height / 2);
+            viewer.Drag(160 - width / 2, 128 - height / 2, 160 + width / 2, 128 + height / 2);
             Viewer.Until(() => viewer.CameraLines.Contains("camera: area zoom MOVE_POSITION: x 0 y 0 zoom " + zoom));
         }
 
@@ -51,7 +51,7 @@ namespace WebViewer.Tests
         {
             using Viewer viewer = Start(0, "videocodec=H264");
             // centre (20,16) from pan 0, tilt -5: pan -24.0625 → 335.9375, tilt -23.375 → -5
-            Drag(viewer, 0, 0, 40, 32);
+            viewer.Drag(0, 0, 40, 32);
             Viewer.Until(() => viewer.CameraLines.Contains("camera: area zoom MOVE_POSITION: x 35833 y 0 zoom 35608"));
         }
 
@@ -61,7 +61,7 @@ namespace WebViewer.Tests
             using Viewer viewer = Start(1, "videocodec=H264", "width=1280", "height=1024");
             viewer.Host.Run("click TransformCanvas 102 83");
             Viewer.Until(() => viewer.CameraLines.Contains("camera: area zoom MOVE_AREA: x 408 y 332 zoom 32768"));
-            Drag(viewer, 100, 80, 140, 110);
+            viewer.Drag(100, 80, 140, 110);
             Viewer.Until(() => viewer.CameraLines.Contains("camera: area zoom MOVE_AREA: x 480 y 380 zoom 800"));
             Viewer.Until(() => viewer.CameraLines.Contains("camera: area zoom GET_POSITION: x 480 y 380 zoom 800"));
         }

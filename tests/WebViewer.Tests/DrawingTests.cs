@@ -20,11 +20,6 @@ namespace WebViewer.Tests
             foreach (string command in commands) viewer.Host.Run(command);
         }
 
-        static void Drag(Viewer viewer, int x1, int y1, int x2, int y2)
-        {
-            Run(viewer, $"down TransformCanvas {x1} {y1}", $"move TransformCanvas {x2} {y2}", $"up TransformCanvas {x2} {y2}");
-        }
-
         /// <summary>Clicks each "x,y" of a space-separated list on the drawing surface.</summary>
         static void Clicks(Viewer viewer, string points)
         {
@@ -71,8 +66,8 @@ namespace WebViewer.Tests
         {
             using Viewer viewer = Start();
             Run(viewer, "call WebViewer.SetPageMode IVandMDRule Rect - - 4");
-            Drag(viewer, 10, 20, 110, 70);
-            Drag(viewer, 220, 3, 320, 53);
+            viewer.Drag(10, 20, 110, 70);
+            viewer.Drag(220, 3, 320, 53);
             Run(viewer, "call WebViewer.SetCGIMDArea");
             string xml = Xml(viewer).Replace("\r", "").Replace("\n", "");
             Assert.StartsWith("<ObjectArea0><NumPoint>2</NumPoint><MDPoint0><PosX>40</PosX><PosY>80</PosY></MDPoint0><MDPoint1><PosX>440</PosX><PosY>280</PosY></MDPoint1></ObjectArea0>"
@@ -197,15 +192,15 @@ namespace WebViewer.Tests
         {
             using Viewer viewer = Start("model=SNP-5200");
             Run(viewer, "call WebViewer.SetPageMode VAMaskRect Rect VAMask VA 4");
-            Drag(viewer, 10, 20, 110, 70);
+            viewer.Drag(10, 20, 110, 70);
             Assert.Equal("window: New mask area 0", viewer.Page.Lines.Last());
             string[] sent = Printed(viewer, () => Run(viewer, "text NameTextBox Door", "select ColorCB 2", "click OKButton"));
             Assert.Equal(new[] { "message: MaskSetup 3;Door;2;0",
                 "page: ApplyMaskPolygon(\"<AddVAArea><Name>Door</Name><NumPoint>4</NumPoint><Point><X>40</X><Y>80</Y></Point><Point><X>440</X><Y>80</Y></Point><Point><X>440</X><Y>280</Y></Point><Point><X>40</X><Y>280</Y></Point></AddVAArea>\")" }, sent);
 
-            Assert.Empty(Printed(viewer, () => Drag(viewer, 150, 20, 250, 70)));
+            Assert.Empty(Printed(viewer, () => viewer.Drag(150, 20, 250, 70)));
             Run(viewer, "call WebViewer.SetCGIApplied");
-            Drag(viewer, 150, 20, 250, 70);
+            viewer.Drag(150, 20, 250, 70);
             Assert.Equal("window: New mask area 1", viewer.Page.Lines.Last());
             Run(viewer, "click CancelButton", "rup TransformCanvas 50 40");
             Assert.Equal("window: Mask area 0", viewer.Page.Lines.Last());
@@ -224,7 +219,7 @@ namespace WebViewer.Tests
         {
             using Viewer viewer = Start("model=" + model, "culture=" + culture, wide);
             Run(viewer, "call WebViewer.SetMegaMode " + megaMode, "call WebViewer.SetPageMode VAMaskRect Rect VAMask Privacy 4");
-            Drag(viewer, 10, 20, 110, 70);
+            viewer.Drag(10, 20, 110, 70);
             Run(viewer, "text NameTextBox A", "click OKButton");
             Assert.Equal("page: ApplyMaskPolygon(\"<AddPrivacyArea><Name>A</Name>" + points + "</AddPrivacyArea>\")", viewer.Page.Lines.Last());
         }
@@ -237,7 +232,7 @@ namespace WebViewer.Tests
         {
             using Viewer viewer = Start();
             Run(viewer, "call WebViewer.SetPageMode VAMaskRect Rect - VA 4");
-            Assert.Equal(opens, Printed(viewer, () => Drag(viewer, 10, 20, 10 + width, 20 + height)).Contains("window: New mask area 0"));
+            Assert.Equal(opens, Printed(viewer, () => viewer.Drag(10, 20, 10 + width, 20 + height)).Contains("window: New mask area 0"));
         }
 
         [Fact]
@@ -277,10 +272,10 @@ namespace WebViewer.Tests
         {
             using Viewer viewer = Start();
             Run(viewer, "call WebViewer.SetPageMode PrivacyZone Rect - Privacy 8");
-            Drag(viewer, 10, 20, 110, 70);
+            viewer.Drag(10, 20, 110, 70);
             Run(viewer, "call WebViewer.SetPageMode ROIArea Rect - - 8");
             int before = Shapes(viewer);
-            Drag(viewer, x1, y1, x2, y2);
+            viewer.Drag(x1, y1, x2, y2);
             Assert.Equal(before + (kept ? 1 : 0), Shapes(viewer));
         }
 
@@ -290,9 +285,9 @@ namespace WebViewer.Tests
             using Viewer viewer = Start();
             Run(viewer, "call WebViewer.SetPageMode ImageArea Rect - - 4");
             int before = Shapes(viewer);
-            Drag(viewer, 10, 20, 110, 70);
+            viewer.Drag(10, 20, 110, 70);
             Assert.Equal(before + 1, Shapes(viewer));
-            Drag(viewer, 30, 40, 130, 90);
+            viewer.Drag(30, 40, 130, 90);
             Assert.Equal(before + 1, Shapes(viewer));
         }
 
@@ -304,7 +299,7 @@ namespace WebViewer.Tests
         {
             using Viewer viewer = Start(wide);
             Run(viewer, "call WebViewer.SetMegaMode " + megaMode, "call WebViewer.SetPageMode IVandMDRule Rect - - 4");
-            Drag(viewer, 10, 20, 110, 70);
+            viewer.Drag(10, 20, 110, 70);
             Run(viewer, "call WebViewer.SetCGIMDArea");
             Assert.StartsWith("<ObjectArea0><NumPoint>2</NumPoint><MDPoint0>" + points + "</MDPoint1>", Xml(viewer).Replace("\r", "").Replace("\n", ""));
         }

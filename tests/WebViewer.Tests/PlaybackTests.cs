@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -49,28 +47,11 @@ namespace WebViewer.Tests
         [InlineData("SNB-5004", 9, 500, "2024-05-07T00:00:00")]
         public void PlaybackList_CountPerModelAndDateIndex_RangeFromTheStartDay(string model, int dateIndex, int count, string to)
         {
-            DebugLines debug = new DebugLines();
-            Trace.Listeners.Add(debug);
-            try
-            {
-                using Viewer viewer = new Viewer("").Start("videocodec=MJPEG", "model=" + model);
-                Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
-                viewer.Host.Run("call WebViewer.StartPlayback 0 2 " + dateIndex + " 2024-05-06 2024-05-06T00:00:02");
-                Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 48 pair 100 profile 1 event 2 from 2024-05-06T00:00:00 to " + to));
-                Assert.Contains("SSS3Value : " + count, debug.Lines);
-            }
-            finally
-            {
-                Trace.Listeners.Remove(debug);
-            }
-        }
-
-        /// <summary>Collects the lines the code writes with Debug.WriteLine.</summary>
-        sealed class DebugLines : TraceListener
-        {
-            public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
-            public override void Write(string message) { }
-            public override void WriteLine(string message) { Lines.Enqueue(message); }
+            using Viewer viewer = new Viewer("").Start("videocodec=MJPEG", "model=" + model);
+            Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
+            viewer.Host.Run("call WebViewer.StartPlayback 0 2 " + dateIndex + " 2024-05-06 2024-05-06T00:00:02");
+            Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 48 pair 100 profile 1 event 2 from 2024-05-06T00:00:00 to " + to));
+            Assert.Contains("SSS3Value : " + count, viewer.Debug.Lines);
         }
     }
 }

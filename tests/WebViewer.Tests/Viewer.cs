@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -21,6 +22,8 @@ namespace WebViewer.Tests
         public readonly CameraServer Camera;
         public readonly ConcurrentQueue<string> CameraLines = new ConcurrentQueue<string>();
         public readonly LineWriter Page = new LineWriter();
+        /// <summary>The lines the code writes with Debug.WriteLine while the viewer runs.</summary>
+        public readonly DebugLines Debug = new DebugLines();
         public PluginHost Host;
 
         public Viewer(string codec, Action<CameraServer> setup = null)
@@ -37,6 +40,7 @@ namespace WebViewer.Tests
                 VideoFiles = codec == "MJPEG" ? new[] { Path.Combine(dir, "a.jpg") } : codec == "H264" ? new[] { Path.Combine(dir, "b.264") } : new string[0],
                 AudioFile = Path.Combine(dir, "c.g726")
             };
+            Trace.Listeners.Add(Debug);
             setup?.Invoke(Camera);
             Camera.Printed += CameraLines.Enqueue;
             Camera.Start();
@@ -66,6 +70,14 @@ namespace WebViewer.Tests
             return line.Substring(name.Length + 2).Split("; ").Select(p => p.Split('=', 2)).First(p => p[0] == property)[1];
         }
 
+        /// <summary>Drags the mouse on the drawing surface from one point to another.</summary>
+        public void Drag(int x1, int y1, int x2, int y2)
+        {
+            Host.Run($"down TransformCanvas {x1} {y1}");
+            Host.Run($"move TransformCanvas {x2} {y2}");
+            Host.Run($"up TransformCanvas {x2} {y2}");
+        }
+
         public static void Until(Func<bool> condition, int ms = 8000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(ms);
@@ -80,7 +92,16 @@ namespace WebViewer.Tests
         {
             if (Host != null) Host.Exit();
             Camera.Stop();
+            Trace.Listeners.Remove(Debug);
         }
+    }
+
+    /// <summary>Collects the lines the code writes with Debug.WriteLine.</summary>
+    sealed class DebugLines : TraceListener
+    {
+        public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+        public override void Write(string message) { }
+        public override void WriteLine(string message) { Lines.Enqueue(message); }
     }
 
     /// <summary>Collects the lines the host prints, from any thread.</summary>
