@@ -460,7 +460,9 @@ namespace WebViewer
 
                             if (!_isSearchStart) StopPlay();
 
-                            _isPlaybackStopping = false;
+                            // Frame times the client queued before StopPlay are still ignored: the
+                            // flag is cleared after them.
+                            Dispatcher.BeginInvoke(() => _isPlaybackStopping = false);
 
                             bw = null;
                         });
