@@ -278,9 +278,7 @@ namespace DirectOSDPanel
                         sbuilder.Append("</ImageFocus>\r\n");
                         sbuilder.Append("<ImageOSD>\r\n");
                         sbuilder.Append("<DispDate>" + Math.Abs(OSDCombo_TimeDisplay.SelectedIndex) + "</DispDate>\r\n");
-                        // Unlike the Math.Abs fields, Convert.ToByte throws an OverflowException
-                        // on an empty selection (-1). It does not map it to 1.
-                        sbuilder.Append("<DateFormat>" + Convert.ToByte(OSDCombo_DateNotation.SelectedIndex) + "</DateFormat>\r\n");
+                        sbuilder.Append("<DateFormat>" + Math.Abs(OSDCombo_DateNotation.SelectedIndex) + "</DateFormat>\r\n");
                         sbuilder.Append("<DatePosX>" + Convert.ToInt32(OSDTimePosXSlider.Value) + "</DatePosX>\r\n");
                         sbuilder.Append("<DatePosY>" + Convert.ToInt32(OSDTimePosYSlider.Value) + "</DatePosY>\r\n");
                         // The time display fields are always fixed constants and are not taken

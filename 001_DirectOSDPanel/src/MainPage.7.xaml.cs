@@ -719,8 +719,8 @@ namespace DirectOSDPanel
         [ScriptableMember]
         public void SetTrueMotoPTZ()
         {
-            // Cleared first so that the stop commands below, and the next button press, are not
-            // blocked by the busy check.
+            // Cleared first so that the next button press is not blocked by the busy check; a
+            // pending stop sent below sets it again until the page handles that stop too.
             this._isSettingMotoPTZ = false;
 
             // A zoom button released during a move leaves only this flag set; sending zoom stop
@@ -729,17 +729,19 @@ namespace DirectOSDPanel
             {
                 this._isMotoZoomForceStop = false;
                 
+                this._isSettingMotoPTZ = true;
                 this._motoPTZval = 6;
                 
                 DoMotoPTZ();
             }
 
-            // Both stops can be pending at once; each is sent in turn, and each one sets _xmldata
-            // and calls the script again.
-            if (this._isMotoFocusForceStop)
+            // Both stops can be pending at once; the focus stop then waits for the page to handle
+            // the zoom stop, so one command is in flight at a time.
+            else if (this._isMotoFocusForceStop)
             {
                 this._isMotoFocusForceStop = false;
                 
+                this._isSettingMotoPTZ = true;
                 this._motoPTZval = 7;
                 
                 DoMotoPTZ();

@@ -198,10 +198,12 @@ namespace DirectOSDPanel.Tests
             Assert.Equal("page: SetDirectOSDCommand()", Lines.Last(l => l.StartsWith("page: ")));
         }
 
-        [Fact]
-        public void PreviewAndApply_SendTheValuesWithTestCmd1And0()
+        [Theory]
+        [InlineData("model=SNB-5004")]
+        [InlineData("model=SNZ-5200")]
+        public void PreviewAndApply_SendTheValuesWithTestCmd1And0(string initParams)
         {
-            Start("model=SNB-5004");
+            Start(initParams);
             string preview = XmlAfter("text specialinput_title A<B; call DirectOSDSetupControl.TestApply");
             Assert.Equal(new[] { "page: TestDirectOSDCommand()" }, Lines.Where(l => l.StartsWith("page:")));
             Assert.StartsWith("<SetImageSetting>\r\n<VideoSourceIndex>0</VideoSourceIndex>\r\n<ImageSSDR>\r\n<Enabled>1</Enabled>", preview);
@@ -237,9 +239,9 @@ namespace DirectOSDPanel.Tests
             Assert.Equal(string.Format(Zoom, 1), XmlAfter("up motoPTZ_zoomin; down motoPTZ_focusnear"));
             Assert.Single(Lines, "page: DoMotoPTZ()");
             Assert.Equal(string.Format(Zoom, 0), XmlAfter("call DirectOSDSetupControl.SetTrueMotoPTZ"));
-            Assert.Equal(string.Format(Focus, -1), XmlAfter("down motoPTZ_focusnear"));
+            Assert.Equal(string.Format(Focus, -1), XmlAfter("call DirectOSDSetupControl.SetTrueMotoPTZ; down motoPTZ_focusnear"));
             Assert.Equal(string.Format(Focus, 0), XmlAfter("up motoPTZ_focusnear; call DirectOSDSetupControl.SetTrueMotoPTZ"));
-            Assert.Equal(string.Format(Zoom, -1), XmlAfter("down motoPTZ_zoomout"));
+            Assert.Equal(string.Format(Zoom, -1), XmlAfter("call DirectOSDSetupControl.SetTrueMotoPTZ; down motoPTZ_zoomout"));
             Assert.Equal(string.Format(Zoom, 0), XmlAfter("call DirectOSDSetupControl.SetTrueMotoPTZ; up motoPTZ_zoomout"));
             Assert.Equal(string.Format(Focus, 1), XmlAfter("call DirectOSDSetupControl.SetTrueMotoPTZ; down motoPTZ_focusfar"));
             Assert.Equal(string.Format(Focus, 0), XmlAfter("call DirectOSDSetupControl.SetTrueMotoPTZ; up motoPTZ_focusfar"));
