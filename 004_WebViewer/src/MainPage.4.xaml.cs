@@ -612,11 +612,13 @@ namespace WebViewer
 
         private void LowTempReconnect()
         {
-            // The reconnect is delayed 10 seconds, then StartLivePlay runs on the UI thread. This
-            // happens after every temperature report, not only after a stop.
+            // The reconnect is delayed 10 seconds, then live play starts again on the UI thread.
+            // This happens after every temperature report, so a client that a reading above 0 left
+            // running is stopped first.
             Thread.Sleep(10000);
             Dispatcher.BeginInvoke(() =>
             {
+                StopPlay();
                 StartLivePlay();
             });
         }
@@ -699,10 +701,13 @@ namespace WebViewer
         private void OnDisconnect(int mode)
         {
             // Frame delivery is cut first, so no more frames reach the sources during the slower
-            // teardown below.
-            _VNPClient.OnVideoFrameCompleted -= _VNPMediaVideoSource.OnVideo;
-            if (!_isNoAudio)
-                _VNPClient.OnAudioFrameCompleted -= _VNPMediaAudioSource.OnAudio;
+            // teardown below. The 3-hour refresh can come when play was already stopped.
+            if (_VNPClient != null)
+            {
+                _VNPClient.OnVideoFrameCompleted -= _VNPMediaVideoSource.OnVideo;
+                if (!_isNoAudio)
+                    _VNPClient.OnAudioFrameCompleted -= _VNPMediaAudioSource.OnAudio;
+            }
             // Mode 4 ends playback and returns to live. Mode 3 means the profile is unavailable
             // and does not reconnect. Every other mode, including the 3-hour refresh value 1,
             // shows the no-network state and may reconnect.
@@ -713,8 +718,11 @@ namespace WebViewer
             }
             else if (mode == 3)
             {
-                StopPlay();
-                MessageBox.Show(WebViewer.Resources.Strings.PROFILE_NOT_AVAILABLE);
+                Dispatcher.BeginInvoke(() =>
+                {
+                    StopPlay();
+                    MessageBox.Show(WebViewer.Resources.Strings.PROFILE_NOT_AVAILABLE);
+                });
             }
             else
             {

@@ -234,10 +234,11 @@ namespace WebViewer
                     LayoutRoot.Children.Add(_eventrect);
                 }
 
-                if (evtType == EventType.DISCONNECT)
+                if (evtType == EventType.ALARM_IN1)
                 {
-                    // Ports at or above _relayCount map to the single aux output, index 0. When
-                    // _relayCount is 0 the port number is passed straight to RelayOnOff.
+                    // An alarm input switches its relay on. Ports at or above _relayCount map to the
+                    // single aux output, index 0. When _relayCount is 0 the port number is passed
+                    // straight to RelayOnOff.
                     if (_relayCount > 0 && alarmPort >= _relayCount)
                     {
                         ScriptObject relaybutton = HtmlPage.Window.GetProperty("AuxOnOff") as ScriptObject;

@@ -49,7 +49,7 @@ namespace WebViewer
                     _isShape = false;
                     return;
                 }
-                else if (this._isDrawingAreaZoom)
+                else if (this._isDrawingAreaZoom && !_isAZMoving)
                 {
                     TransformCanvas.Children.Remove(_blcRect);
                 }

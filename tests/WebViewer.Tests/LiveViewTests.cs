@@ -103,7 +103,30 @@ namespace WebViewer.Tests
         }
 
         [Fact]
-        public void DeviceEvents_DrawTheBorder_AndSwitchRelayOrAuxByPort()
+        public void LowTemperatureAboveZero_IsShown_AndTheNextTryTenSecondsLaterEndsTheRefusedSession()
+        {
+            using Viewer viewer = new Viewer("H264", c => c.Temperature = 5).Start("videocodec=H264");
+            Viewer.Until(() => viewer.Show("TemperatureDisplay", "Text") == "5°C");
+            Viewer.Until(() => viewer.CameraLines.Count(l => l.StartsWith("camera: login")) == 2, 14000);
+            Viewer.Until(() => viewer.CameraLines.Contains("camera: session 1 closed"), 3000);
+        }
+
+        [Fact]
+        public void WarmWhenAskedWhyRefused_ProfileNotAvailableIsShownOnTheUIThread()
+        {
+            using Viewer viewer = new Viewer("H264", c =>
+            {
+                c.Temperature = 5;
+                // the heater has done its work by the time the viewer asks for the temperature
+                c.Printed += l => { if (l.StartsWith("camera: media request refused")) c.Temperature = 25; };
+            }).Start("videocodec=H264");
+            Viewer.Until(() => viewer.Page.Lines.Contains("messagebox: This profile is not available."), 12000);
+            Assert.DoesNotContain("messagebox: This profile is not available.", viewer.Page.OffUIThread);
+            Viewer.Until(() => viewer.CameraLines.Contains("camera: session 1 closed"), 3000);
+        }
+
+        [Fact]
+        public void DeviceEvents_DrawTheBorder_AndAlarmsSwitchRelayOrAuxByPort()
         {
             using Viewer viewer = new Viewer("H264").Start("videocodec=H264", "relaycount=2");
             Viewer.Until(() => viewer.CameraLines.Contains("camera: media request mode 1 pair 100 profile 1"));
@@ -111,8 +134,10 @@ namespace WebViewer.Tests
             viewer.Camera.SendEvent(EventType.MOTION_DETECTION, 0);
             Viewer.Until(() => viewer.Show("LayoutRoot", "Children") != children);
             viewer.Camera.SendEvent(EventType.MOTION_DETECTION, 0);
-            viewer.Camera.SendEvent(EventType.DISCONNECT, 2);
+            // a disconnect event switches no relay
             viewer.Camera.SendEvent(EventType.DISCONNECT, 1);
+            viewer.Camera.SendEvent(EventType.ALARM_IN1, 2);
+            viewer.Camera.SendEvent(EventType.ALARM_IN1, 1);
             viewer.Camera.SendEvent(EventType.CLEAR, 1);
             Viewer.Until(() => viewer.Page.Lines.Contains("page: RelayOnOff(\"Off\", 1)"));
             Assert.Equal(new[] { "page: AuxOnOff(\"On\", 0)", "page: RelayOnOff(\"On\", 1)", "page: RelayOnOff(\"Off\", 1)" }, viewer.Page.Lines.Where(l => l.StartsWith("page:")));

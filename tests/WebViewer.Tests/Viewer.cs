@@ -104,12 +104,17 @@ namespace WebViewer.Tests
         public override void WriteLine(string message) { Lines.Enqueue(message); }
     }
 
-    /// <summary>Collects the lines the host prints, from any thread.</summary>
+    /// <summary>Collects the lines the host prints, from any thread, and apart those printed off the UI thread.</summary>
     sealed class LineWriter : TextWriter
     {
         readonly ConcurrentQueue<string> _lines = new ConcurrentQueue<string>();
+        public readonly ConcurrentQueue<string> OffUIThread = new ConcurrentQueue<string>();
         public override Encoding Encoding { get { return Encoding.UTF8; } }
-        public override void WriteLine(string value) { _lines.Enqueue(value); }
+        public override void WriteLine(string value)
+        {
+            _lines.Enqueue(value);
+            if (!System.Windows.Deployment.Current.Dispatcher.CheckAccess()) OffUIThread.Enqueue(value);
+        }
         public string[] Lines { get { return _lines.ToArray(); } }
     }
 }
