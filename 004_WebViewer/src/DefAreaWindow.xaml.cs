@@ -36,7 +36,7 @@ namespace WebViewer
             Chkbox_appearing.Content = Strings.DEFAREAWIN_APPEARING;
 
             // Setting IsChecked raises the handlers, and on a 3371 model they can change the other
-            // boxes. The fields are assigned from the arguments afterwards.
+            // boxes. The fields are assigned from the boxes afterwards.
             if (entering)
                 Chkbox_entering.IsChecked = true;
             else
@@ -52,9 +52,9 @@ namespace WebViewer
             else
                 Chkbox_appearing.IsChecked = false;
 
-            _entering = entering;
-            _exiting = exiting;
-            _appearing = appearing;
+            _entering = (Chkbox_entering.IsChecked == true);
+            _exiting = (Chkbox_exiting.IsChecked == true);
+            _appearing = (Chkbox_appearing.IsChecked == true);
 
             // OK starts enabled in XAML, so it is disabled here when nothing is selected.
             if (!_entering && !_exiting && !_appearing)

@@ -234,14 +234,12 @@ namespace WebViewer
                                 TILT = -5;
 
                             // The ratio is mapped to a fixed zoom position per step. 2 maps to
-                            // 34010 and 12 or more maps to 35952, with 32772 below 2. The third
-                            // step compares against _max rather than a constant, so where it falls
-                            // depends on _max.
+                            // 34010 and 12 or more maps to 35952, with 32772 below 2.
                             if (ratio >= 12)
                                 ZOOM = 35952;
                             else if (ratio >= 11)
                                 ZOOM = 35900;
-                            else if (ratio >= _max)
+                            else if (ratio >= 10)
                                 ZOOM = 35818;
                             else if (ratio >= 9)
                                 ZOOM = 35720;
@@ -426,7 +424,7 @@ namespace WebViewer
                                                             new Point((double)_privacyRect[i].GetValue(Canvas.LeftProperty), (double)_privacyRect[i].GetValue(Canvas.TopProperty) + _privacyRect[i].Height));
                                 // img LT-ROI LT TO LB  Intersection
                                 bool roi_img4 = Intersection(new Point((double)_rect.GetValue(Canvas.LeftProperty), (double)_rect.GetValue(Canvas.TopProperty) + _rect.Height),
-                                                            new Point((double)_rect.GetValue(Canvas.LeftProperty) + _rect.Width, (double)_rect.GetValue(Canvas.TopProperty)),
+                                                            new Point((double)_rect.GetValue(Canvas.LeftProperty) + _rect.Width, (double)_rect.GetValue(Canvas.TopProperty) + _rect.Height),
                                                             new Point((double)_privacyRect[i].GetValue(Canvas.LeftProperty) + _privacyRect[i].Width, (double)_privacyRect[i].GetValue(Canvas.TopProperty)),
                                                             new Point((double)_privacyRect[i].GetValue(Canvas.LeftProperty) + _privacyRect[i].Width, (double)_privacyRect[i].GetValue(Canvas.TopProperty) + _privacyRect[i].Height));
                                 // img LT-ROI LT LINE  Intersection

@@ -41,7 +41,7 @@ namespace WebViewer
             // 拼湊組合新的區域
             StringBuilder sb = new StringBuilder();
             sb.Append("<Add" + _maskMode + "Area>");
-            sb.Append("<Name>" + name + "</Name>");
+            sb.Append("<Name>" + System.Security.SecurityElement.Escape(name) + "</Name>");
             // Modes 2 and 3 describe the area with two corners (top-left and bottom-right). The
             // other modes send all four corners.
             if (_megaMode == 2 || _megaMode == 3)
@@ -283,11 +283,9 @@ namespace WebViewer
                 Debug.WriteLine(sb.ToString());
 
                 // Any coordinate equal to the full frame edge is pulled back by one, so it names
-                // the last pixel rather than one past it. This is a text replace, so it rewrites
-                // every occurrence of that number anywhere in the XML, including inside other
-                // values.
-                sb.Replace((this.Width * px).ToString(), (this.Width * px - 1).ToString());
-                sb.Replace((this.Height * py).ToString(), (this.Height * py - 1).ToString());
+                // the last pixel rather than one past it. Only whole X and Y values are replaced.
+                sb.Replace("<X>" + (this.Width * px) + "</X>", "<X>" + (this.Width * px - 1) + "</X>");
+                sb.Replace("<Y>" + (this.Height * py) + "</Y>", "<Y>" + (this.Height * py - 1) + "</Y>");
             }
             else
             {
@@ -322,8 +320,8 @@ namespace WebViewer
 
                 // Same edge pullback for the four-point format, here using scaleIndex as the frame
                 // multiplier.
-                sb.Replace((this.Width * scaleIndex).ToString(), (this.Width * scaleIndex - 1).ToString());
-                sb.Replace((this.Height * scaleIndex).ToString(), (this.Height * scaleIndex - 1).ToString());
+                sb.Replace("<X>" + (this.Width * scaleIndex) + "</X>", "<X>" + (this.Width * scaleIndex - 1) + "</X>");
+                sb.Replace("<Y>" + (this.Height * scaleIndex) + "</Y>", "<Y>" + (this.Height * scaleIndex - 1) + "</Y>");
             }
 
             // The last request sent is kept in _xmldata. A later GetCGIDefinedArea parses whatever

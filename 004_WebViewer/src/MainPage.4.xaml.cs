@@ -320,6 +320,8 @@ namespace WebViewer
                     // script function is called.
                     Thread.Sleep(3000);
                     HtmlPage.Window.Invoke("Refresh", "");
+                    // StopPlay cleared the source, so no JPEG decode thread is started for it.
+                    return;
                 }
                 // MJPEG frames are not played through the MediaElement. A background thread pulls
                 // each frame and shows it as a bitmap in VNPJpgViewer.
@@ -745,7 +747,7 @@ namespace WebViewer
                     ListenBtn.Visibility = Visibility.Collapsed;
                     TemperatureDisplay.Visibility = Visibility.Collapsed;
                     FullScreenBtn.Visibility = Visibility.Collapsed;
-                    FullScreenBtn.Visibility = Visibility.Visible;
+                    FullScreenBtn.Visibility = (_bIsFullScreenBtnVisible == 1 ? Visibility.Visible : Visibility.Collapsed);
                     _isDisconnect = true;
 
                 });
@@ -879,9 +881,7 @@ namespace WebViewer
                     output.WriteByte((byte)0);
                 }
 
-            // GetBuffer returns the whole internal buffer, which can be longer than the bytes
-            // written. Only the length in the header marks where the image ends.
-            return output.GetBuffer();
+            return output.ToArray();
         }
 
 

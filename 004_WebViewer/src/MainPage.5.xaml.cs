@@ -171,9 +171,8 @@ namespace WebViewer
                     }
                     catch (Exception ex)
                     {
-                        // Logs the first four bytes of the frame, which assumes the frame holds at
-                        // least four bytes.
-                        Debug.WriteLine("Invalid JPEG Header {0}, {1}, {2}, {3}", fInfo.Frame[0], fInfo.Frame[1], fInfo.Frame[2], fInfo.Frame[3]);
+                        // Logs the first four bytes of the frame, or as many as it holds.
+                        Debug.WriteLine("Invalid JPEG Header " + string.Join(", ", System.Linq.Enumerable.Take(fInfo.Frame, 4)));
                         Debug.WriteLine("***Error log : " + ex.Message);
                         _isreconnect = false;
                         _isRunning = false;
@@ -337,8 +336,7 @@ namespace WebViewer
 
                     // The thresholds map the raw zoom to a step from 1 to 12, and _curZoom_diff
                     // keeps the distance past that step's threshold. For example, 35500 gives step
-                    // 7 with a diff of 24. The band starting at 35818 takes _max rather than a
-                    // literal.
+                    // 7 with a diff of 24.
                     if (zoom >= 35952)
                     {
                         _curZoom_diff = zoom - 35952;
@@ -352,7 +350,7 @@ namespace WebViewer
                     else if (zoom >= 35818)
                     {
                         _curZoom_diff = zoom - 35818;
-                        _curZoom = _max;
+                        _curZoom = 10;
                     }
                     else if (zoom >= 35720)
                     {

@@ -66,7 +66,7 @@ namespace WebViewer
         int _megaMode;
         bool _iswide, _isflip, _ismirror, _3120flip, _3120mirror;
 
-        int _bIsFullScreenBtnVisible, _brightness, _contrast, _saturation, _relayCount, _standed;
+        int _bIsFullScreenBtnVisible = 1, _brightness, _contrast, _saturation, _relayCount, _standed;
         ImageSource _talkStarted, _talkStopped;
         bool _isTalkStarted, isMaskAreaDraw;
         TalkAudioSink _talkSink;
