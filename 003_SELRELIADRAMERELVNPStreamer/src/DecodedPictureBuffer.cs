@@ -6,7 +6,8 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
     public sealed class DecodedPictureBuffer
     {
         /// <summary>
-        /// Holds decoded pictures between decoding and playback; access to the queue is not locked.
+        /// Holds decoded pictures between decoding and playback; every queue operation locks the
+        /// buffer, as a caller does to count and take together.
         /// </summary>
         private Queue<FrameInfo> _frameQueue = new Queue<FrameInfo>();
 
@@ -42,30 +43,42 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
         public int GetCount()
         {
-            return _frameQueue.Count;
+            lock (this)
+            {
+                return _frameQueue.Count;
+            }
         }
 
         public void Clear()
         {
-            _frameQueue.Clear();
+            lock (this)
+            {
+                _frameQueue.Clear();
+            }
         }
 
         /// <summary>
-        /// Never returns while the queue stays empty, sleeping 10 ms per check.
+        /// Never returns while the queue stays empty, waiting 10 ms per check with the lock let go.
         /// </summary>
         public FrameInfo PeekFrame()
         {
-            while (_frameQueue.Count == 0)
+            lock (this)
             {
-                System.Threading.Thread.Sleep(10);
-            }
+                while (_frameQueue.Count == 0)
+                {
+                    System.Threading.Monitor.Wait(this, 10);
+                }
 
-            return _frameQueue.Peek();
+                return _frameQueue.Peek();
+            }
         }
 
         public void PutFrame(FrameInfo frame)
         {
-            _frameQueue.Enqueue(frame);
+            lock (this)
+            {
+                _frameQueue.Enqueue(frame);
+            }
         }
 
         /// <summary>
@@ -73,7 +86,10 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         /// </summary>
         public FrameInfo GetFrame()
         {
-            return _frameQueue.Dequeue();
+            lock (this)
+            {
+                return _frameQueue.Dequeue();
+            }
         }
     }
 }

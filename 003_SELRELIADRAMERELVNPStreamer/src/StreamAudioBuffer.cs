@@ -6,8 +6,8 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
     public sealed class StreamAudioBuffer
     {
         /// <summary>
-        /// A plain Queue with no lock, so receive-thread puts and playback-thread takes share it
-        /// unsynchronised.
+        /// Receive-thread puts and playback-thread takes share it, so every queue operation locks
+        /// the buffer, as a caller does to count and take together.
         /// </summary>
         private Queue<FrameInfo> _frameQueue = new Queue<FrameInfo>();
 
@@ -40,31 +40,43 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
         public int GetCount()
         {
-            return _frameQueue.Count;
+            lock (this)
+            {
+                return _frameQueue.Count;
+            }
         }
 
         public void Clear()
         {
-            _frameQueue.Clear();
+            lock (this)
+            {
+                _frameQueue.Clear();
+            }
         }
 
         /// <summary>
-        /// Blocks the calling thread, polling every 10 ms, until a frame is queued; it never
-        /// returns on an empty queue.
+        /// Blocks the calling thread, polling every 10 ms with the lock let go, until a frame is
+        /// queued; it never returns on an empty queue.
         /// </summary>
         public FrameInfo PeekFrame()
         {
-            while (_frameQueue.Count == 0)
+            lock (this)
             {
-                System.Threading.Thread.Sleep(10);
-            }
+                while (_frameQueue.Count == 0)
+                {
+                    System.Threading.Monitor.Wait(this, 10);
+                }
 
-            return _frameQueue.Peek();
+                return _frameQueue.Peek();
+            }
         }
 
         public void PutFrame(FrameInfo frame)
         {
-            _frameQueue.Enqueue(frame);
+            lock (this)
+            {
+                _frameQueue.Enqueue(frame);
+            }
         }
 
         /// <summary>
@@ -73,7 +85,10 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         /// </summary>
         public FrameInfo GetFrame()
         {
-            return _frameQueue.Dequeue();
+            lock (this)
+            {
+                return _frameQueue.Dequeue();
+            }
         }
     }
 }

@@ -6,7 +6,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
     public sealed class StreamVideoBuffer
     {
         /// <summary>
-        /// Only Instance is locked; the queue operations themselves take no lock.
+        /// Every queue operation locks the buffer, as a caller does to count and take together.
         /// </summary>
         private Queue<FrameInfo> _frameQueue = new Queue<FrameInfo>();
 
@@ -39,33 +39,45 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
         public int GetCount()
         {
-            return _frameQueue.Count;
+            lock (this)
+            {
+                return _frameQueue.Count;
+            }
         }
 
         public void Clear()
         {
             // Also called from the media session's receive error path to drop every pending video
             // frame.
-            _frameQueue.Clear();
+            lock (this)
+            {
+                _frameQueue.Clear();
+            }
         }
 
         /// <summary>
-        /// Waits in 10 ms sleeps until the queue is non-empty, then returns the head without
-        /// removing it.
+        /// Waits in 10 ms steps, the lock let go, until the queue is non-empty, then returns the
+        /// head without removing it.
         /// </summary>
         public FrameInfo PeekFrame()
         {
-            while (_frameQueue.Count == 0)
+            lock (this)
             {
-                System.Threading.Thread.Sleep(10);
-            }
+                while (_frameQueue.Count == 0)
+                {
+                    System.Threading.Monitor.Wait(this, 10);
+                }
 
-            return _frameQueue.Peek();
+                return _frameQueue.Peek();
+            }
         }
 
         public void PutFrame(FrameInfo frame)
         {
-            _frameQueue.Enqueue(frame);
+            lock (this)
+            {
+                _frameQueue.Enqueue(frame);
+            }
         }
 
         /// <summary>
@@ -73,7 +85,10 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         /// </summary>
         public FrameInfo GetFrame()
         {
-            return _frameQueue.Dequeue();
+            lock (this)
+            {
+                return _frameQueue.Dequeue();
+            }
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using SELRELIA.DRAMEREL.VNPStreamer;
 using Xunit;
 
@@ -212,6 +214,81 @@ namespace VNPStreamer.Tests
 
             h.Client.ReleaseTalkSession();
             h.WaitLine("pair 200 closed");
+        }
+    }
+
+    [CollectionDefinition("Stream buffers", DisableParallelization = true)]
+    public class StreamBufferCollection
+    {
+    }
+
+    /// <summary>
+    /// The buffers that hand frames from the receive thread to playback, run apart from the other
+    /// tests, whose clients clear them.
+    /// </summary>
+    [Collection("Stream buffers")]
+    public class StreamBufferTests
+    {
+        [Fact]
+        public void Buffers_PutOnOneThread_TakenAndPeekedOnAnother()
+        {
+            Check(StreamVideoBuffer.Instance.GetCount, StreamVideoBuffer.Instance.PeekFrame, StreamVideoBuffer.Instance.GetFrame,
+                StreamVideoBuffer.Instance.PutFrame, StreamVideoBuffer.Instance.Clear);
+            Check(StreamAudioBuffer.Instance.GetCount, StreamAudioBuffer.Instance.PeekFrame, StreamAudioBuffer.Instance.GetFrame,
+                StreamAudioBuffer.Instance.PutFrame, StreamAudioBuffer.Instance.Clear);
+            Check(DecodedPictureBuffer.Instance.GetCount, DecodedPictureBuffer.Instance.PeekFrame, DecodedPictureBuffer.Instance.GetFrame,
+                DecodedPictureBuffer.Instance.PutFrame, DecodedPictureBuffer.Instance.Clear);
+        }
+
+        static void Check(Func<int> count, Func<FrameInfo> peek, Func<FrameInfo> get, Action<FrameInfo> put, Action clear)
+        {
+            // Put on another thread, a few ahead of the takes here: each frame comes out once, in order.
+            FrameInfo[] frames = Enumerable.Range(0, 20000).Select(i => new FrameInfo { FrameTime = i }).ToArray();
+            Task putter = Task.Run(() =>
+            {
+                foreach (FrameInfo frame in frames)
+                {
+                    while (count() > 50)
+                    {
+                    }
+                    put(frame);
+                }
+            });
+            List<FrameInfo> taken = new List<FrameInfo>();
+            while (!putter.IsCompleted || count() > 0)
+            {
+                if (count() > 0)
+                {
+                    taken.Add(get());
+                }
+            }
+            putter.Wait();
+            Assert.Equal(frames, taken);
+
+            // Put twice, take one and clear, over and over: each peek here still returns the frame.
+            bool done = false;
+            Task changer = Task.Run(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    put(frames[0]);
+                    put(frames[0]);
+                    get();
+                    clear();
+                }
+            });
+            try
+            {
+                for (int i = 0; i < 300; i++)
+                {
+                    Assert.Same(frames[0], peek());
+                }
+            }
+            finally
+            {
+                Volatile.Write(ref done, true);
+                changer.Wait();
+            }
         }
     }
 }
