@@ -128,7 +128,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         private bool _isAlive;
 
         /// <summary>
-        /// Starts true so the first 7 s watchdog window passes without a heartbeat reply.
+        /// Set true at each Start so the first 7 s watchdog window passes without a heartbeat reply.
         /// </summary>
         private bool _isDeviceDisconnected = true;
 
@@ -183,6 +183,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         {
             _isLogin = false;
             _isMediaReqSuccess = false;
+            _isDeviceDisconnected = true;
             _mode = mode;
             _ipAddress = ipAddress;
             _devicePort = devicePort;
@@ -260,6 +261,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             _username = username;
             _password = password;
 
+            _isDeviceDisconnected = true;
             _isRunning = true;
 
             _heartBeatThread = new Thread(HandleHeartBeat);
@@ -416,8 +418,9 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         }
 
         /// <summary>
-        /// Clearing _isRunning ends the heartbeat, watchdog and connect-retry loops. Both sessions
-        /// are closed and released, so a later Start creates new ones.
+        /// Clearing _isRunning ends the heartbeat, watchdog and connect-retry loops. The device and
+        /// media sessions are closed and released, so a later Start creates new ones; a talk
+        /// session is closed.
         /// </summary>
         public void Stop()
         {
@@ -433,6 +436,10 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             {
                 vnpMediaSession.Close();
                 vnpMediaSession = null;
+            }
+            if (vnpTalkSession != null)
+            {
+                vnpTalkSession.Close();
             }
 
 
@@ -642,12 +649,11 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
             try
             {
-                // Blocks until the heartbeat thread has left its loop and set the event. That
-                // thread exits within one 5 s sleep of _isRunning going false, so OnDisconnected
-                // is raised only after heartbeats have stopped. The pair-connection response also
-                // sets this event, so a pending Set can let this pass at once. Before the first
-                // pairing nobody sets it, hence the time limit.
-                _heartBeatEvent.WaitOne(6000);
+                // Blocks until the heartbeat thread has ended, which releases every session that
+                // reports the drop. That thread exits within one 5 s sleep of _isRunning going
+                // false, or within 0.5 s while it still waits for the first pairing, so
+                // OnDisconnected is raised only after heartbeats have stopped.
+                _heartBeatThread.Join(6000);
             }
             catch (Exception e)
             {
@@ -1300,7 +1306,8 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         /// </summary>
         private void MonitorConnection()
         {
-            while (_isRunning)
+            // A watchdog asleep through a Stop and the next Start leaves its loop to the new one.
+            while (_isRunning && _monitorConnectThread == Thread.CurrentThread)
             {
                 // This branch does not sleep or clear _isRunning itself. It relies on
                 // vnpSession_OnDisconnected having set _isRunning to false so the loop ends.
@@ -1331,8 +1338,10 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         private void HandleHeartBeat()
         {
             // Heartbeats start only after the first pair-connection response sets _heartBeatEvent.
-            // Until then this thread parks here and sends nothing.
-            _heartBeatEvent.WaitOne();
+            // Until then this thread parks here and sends nothing, and it leaves once the run ends.
+            while (!_heartBeatEvent.WaitOne(500) && _isRunning)
+            {
+            }
             while (_isRunning)
             {
                 Thread.Sleep(5000);
@@ -1350,9 +1359,6 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                     vnpDeviceSession.SendHeartBeatRequest(_abytObjectID, _abytDeviceSessionID);
                 }
             }
-            // Releases vnpSession_OnDisconnected, which waits on this event before raising
-            // OnDisconnected.
-            _heartBeatEvent.Set();
         }
         #region PTZ
         /// <summary>

@@ -392,16 +392,13 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         {
             if (_tcpClient != null)
             {
-                if (_tcpClient.IsConnected)
-                {
-                    _tcpClient.Close();
-                    if (_extensionMode)
-                        _tcpClient.OnReceive -= new NetworkOperationCompleteArgs(_tcpClient_OnReceive_ext);
-                    else
-                        _tcpClient.OnReceive -= new NetworkOperationCompleteArgs(_tcpClient_OnReceive);
-                    _tcpClient.OnError -= new OnError(_tcpClient_OnError);
-                    _tcpClient = null;
-                }
+                _tcpClient.Close();
+                if (_extensionMode)
+                    _tcpClient.OnReceive -= new NetworkOperationCompleteArgs(_tcpClient_OnReceive_ext);
+                else
+                    _tcpClient.OnReceive -= new NetworkOperationCompleteArgs(_tcpClient_OnReceive);
+                _tcpClient.OnError -= new OnError(_tcpClient_OnError);
+                _tcpClient = null;
             }
 
             _bufferOffset = 0;

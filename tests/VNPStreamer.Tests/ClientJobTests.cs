@@ -66,7 +66,32 @@ namespace VNPStreamer.Tests
             paired.Camera.Stop();
             unpaired.Camera.Stop();
 
-            Harness.Until(() => paired.Disconnects.Count > 0 && unpaired.Disconnects.Count > 0, 10000);
+            // Unpaired, the heartbeat thread still waits for a pairing and ends with the run at once.
+            Harness.Until(() => unpaired.Disconnects.Count > 0, 3000);
+            Harness.Until(() => paired.Disconnects.Count > 0, 10000);
+        }
+    }
+
+    public class RestartTests
+    {
+        [Fact]
+        public void StopAndStartAgain_SameClient_KeepsTheNewConnection()
+        {
+            using Harness h = new Harness().StartLive();
+            Harness.Until(() => h.Video.Count > 0);
+            h.Client.Stop();
+
+            DateTime restarted = DateTime.Now;
+            h.Client.Start(3, "127.0.0.1", h.Camera.Port, 1, "admin", "4321");
+            h.WaitLines("session 1 closed", "pair 100");
+            int count = h.Video.Count;
+            Harness.Until(() => h.Video.Count > count + 2);
+
+            // Past the first run's watchdog waking and the new one's first check
+            Harness.Until(() => DateTime.Now > restarted.AddSeconds(9), 10000);
+            count = h.Video.Count;
+            Harness.Until(() => h.Video.Count > count);
+            Assert.Empty(h.Disconnects);
         }
     }
 
