@@ -118,6 +118,11 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                         else
                         {
                             Debug.WriteLine("Send Error at " + _sendOffset + ", # of bytes : " + buf.Length);
+                            // A dropped connection takes no retry.
+                            if (!_tcpClient.IsConnected)
+                            {
+                                return;
+                            }
                             _fs.Seek(-buf.Length, SeekOrigin.Current);
                         }
                     }
@@ -139,11 +144,8 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         {
             if (_tcpClient != null)
             {
-                if (_tcpClient.IsConnected)
-                {
-                    _tcpClient.Close();
-                    _tcpClient = null;
-                }
+                _tcpClient.Close();
+                _tcpClient = null;
             }
         }
         

@@ -143,17 +143,25 @@ namespace VNPStreamer.Tests
     public class FirmwareTests
     {
         [Fact]
-        public void FirmwareUpgrade_CameraReceivesWholeFile_AndReportsProgress()
+        public void FirmwareUpgrade_CameraReceivesWholeFile_AndReportsProgress_OrUploadEndsWhenCameraGoesAway()
         {
             using Harness h = new Harness();
+            using Harness gone = new Harness();
             string file = Path.GetTempFileName();
             File.WriteAllBytes(file, new byte[20000]);
 
-            h.Client.Start((int)MediaRequestMode.UPGRADE, "127.0.0.1", h.Camera.Port, "admin", "4321");
-            Harness.Until(() => h.Client.IsFirmwareUpgradeSessionReady());
-            using (FileStream fs = File.OpenRead(file))
+            foreach (Harness x in new[] { h, gone })
             {
+                x.Client.Start((int)MediaRequestMode.UPGRADE, "127.0.0.1", x.Camera.Port, "admin", "4321");
+                Harness.Until(() => x.Client.IsFirmwareUpgradeSessionReady());
+            }
+            gone.Camera.Stop();
+            using (FileStream fs = File.OpenRead(file))
+            using (FileStream goneFs = File.OpenRead(file))
+            {
+                Task goneUpload = Task.Run(() => gone.Client.SendFirmwareFile(goneFs));
                 h.Client.SendFirmwareFile(fs);
+                Assert.True(goneUpload.Wait(20000));
             }
 
             h.WaitLine("firmware: 20000 of 20000 bytes received");
