@@ -427,8 +427,14 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             Debug.WriteLine("********STOP PLAY***********");
             _isRunning = false;
 
+            // The sessions are unhooked first: closing one makes the device drop the other.
+            if (vnpMediaSession != null)
+            {
+                vnpMediaSession.OnDisconnected -= vnpSession_OnDisconnected;
+            }
             if (vnpDeviceSession != null)
             {
+                vnpDeviceSession.OnDisconnected -= vnpSession_OnDisconnected;
                 vnpDeviceSession.Close();
                 vnpDeviceSession = null;
             }

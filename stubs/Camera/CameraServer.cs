@@ -174,10 +174,10 @@ namespace Camera
         /// </summary>
         void Serve(TcpClient client)
         {
-            Stream stream = client.GetStream();
             Session session = null;
             try
             {
+                Stream stream = client.GetStream();
                 byte[] packet;
                 while ((packet = ReadPacket(stream)) != null)
                 {

@@ -78,13 +78,18 @@ namespace VNPStreamer.Tests
         public void StopAndStartAgain_SameClient_KeepsTheNewConnection()
         {
             using Harness h = new Harness().StartLive();
-            Harness.Until(() => h.Video.Count > 0);
-            h.Client.Stop();
-
             DateTime restarted = DateTime.Now;
-            h.Client.Start(3, "127.0.0.1", h.Camera.Port, 1, "admin", "4321");
-            h.WaitLines("session 1 closed", "pair 100");
-            int count = h.Video.Count;
+            int count = 0;
+            // Each Stop while frames flow also makes the camera drop the media socket.
+            for (int i = 1; i <= 10; i++)
+            {
+                Harness.Until(() => h.Video.Count > count);
+                h.Client.Stop();
+                restarted = DateTime.Now;
+                h.Client.Start(3, "127.0.0.1", h.Camera.Port, 1, "admin", "4321");
+                Harness.Until(() => h.Lines.Count(l => l.StartsWith("camera: session")) == i);
+                count = h.Video.Count;
+            }
             Harness.Until(() => h.Video.Count > count + 2);
 
             // Past the first run's watchdog waking and the new one's first check
