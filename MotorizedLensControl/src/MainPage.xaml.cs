@@ -249,7 +249,6 @@ namespace MotorizedLensControl
                     break;
             }
             builder.Append("</StartMotorizedLensSetup>");
-            _xmldata = "";
             // XMLData has to hold the finished command before the page function runs, because that
             // function reads it back through the scriptable object.
             _xmldata = builder.ToString();
