@@ -19,8 +19,8 @@ namespace DirectOSDPanel
             // Counts every value change of this slider, including changes made in code. The first
             // two changes only update the label and skip the area check. The count is never reset
             // here.
-            cnt1++;
-            if (!(BLCAreaRangeCheck()) && cnt1 > 2)
+            _bottomChangeCount++;
+            if (!(BLCAreaRangeCheck()) && _bottomChangeCount > 2)
             {
                 int max = 0;
                 int min = 0;
@@ -58,10 +58,10 @@ namespace DirectOSDPanel
         /// </summary>
         private void blTxt_BLCleft_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            cnt2++;
+            _leftChangeCount++;
             int min = 0;
             int max = 0;
-            if (!(BLCAreaRangeCheck()) && cnt2 > 2)
+            if (!(BLCAreaRangeCheck()) && _leftChangeCount > 2)
             {
                 max = CalMinMaxBLC("left", "max");
                 min = CalMinMaxBLC("left", "min");
@@ -95,9 +95,9 @@ namespace DirectOSDPanel
         {
             int min = 0;
             int max = 0;
-            cnt3++;
+            _rightChangeCount++;
 
-            if (!(BLCAreaRangeCheck()) && cnt3 > 2)
+            if (!(BLCAreaRangeCheck()) && _rightChangeCount > 2)
             {
                 max = CalMinMaxBLC("right", "max");
                 min = CalMinMaxBLC("right", "min");

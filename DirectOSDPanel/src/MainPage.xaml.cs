@@ -110,9 +110,9 @@ namespace DirectOSDPanel
         int _TestApplyInitinPresetEdit = 0;
 
         int cnt = 0;
-        int cnt1 = 0;
-        int cnt2 = 0;
-        int cnt3 = 0;
+        int _bottomChangeCount = 0;
+        int _leftChangeCount = 0;
+        int _rightChangeCount = 0;
 
         public MainPage()
         {
