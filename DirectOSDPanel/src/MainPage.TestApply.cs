@@ -27,10 +27,10 @@ namespace DirectOSDPanel
 
 
 
-            // tempcnt stops at 3, so the value 1 is seen only on the first call. The CamTitle
+            // _testApplyCount stops at 3, so the value 1 is seen only on the first call. The CamTitle
             // branch below uses that to send the live textbox text once.
-            if (tempcnt < 3)
-                tempcnt++;
+            if (_testApplyCount < 3)
+                _testApplyCount++;
 
                     // In preset edit the settings are wrapped as
                     // SetPTZPresetAttr/Position/ImageSetting. Otherwise they go in
@@ -211,7 +211,7 @@ namespace DirectOSDPanel
                     // The first call sends the title exactly as typed. Later calls send
                     // _latestCamTitle unless _isCAMTITLECHANGE is set. In that case the typed text
                     // is stored first and the flag is cleared.
-                    if (tempcnt == 1)
+                    if (_testApplyCount == 1)
                     {
                         // Titles are escaped because they are typed by the user and placed
                         // straight into XML text.

@@ -104,8 +104,8 @@ namespace DirectOSDPanel
         { 1730, 1730, 1730, 1730, 1730, 1730, 1730, 1730, 1730, 1730 }
         };
 
-        int tempp = 0;
-        int tempcnt = 0;
+        int _state2Count = 0;
+        int _testApplyCount = 0;
 
         int _TestApplyInitinPresetEdit = 0;
 
