@@ -396,8 +396,7 @@ namespace DirectOSDPanel {
 				return "-500";
 			}
 
-			var tilt = Convert.ToInt32(PTZCoorSlider_TILTPOS.Value).ToString() + _TiltPulseString;
-			return tilt;
+			return Convert.ToInt32(PTZCoorSlider_TILTPOS.Value).ToString() + _TiltPulseString;
 		}
 	}
 }

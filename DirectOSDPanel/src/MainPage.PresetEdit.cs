@@ -784,7 +784,6 @@ namespace DirectOSDPanel {
             char[] sep = { '.', ',' };
 
             int cnt = 0;
-            string temp;
 
             // The text must contain exactly one separator. With none sData[1] stays null, and
             // Convert.ToInt32 then gives 0, i.e. column 0. Three or more parts overrun sData and
@@ -793,8 +792,7 @@ namespace DirectOSDPanel {
 
             for (int i = 0; i < tempData.Length; i++)
             {
-                temp = tempData[i];
-                sData[cnt] = temp;
+                sData[cnt] = tempData[i];
                 cnt++;
 
             }

@@ -19,8 +19,6 @@ namespace DirectOSDPanel
         {
             if( word == "") return "";
 
-            String _returnStr;
-
             String FirstLetter = word.Substring(0, 1);
             // Substring(1, Length - 1) takes everything after the first character, so a
             // one-character word gives an empty LastLetter and comes back upper-cased.
@@ -28,9 +26,7 @@ namespace DirectOSDPanel
 
             System.Diagnostics.Debug.WriteLine("[LETTER] First : " + FirstLetter + "   Last : " + LastLetter);
 
-            _returnStr = FirstLetter.ToUpper() + LastLetter.ToLower();
-
-            return _returnStr;
+            return FirstLetter.ToUpper() + LastLetter.ToLower();
 
         }
 
@@ -74,8 +70,7 @@ namespace DirectOSDPanel
 
                         if (_xmlreader.ReadToFollowing("DynamicRange"))
                         {
-                            int _tempval = _xmlreader.ReadElementContentAsInt();
-                            ssdrCombo_Drange.SelectedIndex = _tempval;
+                            ssdrCombo_Drange.SelectedIndex = _xmlreader.ReadElementContentAsInt();
                         }
 
                     }
@@ -119,9 +114,7 @@ namespace DirectOSDPanel
                         //BLC Level
                         if (_xmlreader.ReadToFollowing("BLCLevel"))
                         {
-                            int _tempval = _xmlreader.ReadElementContentAsInt();
-
-                            blTbl_BLClevel_Mode.SelectedIndex = _tempval;
+                            blTbl_BLClevel_Mode.SelectedIndex = _xmlreader.ReadElementContentAsInt();
                         }
 
                         if (_xmlreader.ReadToFollowing("BLCTop"))
@@ -155,17 +148,13 @@ namespace DirectOSDPanel
                         //HLC Level
                         if (_xmlreader.ReadToFollowing("HLCLevel"))
                         {
-                            int _tmepvalue = _xmlreader.ReadElementContentAsInt();
-
-                            HLCComboLevel.SelectedIndex = _tmepvalue;
+                            HLCComboLevel.SelectedIndex = _xmlreader.ReadElementContentAsInt();
                         }
 
                         //HLC Mask
                         if (_xmlreader.ReadToFollowing("HLCMasktone"))
                         {
-                            int _tempvalue = _xmlreader.ReadElementContentAsInt();
-
-                            HLCCombo_MaskTone.SelectedIndex = _tempvalue;
+                            HLCCombo_MaskTone.SelectedIndex = _xmlreader.ReadElementContentAsInt();
                         }
                         
                         // WDRLimit is read only on 2M and 3M models. On other models it stays
@@ -175,9 +164,7 @@ namespace DirectOSDPanel
                             //WDR Mode
                             if (_xmlreader.ReadToFollowing("WDRLimit"))
                             {
-                                int _tempvalue = _xmlreader.ReadElementContentAsInt();
-
-                                blTbl_WDRlevel_Mode.SelectedIndex = _tempvalue;
+                                blTbl_WDRlevel_Mode.SelectedIndex = _xmlreader.ReadElementContentAsInt();
                             }
 
 
