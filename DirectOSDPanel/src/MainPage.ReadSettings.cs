@@ -274,7 +274,7 @@ namespace DirectOSDPanel
                                 // Index 0 shows the indoor shutter list. Exactly one of the four
                                 // shutter combos is left visible, and the stored speed is written
                                 // into that one.
-                                if (exposureCombo_indoor.SelectedIndex == (int)0)
+                                if (exposureCombo_indoor.SelectedIndex == 0)
                                 {
                                     if (_2MegaMode)
                                     {
@@ -378,9 +378,7 @@ namespace DirectOSDPanel
                         }
                         if (_xmlreader.ReadToFollowing("CamTitlePosY"))
                         {
-                            // The value is cast to int and then widened back to double for Value,
-                            // so the result is the same as the double cast used elsewhere.
-                            specialcamtitleYSlider.Value = (int)_xmlreader.ReadElementContentAsInt();
+                            specialcamtitleYSlider.Value = _xmlreader.ReadElementContentAsInt();
                         }
 
                         if (_xmlreader.ReadToFollowing("DayNightMode"))
@@ -605,10 +603,9 @@ namespace DirectOSDPanel
             }
             finally
             {
-                // The reader is disposed even when parsing throws; the cast reaches Dispose
-                // through IDisposable.
+                // The reader is disposed even when parsing throws.
                 if (_xmlreader != null)
-                    ((IDisposable)_xmlreader).Dispose();
+                    _xmlreader.Dispose();
 
             }
 
