@@ -65,9 +65,8 @@ namespace DirectOSDPanel {
 					logic.Append("<ZoomReal>" + Convert.ToInt32(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100) + "</ZoomReal>\r\n");
 					logic.Append("<ZoomNorm>" + ZoomPulseCal(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1).ToString()) +
 					             "</ZoomNorm>\r\n");
-					// Convert.ToInt32 throws if ZoomPulseCal returns text that is not an integer.
 					_ZoomPulseInit =
-						Convert.ToInt32(ZoomPulseCal(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1).ToString()));
+						ZoomPulseCal(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1).ToString());
 					_isZoomChanged = false;
 				} else {
 					logic.Append("<ZoomReal>" + Convert.ToInt32(Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1) * 100) + "</ZoomReal>\r\n");
@@ -117,7 +116,7 @@ namespace DirectOSDPanel {
 			logic.Append("<ImageExposure>\r\n");
 			logic.Append("<Brightness>" + Convert.ToInt32(exposureTxt_brightness.Value) + "</Brightness>\r\n");
 			logic.Append("<IrisMode>" + Math.Abs(exposureCombo_iris.SelectedIndex) + "</IrisMode>\r\n");
-			logic.Append("<IrisLevel>" + Convert.ToInt32(exposureTxt_IrisLevel.SelectedIndex) + "</IrisLevel>\r\n");
+			logic.Append("<IrisLevel>" + exposureTxt_IrisLevel.SelectedIndex + "</IrisLevel>\r\n");
 			logic.Append("<ShutterMode>" + Math.Abs(exposureComboshutter_Mode.SelectedIndex) + "</ShutterMode>\r\n");
 			// ShutterSpeed comes from whichever shutter combo is visible for the current mode. In
 			// 2M or 3M mode with neither combo visible, no ShutterSpeed element is written.

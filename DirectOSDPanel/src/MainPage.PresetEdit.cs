@@ -276,40 +276,40 @@ namespace DirectOSDPanel {
                                 // maximum changes.
                                 if (_2MegaMode)
                                 {
-                                    if ((59 - (Convert.ToInt32(specialinput_title.Text.Length)) + 1) == 60)
+                                    if ((59 - specialinput_title.Text.Length + 1) == 60)
                                     {
                                         specialcamtitleXSlider.Maximum = 59;
 
                                     }
                                     else
                                     {
-                                        specialcamtitleXSlider.Maximum = (59 - (Convert.ToInt32(specialinput_title.Text.Length)) + 1);
+                                        specialcamtitleXSlider.Maximum = (59 - specialinput_title.Text.Length + 1);
                                     }
                                 }
                                 else if (_3MegaMode)
                                 {
 
-                                    if ((41 - (Convert.ToInt32(specialinput_title.Text.Length)) + 1) == 42)
+                                    if ((41 - specialinput_title.Text.Length + 1) == 42)
                                     {
                                         specialcamtitleXSlider.Maximum = 41;
 
                                     }
                                     else
                                     {
-                                        specialcamtitleXSlider.Maximum = (41 - (Convert.ToInt32(specialinput_title.Text.Length)) + 1);
+                                        specialcamtitleXSlider.Maximum = (41 - specialinput_title.Text.Length + 1);
                                     }
                                      
                                 }
                                 else
                                 {
-                                    if ((47 - (Convert.ToInt32(specialinput_title.Text.Length)) + 1)== 48 )
+                                    if ((47 - specialinput_title.Text.Length + 1)== 48 )
                                     {
                                         specialcamtitleXSlider.Maximum = 47;
 
                                     }
                                     else
                                     {
-                                        specialcamtitleXSlider.Maximum = (47 - (Convert.ToInt32(specialinput_title.Text.Length)) + 1);
+                                        specialcamtitleXSlider.Maximum = (47 - specialinput_title.Text.Length + 1);
                                     }
                                 }
                                 

@@ -110,14 +110,14 @@ namespace DirectOSDPanel
                             }
 
                             // Zoom Norm is not a fixed multiple. It comes from ZoomPulseCal on the
-                            // rounded zoom text, and the same result is parsed back into
+                            // rounded zoom text, and the same result is stored in
                             // _ZoomPulseInit.
                             if (_isZoomChanged)
                             {
 
                                 sbuilder.Append("<ZoomReal>" + Convert.ToInt32((Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1)) * 100) + "</ZoomReal>\r\n");
                                 sbuilder.Append("<ZoomNorm>" + ZoomPulseCal((Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1)).ToString()) + "</ZoomNorm>\r\n");
-                                _ZoomPulseInit = Convert.ToInt32(ZoomPulseCal((Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1)).ToString()));
+                                _ZoomPulseInit = ZoomPulseCal((Math.Round(PTZCoorSlider_ZOOMPOS.Value, 1)).ToString());
                                 _isZoomChanged = false;
                             }
                             else
@@ -169,7 +169,7 @@ namespace DirectOSDPanel
                     sbuilder.Append("<ImageExposure>\r\n");
                     sbuilder.Append("<Brightness>" + Convert.ToInt32(exposureTxt_brightness.Value) + "</Brightness>\r\n");
                     sbuilder.Append("<IrisMode>" + Math.Abs(exposureCombo_iris.SelectedIndex) + "</IrisMode>\r\n");
-                    sbuilder.Append("<IrisLevel>" + Convert.ToInt32(exposureTxt_IrisLevel.SelectedIndex) + "</IrisLevel>\r\n");
+                    sbuilder.Append("<IrisLevel>" + exposureTxt_IrisLevel.SelectedIndex + "</IrisLevel>\r\n");
                     sbuilder.Append("<ShutterMode>" + Math.Abs(exposureComboshutter_Mode.SelectedIndex) + "</ShutterMode>\r\n");
                     // In the 2 and 3 mega modes the shutter value comes from whichever shutter
                     // combo is visible. If neither combo is visible, no ShutterSpeed element is
