@@ -17,7 +17,7 @@ namespace DirectOSDPanel {
         /// </summary>
         [ScriptableMember]
         public void GetPresetEditConfiguration() {
-             int temp_var = 0;
+             int readValue = 0;
             // Malformed XML, or non-integer content in any element read as an int, throws out of
             // this method. Controls set before that point keep their new values.
             using (XmlReader reader = XmlReader.Create(new StringReader(_xmldata)))
@@ -66,9 +66,9 @@ namespace DirectOSDPanel {
                         {
                             // The minimum is set before the value for the same reason as tilt.
                             PTZCoorSlider_ZOOMPOS.Minimum = 1;
-                            temp_var = reader.ReadElementContentAsInt();
+                            readValue = reader.ReadElementContentAsInt();
                             // Double division keeps the fraction, e.g. 1250 shows as 12.5.
-                            PTZCoorSlider_ZOOMPOS.Value = (Convert.ToDouble(temp_var) / 100);
+                            PTZCoorSlider_ZOOMPOS.Value = (Convert.ToDouble(readValue) / 100);
                         }
                         if (reader.ReadToFollowing("ZoomNorm"))
                         {
@@ -105,11 +105,11 @@ namespace DirectOSDPanel {
                             // the index directly.
                             if (reader.ReadToFollowing("Level"))
                              {
-                                temp_var = reader.ReadElementContentAsInt();
-                                if (temp_var == 0)
+                                readValue = reader.ReadElementContentAsInt();
+                                if (readValue == 0)
                                     ssdrCombo_level.SelectedIndex = 1;
                                 else
-                                    ssdrCombo_level.SelectedIndex = temp_var;
+                                    ssdrCombo_level.SelectedIndex = readValue;
                             }
 
                             if (reader.ReadToFollowing("DynamicRange"))
@@ -316,9 +316,9 @@ namespace DirectOSDPanel {
                             }
                             if (reader.ReadToFollowing("CamTitlePosY"))
                             {
-                                temp_var = reader.ReadElementContentAsInt();
-                                System.Diagnostics.Debug.WriteLine("CamTitlePosY   EEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEE :  " + temp_var);
-                                specialcamtitleYSlider.Value = temp_var;
+                                readValue = reader.ReadElementContentAsInt();
+                                System.Diagnostics.Debug.WriteLine("CamTitlePosY   EEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEE :  " + readValue);
+                                specialcamtitleYSlider.Value = readValue;
                             }
 
                             // 주간 우선 / 야간우선
@@ -409,10 +409,10 @@ namespace DirectOSDPanel {
                                      
                                     // The variable is cleared first so the debug line never shows
                                     // a stale value from an earlier element.
-                                    temp_var = 0;
-                                    temp_var = reader.ReadElementContentAsInt();
-                                    System.Diagnostics.Debug.WriteLine("[InitZoomPos] : " + temp_var);
-                                    Focus_Zoom_POS_Init_Combo.SelectedIndex = temp_var;
+                                    readValue = 0;
+                                    readValue = reader.ReadElementContentAsInt();
+                                    System.Diagnostics.Debug.WriteLine("[InitZoomPos] : " + readValue);
+                                    Focus_Zoom_POS_Init_Combo.SelectedIndex = readValue;
                                     
                                 }
                                 if (reader.ReadToFollowing("ManZoomPos"))
