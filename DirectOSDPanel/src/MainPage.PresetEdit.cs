@@ -565,19 +565,19 @@ namespace DirectOSDPanel {
         public int CalMinMaxBLC(string Direction, string MaxorMin)
         {
             int returnMaxMin = 0;
-            int MinTop = 0;
-            int MinBottom = 0;
-            int MinLeft = 0;
-            int MinRight = 0;
+            int top = 0;
+            int bottom = 0;
+            int left = 0;
+            int right = 0;
 
-            MinTop = Convert.ToInt32(blTxt_BLCtop.Value);
-            MinBottom = Convert.ToInt32(blTxt_BLCbottom.Value);
-            MinLeft = Convert.ToInt32(blTxt_BLCleft.Value);
-            MinRight = Convert.ToInt32(blTxt_BLCright.Value);
+            top = Convert.ToInt32(blTxt_BLCtop.Value);
+            bottom = Convert.ToInt32(blTxt_BLCbottom.Value);
+            left = Convert.ToInt32(blTxt_BLCleft.Value);
+            right = Convert.ToInt32(blTxt_BLCright.Value);
 
             MaxorMin = MaxorMin.ToUpper();
             // Any negative edge returns -1, and this is the only way -1 reaches the caller.
-            if ((MinTop < 0) || (MinBottom < 0) || (MinLeft < 0) || (MinRight < 0))
+            if ((top < 0) || (bottom < 0) || (left < 0) || (right < 0))
             {
                 // This -1 is not clamped, because the clamp sits in the else branch.
                 returnMaxMin = -1;
@@ -591,14 +591,14 @@ namespace DirectOSDPanel {
                         //TOP MAx
                         if (MaxorMin == "MAX")
                         {
-                            returnMaxMin = MinBottom - 20;
-                            System.Diagnostics.Debug.WriteLine("1111 : " + MinBottom);
+                            returnMaxMin = bottom - 20;
+                            System.Diagnostics.Debug.WriteLine("1111 : " + bottom);
                         }
                         //TOP MIN
                         else
                         {
-                            returnMaxMin = MinBottom - 60;
-                            System.Diagnostics.Debug.WriteLine("2222 : " + MinBottom);
+                            returnMaxMin = bottom - 60;
+                            System.Diagnostics.Debug.WriteLine("2222 : " + bottom);
                         }
                         break;
                     case "BOTTOM":
@@ -606,12 +606,12 @@ namespace DirectOSDPanel {
                         //Bottom MAx
                         if (MaxorMin == "MAX")
                         {
-                            returnMaxMin = MinTop + 60;
+                            returnMaxMin = top + 60;
                         }
                         //Bottom MIN
                         else
                         {
-                            returnMaxMin = MinTop + 20;
+                            returnMaxMin = top + 20;
                         }
                         break;
 
@@ -619,25 +619,25 @@ namespace DirectOSDPanel {
                         //Left MAX
                         if (MaxorMin == "MAX")
                         {
-                            returnMaxMin = MinRight - 20;
+                            returnMaxMin = right - 20;
 
                         }
                         //Left MIN
                         else
                         {
-                            returnMaxMin = MinRight - 60;
+                            returnMaxMin = right - 60;
                         }
                         break;
                     case "RIGHT":
                         //RIGHT MAX
                         if (MaxorMin == "MAX")
                         {
-                            returnMaxMin = 60 + MinLeft;
+                            returnMaxMin = 60 + left;
                         }
                         //RIGHT MIN
                         else
                         {
-                            returnMaxMin = 20 + MinLeft;
+                            returnMaxMin = 20 + left;
                         }
                         break;
 
