@@ -517,9 +517,7 @@ namespace DirectOSDPanel {
             if (param < 0)
             {
 
-                int len = value.Length;
-
-                switch (len)
+                switch (value.Length)
                 {
                     case 4:
                         result = value.Substring(0, 2);
