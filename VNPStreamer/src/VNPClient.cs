@@ -130,7 +130,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         /// <summary>
         /// Set true at each Start so the first 7 s watchdog window passes without a heartbeat reply.
         /// </summary>
-        private bool _isDeviceDisconnected = true;
+        private bool _isHeartBeatReceived = true;
 
         public string _MODEL = "";
 
@@ -183,7 +183,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         {
             _isLogin = false;
             _isMediaReqSuccess = false;
-            _isDeviceDisconnected = true;
+            _isHeartBeatReceived = true;
             _mode = mode;
             _ipAddress = ipAddress;
             _devicePort = devicePort;
@@ -261,7 +261,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             _username = username;
             _password = password;
 
-            _isDeviceDisconnected = true;
+            _isHeartBeatReceived = true;
             _isRunning = true;
 
             _heartBeatThread = new Thread(HandleHeartBeat);
@@ -866,10 +866,8 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                     }
                     responseCode = GetResponseCode(abytData);
 
-                    // A true value here means a heartbeat reply has arrived since
-                    // MonitorConnection last cleared the flag. It does not mean the device is
-                    // disconnected.
-                    _isDeviceDisconnected = true;
+                    // A heartbeat reply has arrived since MonitorConnection last cleared the flag.
+                    _isHeartBeatReceived = true;
                     Debug.WriteLine("VNP Device Session CMD_HEARTBEAT(LIVE) : ResCode({0:x})", responseCode);
                     break;
                 }
@@ -1137,8 +1135,8 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             // watchdog a full window.
             if (_mode == 48)
             {
-                _isDeviceDisconnected = true;
-                Debug.WriteLine("_isDeviceDisconnected : " + _isDeviceDisconnected + "  SearchPlay() started");
+                _isHeartBeatReceived = true;
+                Debug.WriteLine("_isHeartBeatReceived : " + _isHeartBeatReceived + "  SearchPlay() started");
                 SearchPlay();
             }
         }
@@ -1317,7 +1315,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             {
                 // This branch does not sleep or clear _isRunning itself. It relies on
                 // vnpSession_OnDisconnected having set _isRunning to false so the loop ends.
-                if (!_isDeviceDisconnected)
+                if (!_isHeartBeatReceived)
                 {
                     Debug.WriteLine("NO HEARTBEAT");
                     if (_mode == 48)
@@ -1335,7 +1333,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                 {
                     // Cleared before sleeping. Only a CMD_HEARTBEAT reply during the next 7 s sets
                     // it again.
-                    _isDeviceDisconnected = false;
+                    _isHeartBeatReceived = false;
                     Thread.Sleep(7000);
                 }
             }
