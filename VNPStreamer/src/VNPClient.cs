@@ -670,7 +670,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
             if (OnDisconnected != null)
             {
-                OnDisconnected((int)mode);
+                OnDisconnected(mode);
             }
             else
             {
@@ -690,7 +690,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             {
                 if (!_isMediaReqSuccess)
                 {
-                    if (_mode == 48)
+                    if (_mode == (int)MediaRequestMode.SEARCH)
                     {
                         Thread.Sleep(10000);
                     }
@@ -709,7 +709,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                             Debug.WriteLine("STOPinSilverlightinWEB");
                             try
                             {
-                                if (_mode == 48)
+                                if (_mode == (int)MediaRequestMode.SEARCH)
                                 {
                                     OnDisconnected(4);
                                 }
@@ -806,7 +806,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                             // _mode 48 sends the time range and event type saved by the second
                             // Start overload. Other modes send a plain request with the current
                             // profile.
-                            if (_mode == 48)
+                            if (_mode == (int)MediaRequestMode.SEARCH)
                             {
                                 MediaRequest(_mode, vnpMediaSession.GetSessionPairID(), _abytStarttime, _abytEndtime, _eventType);
                                 
@@ -848,7 +848,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
                             // The talk session's media request is always sent with mode 4,
                             // whatever _mode is.
-                            MediaRequest(4, vnpTalkSession.GetSessionPairID());
+                            MediaRequest((int)MediaRequestMode.TALK, vnpTalkSession.GetSessionPairID());
                         }
 
                         // The first successful pairing releases the heartbeat thread.
@@ -1133,7 +1133,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
             // For _mode 48 the heartbeat flag is primed before playback starts, giving the
             // watchdog a full window.
-            if (_mode == 48)
+            if (_mode == (int)MediaRequestMode.SEARCH)
             {
                 _isHeartBeatReceived = true;
                 Debug.WriteLine("_isHeartBeatReceived : " + _isHeartBeatReceived + "  SearchPlay() started");
@@ -1225,7 +1225,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             StringBuilder presetList = new StringBuilder();
             // Builds "index:name," for each entry, with a trailing comma. For example, two entries
             // give "1:Door,2:Gate,". Empty slots still produce an "index:," item.
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < VNPPresetUnit.LIST_COUNT; i++)
             {
                 presetList.Append(abytData[offset + 10]);
                 presetList.Append(":");
@@ -1283,7 +1283,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             TimeSpan span = dateIndex == 1 ? TimeSpan.FromHours(20) : dateIndex == 2 ? TimeSpan.FromHours(8)
                 : dateIndex == 3 ? TimeSpan.FromDays(7) : dateIndex == 4 ? TimeSpan.FromDays(24) : TimeSpan.FromDays(1);
             Debug.WriteLine("ReqFindPlaybackList {0:yyyy-MM-dd} + {1}, at most {2}", start, span, count);
-            _mode = 48;
+            _mode = (int)MediaRequestMode.SEARCH;
             _abytStarttime = VNPMediaRequest.TimeToByte(start);
             _abytEndtime = VNPMediaRequest.TimeToByte(start + span);
             MediaRequest(_mode, vnpMediaSession.GetSessionPairID(), _abytStarttime, _abytEndtime, _eventType);
@@ -1318,7 +1318,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                 if (!_isHeartBeatReceived)
                 {
                     Debug.WriteLine("NO HEARTBEAT");
-                    if (_mode == 48)
+                    if (_mode == (int)MediaRequestMode.SEARCH)
                     {
                         Debug.WriteLine("The search moves abnormal.");
                         vnpSession_OnDisconnected(4);
@@ -1646,7 +1646,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             {
                 // Sends proprietary message request 2. The reply comes back as CMD_PTZ_MOVE and is
                 // handled there.
-                vnpDeviceSession.SendProprietaryMsgRequest(_abytObjectID, _abytDeviceSessionID, 2);
+                vnpDeviceSession.SendProprietaryMsgRequest(_abytObjectID, _abytDeviceSessionID, (int)UpgradeMessage.CAMERA_TEMPERATURE);
             }
         }
     }
