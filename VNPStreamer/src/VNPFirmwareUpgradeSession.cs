@@ -66,8 +66,8 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
             DnsEndPoint ep = new DnsEndPoint(ipAddress, port);
             _tcpClient.Connect(ep, true);
 
-            byte[] abytParam = new byte[10];
-            VNPHeader header = new VNPHeader(2, CommandID.CMD_MOTION_RESET, abytParam, abytDeviceSessionID, SESSION_PAIR_ID, 0);
+            byte[] abytObjectID = new byte[10];
+            VNPHeader header = new VNPHeader(2, CommandID.CMD_MOTION_RESET, abytObjectID, abytDeviceSessionID, SESSION_PAIR_ID, 0);
             _tcpClient.Send(header.ToByte());
         }
 
@@ -75,14 +75,14 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         {
             Thread.Sleep(3000);
 
-            VNPMediaHeader _sendHeader = new VNPMediaHeader(_mediaSessionID, 0, 1, VNPFirmwareUploadHeader.GetSize() + VNPFileDataHeader.GetSize() + (int)fs.Length);
-            _tcpClient.Send(_sendHeader.ToByte());
+            VNPMediaHeader mediaHeader = new VNPMediaHeader(_mediaSessionID, 0, 1, VNPFirmwareUploadHeader.GetSize() + VNPFileDataHeader.GetSize() + (int)fs.Length);
+            _tcpClient.Send(mediaHeader.ToByte());
 
-            VNPFirmwareUploadHeader _firmwareUploadHeader = new VNPFirmwareUploadHeader(VNPFileDataHeader.GetSize() + (int)fs.Length);
-            _tcpClient.Send(_firmwareUploadHeader.ToByte());
+            VNPFirmwareUploadHeader firmwareUploadHeader = new VNPFirmwareUploadHeader(VNPFileDataHeader.GetSize() + (int)fs.Length);
+            _tcpClient.Send(firmwareUploadHeader.ToByte());
 
-            VNPFileDataHeader _fileDataHeader = new VNPFileDataHeader((int)fs.Length);
-            _tcpClient.Send(_fileDataHeader.ToByte());
+            VNPFileDataHeader fileDataHeader = new VNPFileDataHeader((int)fs.Length);
+            _tcpClient.Send(fileDataHeader.ToByte());
 
             _totalLength = (int)fs.Length;
             _sendOffset = 0;
@@ -105,13 +105,13 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
                         _fs.Read(buf, 0, buf.Length);
 
-                        AsyncResult rect = _tcpClient.Send(buf);
+                        AsyncResult result = _tcpClient.Send(buf);
                         if(firstSendDone == 0)
                         {
                             Thread.Sleep(7000);
                         }
                         firstSendDone = 1;
-                        if (rect != AsyncResult.Failed)
+                        if (result != AsyncResult.Failed)
                         {
                             break;
                         }

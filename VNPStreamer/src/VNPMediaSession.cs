@@ -94,8 +94,8 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
             _tcpClient.OnError += new OnError(_tcpClient_OnError);
 
-            byte[] abytParam = new byte[10];
-            VNPHeader header = new VNPHeader(2, CommandID.CMD_MOTION_RESET, abytParam, abytDeviceSessionID, SESSION_PAIR_ID, 0);
+            byte[] abytObjectID = new byte[10];
+            VNPHeader header = new VNPHeader(2, CommandID.CMD_MOTION_RESET, abytObjectID, abytDeviceSessionID, SESSION_PAIR_ID, 0);
             _tcpClient.Send(header.ToByte());
 
             _tcpClient.StartReceiveChain();                      
