@@ -111,7 +111,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         private bool _isRunning;
         private DateTime _videoTime;
         private DateTime _audioTime;
-        private DateTime _audioTime2;
+        private DateTime _audioCheckTime;
         private int _videoCount;
         private int _audioCount;
         private bool _isLogin;
@@ -153,10 +153,10 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         /// <summary>
         /// Replaces any earlier model name.
         /// </summary>
-        public void MODELNAMESET(string temp)
+        public void MODELNAMESET(string modelName)
         {
             _MODEL = "";
-            _MODEL += temp;
+            _MODEL += modelName;
             Debug.WriteLine("VNPClient Model Name : " + _MODEL);
         }
 
@@ -601,9 +601,9 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
                 // 100,000,000 ticks is 10 s. Once per 10 s, a backlog of 5 or more audio frames is
                 // discarded, which bounds audio delay without dropping the stream.
-                if (now.Ticks - _audioTime2.Ticks > 100000000)
+                if (now.Ticks - _audioCheckTime.Ticks > 100000000)
                 {
-                    _audioTime2 = DateTime.Now;
+                    _audioCheckTime = DateTime.Now;
                     Debug.WriteLine("Check Audio Buffer");
                     if (StreamAudioBuffer.Instance.GetCount() >= 5)
                     {
@@ -896,15 +896,15 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                     
                     if (vnpFirmwareUpgradeSession == null)
                     {
-                        FirmwareType messageTemp = VNPProprietaryMsg.GetMessage2(abytInfo);
+                        FirmwareType baseTemperature = VNPProprietaryMsg.GetMessage2(abytInfo);
                         
                         if (messageID == UpgradeMessage.CAMERA_TEMPERATURE)
                         {
-                            Debug.WriteLine("Current Temperature : [{0}], Base Temp. : [{1}]", (int)message, (int)messageTemp);
+                            Debug.WriteLine("Current Temperature : [{0}], Base Temp. : [{1}]", (int)message, (int)baseTemperature);
                             // Readings below the base temperature are passed to the host. Any
                             // other reading ends the session with disconnect mode 3. No upgrade
                             // handling follows in either case.
-                            if ((int)message < (int)messageTemp) // low temperature
+                            if ((int)message < (int)baseTemperature) // low temperature
                             {
                                 Debug.WriteLine("LOW TEMP");
                                 if (OnTemperatureReceived != null)
