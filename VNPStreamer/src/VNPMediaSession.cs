@@ -19,12 +19,12 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
         
         byte[] _abytBuffer = new byte[2000000];
-        byte[] _tmpBuf = new byte[8000000];
+        byte[] _fragmentBuf = new byte[8000000];
         byte[] _abytVideoHeader = new byte[MediaVideoHeader.GetSize()];
         byte[] _abytAudioHeader = new byte[MediaAudioHeader.GetSize()];
 
-        byte[] _tmpAVHeader;
-        int _tmpOffset = 0;
+        byte[] _fragmentAVHeader;
+        int _fragmentOffset = 0;
         
         bool _isFirstTime = true;
         bool _isCompletedFrame;
@@ -259,7 +259,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
 
                             _bufferOffset = 0;
                             _startBufferOffset = 0;
-                            _tmpOffset = 0;
+                            _fragmentOffset = 0;
                             if (OnDisconnected != null)
                                 OnDisconnected(1);
                             return;
@@ -289,37 +289,37 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
                         {
                             _isCompletedFrame = false;
                             header = new byte[MediaVideoHeader.GetSize()];
-                            _tmpAVHeader = new byte[MediaVideoHeader.GetSize()];
+                            _fragmentAVHeader = new byte[MediaVideoHeader.GetSize()];
                             Buffer.BlockCopy(_abytBuffer, _startBufferOffset + VNPMediaHeader.GetSize(), header, 0, header.Length);
                             chunk = new byte[nPayloadLength - MediaVideoHeader.GetSize()];
                             Buffer.BlockCopy(_abytBuffer, _startBufferOffset + VNPMediaHeader.GetSize() + MediaVideoHeader.GetSize(), chunk, 0, chunk.Length);
-                            if (_tmpOffset < _tmpBuf.Length - chunk.Length)
-                                Buffer.BlockCopy(chunk, 0, _tmpBuf, _tmpOffset, chunk.Length);
-                            _tmpOffset += chunk.Length;
+                            if (_fragmentOffset < _fragmentBuf.Length - chunk.Length)
+                                Buffer.BlockCopy(chunk, 0, _fragmentBuf, _fragmentOffset, chunk.Length);
+                            _fragmentOffset += chunk.Length;
                             _oneFrameSize = nPayloadLength - MediaVideoHeader.GetSize();
 
-                            Buffer.BlockCopy(header, 0, _tmpAVHeader, 0, header.Length);
+                            Buffer.BlockCopy(header, 0, _fragmentAVHeader, 0, header.Length);
                         }
                         else if (!VNPMediaHeader.IsFirstPacket(_abytBuffer, _startBufferOffset) && !VNPMediaHeader.IsLastPacket(_abytBuffer, _startBufferOffset))
                         {
                             _isCompletedFrame = false;
                             chunk = new byte[nPayloadLength];
                             Buffer.BlockCopy(_abytBuffer, _startBufferOffset + VNPMediaHeader.GetSize(), chunk, 0, chunk.Length);
-                            if (_tmpOffset < _tmpBuf.Length - chunk.Length)
-                                Buffer.BlockCopy(chunk, 0, _tmpBuf, _tmpOffset, chunk.Length);
-                            _tmpOffset += chunk.Length;
+                            if (_fragmentOffset < _fragmentBuf.Length - chunk.Length)
+                                Buffer.BlockCopy(chunk, 0, _fragmentBuf, _fragmentOffset, chunk.Length);
+                            _fragmentOffset += chunk.Length;
                             _oneFrameSize = nPayloadLength;
                         }
                         else
                         {
                             _isCompletedFrame = true;
                             header = new byte[MediaVideoHeader.GetSize()];
-                            Buffer.BlockCopy(_tmpAVHeader, 0, header, 0, _tmpAVHeader.Length);
-                            chunk = new byte[nPayloadLength + _tmpOffset];
-                            Buffer.BlockCopy(_tmpBuf, 0, chunk, 0, _tmpOffset);
-                            Buffer.BlockCopy(_abytBuffer, _startBufferOffset + VNPMediaHeader.GetSize(), chunk, _tmpOffset, nPayloadLength);
+                            Buffer.BlockCopy(_fragmentAVHeader, 0, header, 0, _fragmentAVHeader.Length);
+                            chunk = new byte[nPayloadLength + _fragmentOffset];
+                            Buffer.BlockCopy(_fragmentBuf, 0, chunk, 0, _fragmentOffset);
+                            Buffer.BlockCopy(_abytBuffer, _startBufferOffset + VNPMediaHeader.GetSize(), chunk, _fragmentOffset, nPayloadLength);
                             _oneFrameSize = nPayloadLength;
-                            _tmpOffset = 0;
+                            _fragmentOffset = 0;
                         }
                     }
                     else if (VNPMediaHeader.GetMediaType(_abytBuffer, _startBufferOffset) == MediaType.MEDIA_AUDIO)
