@@ -62,7 +62,7 @@ namespace SELRELIA.DRAMEREL.VNPStreamer
         /// Preset list event sent to client
         /// </summary>
         public event OnPresetListReceivedHandler OnPresetListReceived;
-        public delegate void OnPresetListReceivedHandler(string s);
+        public delegate void OnPresetListReceivedHandler(string presetList);
 
         /// <summary>
         /// Frame time display event sent to client
