@@ -198,15 +198,15 @@ namespace WebViewer
                         }
                         else
                         {
-                            System.Diagnostics.Debug.WriteLine("CaLLLLLL" + ((double)tempX + _rect.Width / 2) + " , " + ((double)tempY + _rect.Height / 2));
+                            System.Diagnostics.Debug.WriteLine("CaLLLLLL" + (tempX + _rect.Width / 2) + " , " + (tempY + _rect.Height / 2));
                             double pan_move;
                             double tilt_move;
                             double ratio;
                             // The camera is aimed at the box centre, which is left + width/2 and
                             // top + height/2.
-                            pan_move = CalculateAreaZoomX((double)tempX + _rect.Width / 2, (double)tempY + _rect.Height / 2, 0, _curZoom);
+                            pan_move = CalculateAreaZoomX(tempX + _rect.Width / 2, tempY + _rect.Height / 2, 0, _curZoom);
                             System.Diagnostics.Debug.WriteLine("PaNNNNN" + pan_move);
-                            tilt_move = CalculateAreaZoomY((double)tempX + _rect.Width / 2, (double)tempY + _rect.Height / 2, 0, _curZoom);
+                            tilt_move = CalculateAreaZoomY(tempX + _rect.Width / 2, tempY + _rect.Height / 2, 0, _curZoom);
                             System.Diagnostics.Debug.WriteLine("pan, tilt " + pan_move + " , " + tilt_move);
 
 
@@ -359,7 +359,7 @@ namespace WebViewer
                             {
                                 // The existing region is rebuilt as a Rect from its canvas
                                 // position and size for the Contains tests.
-                                Rect privacyRect = new Rect((double)_privacyRect[i].GetValue(Canvas.LeftProperty), (double)_privacyRect[i].GetValue(Canvas.TopProperty), (double)_privacyRect[i].Width, (double)_privacyRect[i].Height);
+                                Rect privacyRect = new Rect((double)_privacyRect[i].GetValue(Canvas.LeftProperty), (double)_privacyRect[i].GetValue(Canvas.TopProperty), _privacyRect[i].Width, _privacyRect[i].Height);
                                 // private left top
                                 if (privacyRect.Contains(new Point((double)_rect.GetValue(Canvas.LeftProperty), (double)_rect.GetValue(Canvas.TopProperty))))
                                 {
@@ -383,7 +383,7 @@ namespace WebViewer
                                 }
                                 // The reverse test catches an existing region lying wholly inside
                                 // the new ROI, which the corner tests above miss.
-                                Rect roiRect = new Rect((double)_rect.GetValue(Canvas.LeftProperty), (double)_rect.GetValue(Canvas.TopProperty), (double)_rect.Width, (double)_rect.Height);
+                                Rect roiRect = new Rect((double)_rect.GetValue(Canvas.LeftProperty), (double)_rect.GetValue(Canvas.TopProperty), _rect.Width, _rect.Height);
                                 //img left top
                                 if (roiRect.Contains(new Point((double)_privacyRect[i].GetValue(Canvas.LeftProperty), (double)_privacyRect[i].GetValue(Canvas.TopProperty))))
                                 {
@@ -464,10 +464,7 @@ namespace WebViewer
                             // and height 50 become top 8 and height 45.
                             if (tempY < 8)
                             {
-                                Rectangle r_tmp = _rect;
-                                // r_tmp refers to the same Rectangle as _rect, so this trims _rect
-                                // itself.
-                                r_tmp.Height -= 8 - tempY;
+                                _rect.Height -= 8 - tempY;
                                 tempY = 8;
 
                             }
@@ -476,8 +473,7 @@ namespace WebViewer
                             // loses 22, leaving a height of 18.
                             if (tempY + _rect.Height > 248)
                             {
-                                Rectangle r_tmp = _rect;
-                                r_tmp.Height -= tempY + _rect.Height - 248;
+                                _rect.Height -= tempY + _rect.Height - 248;
                             }
                         }
                         if (_pageMode == PageMode.IVandMDRule)
@@ -489,8 +485,8 @@ namespace WebViewer
                                 _IVandMDRectValid[0] = true;
                                 System.Diagnostics.Debug.WriteLine("temprectcnt : " + 0);
                                 _privacyRect[0] = new Rectangle();
-                                _privacyRect[0].SetValue(Canvas.LeftProperty, (double)tempX);
-                                _privacyRect[0].SetValue(Canvas.TopProperty, (double)tempY);
+                                _privacyRect[0].SetValue(Canvas.LeftProperty, tempX);
+                                _privacyRect[0].SetValue(Canvas.TopProperty, tempY);
                                 _privacyRect[0].Width = _rect.Width;
                                 _privacyRect[0].Height = _rect.Height;
                             }
@@ -509,8 +505,8 @@ namespace WebViewer
                                 }
                                 System.Diagnostics.Debug.WriteLine("temprectcnt : " + ii);
                                 _privacyRect[ii] = new Rectangle();
-                                _privacyRect[ii].SetValue(Canvas.LeftProperty, (double)tempX);
-                                _privacyRect[ii].SetValue(Canvas.TopProperty, (double)tempY);
+                                _privacyRect[ii].SetValue(Canvas.LeftProperty, tempX);
+                                _privacyRect[ii].SetValue(Canvas.TopProperty, tempY);
                                 _privacyRect[ii].Width = _rect.Width;
                                 _privacyRect[ii].Height = _rect.Height;
                             }
@@ -520,8 +516,8 @@ namespace WebViewer
                         // Other modes append at _rectcount. The array must have room for that
                         // index.
                         _privacyRect[_rectcount] = new Rectangle();
-                        _privacyRect[_rectcount].SetValue(Canvas.LeftProperty, (double)tempX);
-                        _privacyRect[_rectcount].SetValue(Canvas.TopProperty, (double)tempY);
+                        _privacyRect[_rectcount].SetValue(Canvas.LeftProperty, tempX);
+                        _privacyRect[_rectcount].SetValue(Canvas.TopProperty, tempY);
                         _privacyRect[_rectcount].Width = _rect.Width;
                         _privacyRect[_rectcount].Height = _rect.Height;
                         }
