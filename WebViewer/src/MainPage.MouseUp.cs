@@ -24,7 +24,7 @@ namespace WebViewer
             Point currentpoint = e.GetPosition(sender as UIElement);
             // Slot index for the IVandMDRule branch. It is set only by the free-slot scan below,
             // so on the 3371 path and when all four slots are taken it stays 0.
-            int ii = 0;
+            int mdSlot = 0;
             #region Context Menu
             // An open context menu swallows the release. The click only closes the menu, and no
             // region or zoom is committed.
@@ -493,22 +493,22 @@ namespace WebViewer
                             else
                             {
                                 // Other models use the first free slot of four. If none is free,
-                                // ii stays 0 and slot 0 is overwritten.
+                                // mdSlot stays 0 and slot 0 is overwritten.
                                 for (int i = 0; i < 4; i++)
                                 {
                                     if (_IVandMDRectValid[i] == false)
                                     {
-                                        ii = i;
+                                        mdSlot = i;
                                         _IVandMDRectValid[i] = true;
                                         break;
                                     }
                                 }
-                                System.Diagnostics.Debug.WriteLine("temprectcnt : " + ii);
-                                _privacyRect[ii] = new Rectangle();
-                                _privacyRect[ii].SetValue(Canvas.LeftProperty, tempX);
-                                _privacyRect[ii].SetValue(Canvas.TopProperty, tempY);
-                                _privacyRect[ii].Width = _rect.Width;
-                                _privacyRect[ii].Height = _rect.Height;
+                                System.Diagnostics.Debug.WriteLine("temprectcnt : " + mdSlot);
+                                _privacyRect[mdSlot] = new Rectangle();
+                                _privacyRect[mdSlot].SetValue(Canvas.LeftProperty, tempX);
+                                _privacyRect[mdSlot].SetValue(Canvas.TopProperty, tempY);
+                                _privacyRect[mdSlot].Width = _rect.Width;
+                                _privacyRect[mdSlot].Height = _rect.Height;
                             }
                         }
                         else
@@ -524,13 +524,13 @@ namespace WebViewer
                         // A kept region gets the mode's style and is added to the canvas. The
                         // temporary _rect is removed in every branch.
                         if(_pageMode == PageMode.IVandMDRule){
-                        _privacyRect[ii].Fill = new SolidColorBrush(Colors.Cyan);
-                        _privacyRect[ii].Stroke = new SolidColorBrush(Colors.Cyan);
-                        _privacyRect[ii].Opacity = 0.3;
-                        _privacyRect[ii].StrokeThickness = 0;
+                        _privacyRect[mdSlot].Fill = new SolidColorBrush(Colors.Cyan);
+                        _privacyRect[mdSlot].Stroke = new SolidColorBrush(Colors.Cyan);
+                        _privacyRect[mdSlot].Opacity = 0.3;
+                        _privacyRect[mdSlot].StrokeThickness = 0;
 
                         //Copy _rect into a new_privaryRect, this is OverlayRect that will persist adter MouseLeftButtonUp!
-                        TransformCanvas.Children.Add(_privacyRect[ii]);
+                        TransformCanvas.Children.Add(_privacyRect[mdSlot]);
                             TransformCanvas.Children.Remove(_rect);
                         }
                         else if(_pageMode == PageMode.ROIArea){
