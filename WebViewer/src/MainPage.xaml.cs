@@ -76,39 +76,39 @@ namespace WebViewer
                 // rectangle is dropped before a new zero-size one is placed at the press point and
                 // grown by mouse moves.
                 TransformCanvas.Children.Remove(this._rect);
-                Rectangle value = new Rectangle();
-                TransformCanvas.Children.Add(value);
-                value.SetValue(Canvas.LeftProperty, _beginPt.X);
-                value.SetValue(Canvas.TopProperty, _beginPt.Y);
-                value.Width = 0.0;
-                value.Height = 0.0;
+                Rectangle rect = new Rectangle();
+                TransformCanvas.Children.Add(rect);
+                rect.SetValue(Canvas.LeftProperty, _beginPt.X);
+                rect.SetValue(Canvas.TopProperty, _beginPt.Y);
+                rect.Width = 0.0;
+                rect.Height = 0.0;
                 if (this._isDrawingAreaZoom)
                 {
-                    value.Stroke = new SolidColorBrush(Colors.Yellow);
-                    value.Fill = new SolidColorBrush(Colors.Transparent);
+                    rect.Stroke = new SolidColorBrush(Colors.Yellow);
+                    rect.Fill = new SolidColorBrush(Colors.Transparent);
                 }
                 else
                 {
                     if (_pageMode == PageMode.IVandMDRule || _pageMode == PageMode.ROIArea)
                     {
-                        value.Stroke = new SolidColorBrush(Colors.Cyan);
-                        value.Fill = new SolidColorBrush(Colors.Cyan);
-                        value.Opacity = 0.3;
+                        rect.Stroke = new SolidColorBrush(Colors.Cyan);
+                        rect.Fill = new SolidColorBrush(Colors.Cyan);
+                        rect.Opacity = 0.3;
                     }
                     else
                     {
-                        value.Stroke = new SolidColorBrush(Colors.Transparent);
-                        value.Fill = new SolidColorBrush(_currentPrivacyColor);
+                        rect.Stroke = new SolidColorBrush(Colors.Transparent);
+                        rect.Fill = new SolidColorBrush(_currentPrivacyColor);
                     }
                 }
-                value.StrokeThickness = 1.0;
-                this._rect = value;
+                rect.StrokeThickness = 1.0;
+                this._rect = rect;
             }
 
             // Limits on detection areas and lines: model 3371 allows one area or line in total,
             // and other models allow three of each.
-            int num = 3;
-            bool flag = false;
+            int maxShapes = 3;
+            bool canDraw = false;
 
             if (Application.Current.Host.InitParams["model"].Contains("3371"))
             {
@@ -116,10 +116,10 @@ namespace WebViewer
                 System.Diagnostics.Debug.WriteLine("[SNx-3371] : _defAreaCount : " + _defAreaCount);
                 System.Diagnostics.Debug.WriteLine("[SNx-3371] : _areaCount : " + _areaCount);
 
-                num = 1;
-                if (_isDrawingPolygon && _defAreaCount < num && _areaCount < num)
+                maxShapes = 1;
+                if (_isDrawingPolygon && _defAreaCount < maxShapes && _areaCount < maxShapes)
                 {
-                    flag = true;
+                    canDraw = true;
                 }
             }
             else
@@ -127,11 +127,11 @@ namespace WebViewer
                 
                 if (_isDrawingPolygon && _defAreaCount < 3 && _areaCount < 3)
                 {
-                    flag = true;
+                    canDraw = true;
                 }
             }
 
-            if (flag)
+            if (canDraw)
             {
                 // Clicks outside the vertical band 8..248 are ignored, so vertices stay inside the
                 // drawable video region.
@@ -207,28 +207,28 @@ namespace WebViewer
                 }
             }            
 
-            flag = false;
+            canDraw = false;
             if (Application.Current.Host.InitParams["model"].Contains("3371"))
             {
-                num = 1;
+                maxShapes = 1;
                 System.Diagnostics.Debug.WriteLine("[SNx-3371] : _isDrawingVLine : " + _isDrawingVLine);
                 System.Diagnostics.Debug.WriteLine("[SNx-3371] : _vlineCount : " + _vlineCount);
                 System.Diagnostics.Debug.WriteLine("[SNx-3371] : _areaCount : " + _areaCount);
 
-                if (_isDrawingVLine && _vlineCount < num && _areaCount < num)
+                if (_isDrawingVLine && _vlineCount < maxShapes && _areaCount < maxShapes)
                 {
-                    flag = true;
+                    canDraw = true;
                 }
             }
             else
             {
                 if (_isDrawingVLine && _vlineCount < 3 && _areaCount < 3)
                 {
-                    flag = true;
+                    canDraw = true;
                 }
             }
 
-            if (flag)
+            if (canDraw)
             {
                 if (pt1.Y > 248 || pt1.Y < 8) return;
                 HtmlPage.Window.Invoke("DisableIVSelect", "1");
@@ -268,8 +268,8 @@ namespace WebViewer
                 // rejected.
                 if (_vLine[_currentVLine]._polylineCount2 >= 1)
                 {
-                    double val = Math.Sqrt(Math.Abs(Math.Pow(pt1.X - _vLine[_currentVLine]._polyline2[0].Point.X, 2)) + Math.Abs(Math.Pow(pt1.Y - _vLine[_currentVLine]._polyline2[0].Point.Y, 2)));
-                    if (val <= 32)
+                    double distance = Math.Sqrt(Math.Abs(Math.Pow(pt1.X - _vLine[_currentVLine]._polyline2[0].Point.X, 2)) + Math.Abs(Math.Pow(pt1.Y - _vLine[_currentVLine]._polyline2[0].Point.Y, 2)));
+                    if (distance <= 32)
                     {                        
                         _vLine[_currentVLine]._tempLine2.X1 = _vLine[_currentVLine]._polyline2[_vLine[_currentVLine]._polylineCount2 - 1].Point.X;
                         _vLine[_currentVLine]._tempLine2.Y1 = _vLine[_currentVLine]._polyline2[_vLine[_currentVLine]._polylineCount2 - 1].Point.Y;
@@ -344,8 +344,8 @@ namespace WebViewer
                     // Outside Privacy7000 mode, each new mask vertex must lie more than 32 pixels
                     // from the previous vertex. Unlike the virtual line, this distance is measured
                     // to the last point rather than the first.
-                    double val = Math.Sqrt(Math.Abs(Math.Pow(pt1.X - _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount-1].Point.X, 2)) + Math.Abs(Math.Pow(pt1.Y - _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 1].Point.Y, 2)));
-                    if (val <= 32 && (_pageMode != PageMode.Privacy7000))
+                    double distance = Math.Sqrt(Math.Abs(Math.Pow(pt1.X - _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount-1].Point.X, 2)) + Math.Abs(Math.Pow(pt1.Y - _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 1].Point.Y, 2)));
+                    if (distance <= 32 && (_pageMode != PageMode.Privacy7000))
                     {
                         _maskPolygon[_currentMaskPolygon]._tempLine.X1 = _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 1].Point.X;
                         _maskPolygon[_currentMaskPolygon]._tempLine.Y1 = _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 1].Point.Y;
@@ -362,7 +362,7 @@ namespace WebViewer
                 // first; otherwise the point is undone and the user must click again.
                 if (_maskPolygon[_currentMaskPolygon]._polylineCount >= 4)
                 {
-                    double val = Math.Sqrt(Math.Abs(Math.Pow(_maskPolygon[_currentMaskPolygon]._polyline[0].Point.X - _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 1].Point.X, 2)) + Math.Abs(Math.Pow(_maskPolygon[_currentMaskPolygon]._polyline[0].Point.Y - _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 1].Point.Y, 2)));
+                    double distance = Math.Sqrt(Math.Abs(Math.Pow(_maskPolygon[_currentMaskPolygon]._polyline[0].Point.X - _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 1].Point.X, 2)) + Math.Abs(Math.Pow(_maskPolygon[_currentMaskPolygon]._polyline[0].Point.Y - _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 1].Point.Y, 2)));
                     if (this.CheckMaskPolygonIntersectLine(_maskPolygon[_currentMaskPolygon]._pf.StartPoint, _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 1].Point))
                     {
                         _maskPolygon[_currentMaskPolygon]._tempLine.X1 = _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 2].Point.X;
@@ -371,7 +371,7 @@ namespace WebViewer
                         _maskPolygon[_currentMaskPolygon]._polylineCount--;
                         return;
                     }
-                    else if (val <= 32 && (_pageMode != PageMode.Privacy7000))
+                    else if (distance <= 32 && (_pageMode != PageMode.Privacy7000))
                     {
                         _maskPolygon[_currentMaskPolygon]._tempLine.X1 = _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 2].Point.X;
                         _maskPolygon[_currentMaskPolygon]._tempLine.Y1 = _maskPolygon[_currentMaskPolygon]._polyline[_maskPolygon[_currentMaskPolygon]._polylineCount - 2].Point.Y;
