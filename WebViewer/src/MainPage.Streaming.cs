@@ -91,14 +91,14 @@ namespace WebViewer
                 if (_privacyRect[areanum] == null)
                     xmlstring.Append("0");
                 else
-                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.LeftProperty) + (double)_privacyRect[areanum].Width) * adjustXDegree));
+                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.LeftProperty) + _privacyRect[areanum].Width) * adjustXDegree));
 
                 xmlstring.AppendLine("</PosX>");
                 xmlstring.Append("<PosY>");
                 if (_privacyRect[areanum] == null)
                     xmlstring.Append("0");
                 else
-                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) + (double)_privacyRect[areanum].Height) * adjustYDegree) + adjustCGIMData);
+                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) + _privacyRect[areanum].Height) * adjustYDegree) + adjustCGIMData);
 
                 xmlstring.AppendLine("</PosY>");
                 xmlstring.Append("</MDPoint1>");
@@ -417,8 +417,6 @@ namespace WebViewer
 
             worker.DoWork += (s, e) =>
             {
-                string tempstring = model;
-
                 // The search uses the existing _VNPClient, so a client must already exist when
                 // StartSearch is called.
                 _VNPClient.ConnectToSearchEngine(_ipAddress, _vlID, _eventTypes, _dateIndex, _devicePort);
@@ -427,7 +425,7 @@ namespace WebViewer
                 // The maximum number of list entries to request depends on _dateIndex. The
                 // SBB-5010 uses different counts for index 1 and 2. Any index outside 1 to 4 asks
                 // for 500.
-                if (tempstring.Equals("SBB-5010"))
+                if (model.Equals("SBB-5010"))
                 {//current max count is 500 for BC cameras(base 7.00.00.0.0.17)
                     if (_dateIndex == 1)//start time is 20 hour ago
                     {//current max count is 500 for BC cameras
@@ -874,7 +872,7 @@ namespace WebViewer
             for (int y = height - 1; y >= 0; y--)
                 for (int x = 0; x < width; x++)
                 {
-                    int color = (int)bitmap.Pixels[width * y + x];
+                    int color = bitmap.Pixels[width * y + x];
                     output.WriteByte((byte)(color & 0x0ff));
                     output.WriteByte((byte)((color >> 8) & 0x0ff));
                     output.WriteByte((byte)((color >> 16) & 0x0ff));
