@@ -331,7 +331,7 @@ namespace WebViewer
             // The flag is raised before the page script is called, so it is already set while
             // ApplyMaskPolygon runs.
             _isCGIApplying = true;
-            ((ScriptObject)HtmlPage.Window).Invoke("ApplyMaskPolygon", sb.ToString());
+            HtmlPage.Window.Invoke("ApplyMaskPolygon", sb.ToString());
         }
 
         /// <summary>
@@ -354,7 +354,7 @@ namespace WebViewer
             _xmldata = sb.ToString();
 
             _isCGIApplying = true;
-            ((ScriptObject)HtmlPage.Window).Invoke("ApplyMaskPolygon", sb.ToString());
+            HtmlPage.Window.Invoke("ApplyMaskPolygon", sb.ToString());
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace WebViewer
             _xmldata = sb.ToString();
 
             _isCGIApplying = true;
-            ((ScriptObject)HtmlPage.Window).Invoke("ApplyMaskPolygon", sb.ToString());
+            HtmlPage.Window.Invoke("ApplyMaskPolygon", sb.ToString());
         }
 
         [ScriptableMember]

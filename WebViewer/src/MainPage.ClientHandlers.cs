@@ -432,8 +432,7 @@ namespace WebViewer
                         Debug.WriteLine("old : END PLAYBACK");
                         if (System.Windows.Application.Current.Host.InitParams["model"].Contains("5080R"))
                         {
-                            HtmlWindow htmlwindows = HtmlPage.Window;
-                            htmlwindows.Invoke("DisabledPlayBtn", 0);
+                            HtmlPage.Window.Invoke("DisabledPlayBtn", 0);
                             Debug.WriteLine("DisabledPlayBtn : false");
                         }
                         // The worker sets _isPlaybackStopping so that frame times are ignored for
