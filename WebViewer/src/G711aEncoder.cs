@@ -86,9 +86,9 @@ namespace WebViewer
         /// </summary>
         public static byte[] ALawEncode(byte[] data)
         {
-            int num = data.Length / 2;
-            byte[] result = new byte[num];
-            for (int i = 0; i < num; i++)
+            int sampleCount = data.Length / 2;
+            byte[] result = new byte[sampleCount];
+            for (int i = 0; i < sampleCount; i++)
             {
                 result[i] = ALawEncode((data[2 * i + 1] << 8) | data[2 * i]);
             }
@@ -100,8 +100,8 @@ namespace WebViewer
         /// </summary>
         public static void ALawEncode(byte[] data, byte[] target)
         {
-            int num = data.Length / 2;
-            for (int i = 0; i < num; i++)
+            int sampleCount = data.Length / 2;
+            for (int i = 0; i < sampleCount; i++)
             {
                 target[i] = ALawEncode((data[2 * i + 1] << 8) | data[2 * i]);
             }
