@@ -710,10 +710,10 @@ namespace WebViewer
             }
 
             //補完剩下的AreaObject資訊，均以0補之
-            int ys = 3 - _areaCount;
+            int padCount = 3 - _areaCount;
             // The output is padded with empty Type 0 areas, numbered from _areaCount, so that
             // three AreaObject entries are always sent when _areaCount is at most 3.
-            for (i = 0; i < ys; i++)
+            for (i = 0; i < padCount; i++)
             {
                 sb.Append("<AreaObject" + (i + _areaCount) + ">");
                 sb.Append("<Type>0</Type>");
