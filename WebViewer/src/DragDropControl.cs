@@ -39,13 +39,13 @@ namespace WebViewer
         void Target_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {            
             sPos = e.GetPosition(Parent);
-            double mExIn_Left = Target.Margin.Left;
-            double mExIn_Top = Target.Margin.Top;
+            double marginLeft = Target.Margin.Left;
+            double marginTop = Target.Margin.Top;
 
             // Stores the grab point relative to the panel's corner, so the panel does not jump to
             // the cursor when dragging starts.
-            this.offset.Width = Math.Abs(this.sPos.X - mExIn_Left);
-            this.offset.Height = Math.Abs(this.sPos.Y - mExIn_Top);
+            this.offset.Width = Math.Abs(this.sPos.X - marginLeft);
+            this.offset.Height = Math.Abs(this.sPos.Y - marginTop);
 
             this.dragging = true;
             this.Target.CaptureMouse();
