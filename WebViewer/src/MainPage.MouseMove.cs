@@ -121,26 +121,26 @@ namespace WebViewer
                 // The rectangle is normalised so Width and Height stay non-negative: Left/Top take
                 // the smaller coordinate. Example: begin (100,50), current (40,80) gives Left 40,
                 // Width 60, Top 50, Height 30.
-                bool isLeftup = (_beginPt.X > currentPoint.X);
-                bool isRightdown = (_beginPt.Y > currentPoint.Y);
+                bool isLeftward = (_beginPt.X > currentPoint.X);
+                bool isUpward = (_beginPt.Y > currentPoint.Y);
 
-                if (isLeftup || isRightdown)
+                if (isLeftward || isUpward)
                 {
-                    if (isLeftup)
+                    if (isLeftward)
                     {
                         _rect.SetValue(Canvas.LeftProperty, currentPoint.X);
                         _rect.Width = _beginPt.X - currentPoint.X;
-                        if (!isRightdown)
+                        if (!isUpward)
                         {
                             _rect.SetValue(Canvas.TopProperty, _beginPt.Y);
                             _rect.Height = currentPoint.Y - _beginPt.Y;
                         }
                     }
-                    if (isRightdown)
+                    if (isUpward)
                     {
                         _rect.SetValue(Canvas.TopProperty, currentPoint.Y);
                         _rect.Height = _beginPt.Y - currentPoint.Y;
-                        if (!isLeftup)
+                        if (!isLeftward)
                         {
                             _rect.SetValue(Canvas.LeftProperty, _beginPt.X);
                             _rect.Width = currentPoint.X - _beginPt.X;
