@@ -70,7 +70,7 @@ namespace WebViewer
         ImageSource _talkStarted, _talkStopped;
         bool _isTalkStarted, isMaskAreaDraw;
         TalkAudioSink _talkSink;
-        SilverlightLink slk = new SilverlightLink("MaskSetup");
+        SilverlightLink _maskSetupLink = new SilverlightLink("MaskSetup");
 
         #endregion
 

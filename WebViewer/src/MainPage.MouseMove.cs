@@ -31,7 +31,7 @@ namespace WebViewer
                         string param = "3;" + vaMaskWin.NameTextBox.Text
                         + ";" + vaMaskWin.ColorCB.SelectedIndex.ToString()
                         + ";" + id.ToString();
-                        slk.Send(param);
+                        _maskSetupLink.Send(param);
                         isMaskAreaDraw = false;
                         // A new area's corners go to the page's ApplyMaskPolygon as CGI XML.
                         if (!isModifying)
