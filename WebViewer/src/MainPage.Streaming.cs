@@ -29,7 +29,7 @@ namespace WebViewer
             // nothing is sent from here. On-screen canvas positions are scaled by a per-mode
             // factor into device coordinates.
             StringBuilder xmlstring = new StringBuilder();
-            double adjustCGIMData = 0;
+            double yOffset = 0;
 
             // The default factor of 4 maps canvas units to device units on both axes when no
             // special mega mode is set. Example: a left edge at 100 becomes PosX 400.
@@ -53,7 +53,7 @@ namespace WebViewer
             if (_iswide)
             {
                 adjustYDegree = 2.8125;
-                adjustCGIMData = 152;
+                yOffset = 152;
             }
 
 
@@ -82,7 +82,7 @@ namespace WebViewer
                 if (_privacyRect[areanum] == null)
                     xmlstring.Append("0");
                 else
-                    xmlstring.Append((int)((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) * adjustYDegree) + adjustCGIMData);
+                    xmlstring.Append((int)((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) * adjustYDegree) + yOffset);
 
                 xmlstring.AppendLine("</PosY>");
                 xmlstring.Append("</MDPoint0>");
@@ -98,7 +98,7 @@ namespace WebViewer
                 if (_privacyRect[areanum] == null)
                     xmlstring.Append("0");
                 else
-                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) + _privacyRect[areanum].Height) * adjustYDegree) + adjustCGIMData);
+                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) + _privacyRect[areanum].Height) * adjustYDegree) + yOffset);
 
                 xmlstring.AppendLine("</PosY>");
                 xmlstring.Append("</MDPoint1>");
