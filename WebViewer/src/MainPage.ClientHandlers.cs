@@ -91,7 +91,7 @@ namespace WebViewer
         #region VNPViewer Handler
 
         /// <summary>
-        /// Drops frames to thin the JPEG rate over a 30-frame cycle counted in tempJpegCount. When
+        /// Drops frames to thin the JPEG rate over a 30-frame cycle counted in _jpegCycleCount. When
         /// reduceJpegFrame is set, every even frame is dropped before the per-rate table is
         /// consulted.
         /// </summary>
@@ -101,9 +101,9 @@ namespace WebViewer
             {
                 if (_isJpegFrameControl == true)
                 {
-                    tempJpegCount += 1;
+                    _jpegCycleCount += 1;
 
-                    if (reduceJpegFrame == true && tempJpegCount % 2 == 0)
+                    if (reduceJpegFrame == true && _jpegCycleCount % 2 == 0)
                     {
                         fInfo = null;
                         return;
@@ -115,35 +115,35 @@ namespace WebViewer
                     switch (_jpegfps)
                     {
                         case 30:
-                            if (tempJpegCount % 4 == 0 && tempJpegCount >= 4)
+                            if (_jpegCycleCount % 4 == 0 && _jpegCycleCount >= 4)
                             {
                                 fInfo = null;
                                 return;
                             }
                             break;
                         case 29:
-                            if (tempJpegCount == 7 || tempJpegCount == 12 || tempJpegCount == 18 || tempJpegCount == 25)
+                            if (_jpegCycleCount == 7 || _jpegCycleCount == 12 || _jpegCycleCount == 18 || _jpegCycleCount == 25)
                             {
                                 fInfo = null;
                                 return;
                             }
                             break;
                         case 28:
-                            if (tempJpegCount == 5 || tempJpegCount == 16 || tempJpegCount == 27)
+                            if (_jpegCycleCount == 5 || _jpegCycleCount == 16 || _jpegCycleCount == 27)
                             {
                                 fInfo = null;
                                 return;
                             }
                             break;
                         case 27:
-                            if (tempJpegCount == 10 || tempJpegCount == 21)
+                            if (_jpegCycleCount == 10 || _jpegCycleCount == 21)
                             {
                                 fInfo = null;
                                 return;
                             }
                             break;
                         case 26:
-                            if (tempJpegCount == 14)
+                            if (_jpegCycleCount == 14)
                             {
                                 fInfo = null;
                                 return;
@@ -152,10 +152,10 @@ namespace WebViewer
                     }
                     // Frame 30 is always dropped, and the counter restarts so the frame numbers
                     // above repeat every cycle.
-                    if (tempJpegCount >= 30)
+                    if (_jpegCycleCount >= 30)
                     {
                         fInfo = null;
-                        tempJpegCount = 0;
+                        _jpegCycleCount = 0;
                         return;
                     }
                 }

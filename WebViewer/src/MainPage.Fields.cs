@@ -29,7 +29,7 @@ namespace WebViewer
         int _isLivePlayTime;
         volatile bool _isRunning;
         bool _isreconnect, _isDisconnect, _isFailedPlay, _isFailStatus, _isJpegDecodeError, _isJpegFrameControl, reduceJpegFrame;
-        int tempJpegCount;
+        int _jpegCycleCount;
 
         int _dateIndex, _startYear, _startMonth, _startDay, _endyear, _endmonth, _endday, _endhour, _endminute, _endsecond, _eventTypes, _vlID;
         bool _isPlaybackStopping, _isSearchStart, _isVlChanged;
