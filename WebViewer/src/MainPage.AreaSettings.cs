@@ -534,8 +534,8 @@ namespace WebViewer
 
                     for (int i = 0; i <= points; i++)
                     {
-                        Point point_defArea_ss = new Point();
-                        Point point_defArea_tt = new Point();
+                        Point startPoint = new Point();
+                        Point point = new Point();
 
                         reader.ReadToFollowing("Point");
                         defPts = Convert.ToInt32(reader.GetAttribute("index"));
@@ -548,17 +548,17 @@ namespace WebViewer
                             _defArea[defIdnum]._polyline[defPts] = new LineSegment();
 
                             reader.ReadToFollowing("X");
-                            point_defArea_ss.X = reader.ReadElementContentAsDouble() / xScale;
+                            startPoint.X = reader.ReadElementContentAsDouble() / xScale;
 
                             reader.ReadToFollowing("Y");
                             // Reading reverses the writing order: the offset is subtracted first,
                             // then the result is divided by the scale.
-                            point_defArea_ss.Y = (reader.ReadElementContentAsDouble() - Y_offset) / yScale;
+                            startPoint.Y = (reader.ReadElementContentAsDouble() - Y_offset) / yScale;
 
-                            _defArea[defIdnum]._pf.StartPoint = point_defArea_ss;
+                            _defArea[defIdnum]._pf.StartPoint = startPoint;
 
                             //將PolyLink設為起始點
-                            _defArea[defIdnum]._polyline[defPts].Point = point_defArea_ss;
+                            _defArea[defIdnum]._polyline[defPts].Point = startPoint;
 
                             _defArea[defIdnum]._pf.Segments.Add(_defArea[defIdnum]._polyline[defPts]);
                         }
@@ -567,12 +567,12 @@ namespace WebViewer
                             _defArea[defIdnum]._polyline[defPts] = new LineSegment();
 
                             reader.ReadToFollowing("X");
-                            point_defArea_tt.X = reader.ReadElementContentAsDouble() / xScale;
+                            point.X = reader.ReadElementContentAsDouble() / xScale;
 
                             reader.ReadToFollowing("Y");
-                            point_defArea_tt.Y = (reader.ReadElementContentAsDouble() - Y_offset) / yScale;
+                            point.Y = (reader.ReadElementContentAsDouble() - Y_offset) / yScale;
 
-                            _defArea[defIdnum]._polyline[defPts].Point = point_defArea_tt;
+                            _defArea[defIdnum]._polyline[defPts].Point = point;
                             _defArea[defIdnum]._pf.Segments.Add(_defArea[defIdnum]._polyline[defPts]);
                         }
                     }
