@@ -33,26 +33,26 @@ namespace WebViewer
 
             // The default factor of 4 maps canvas units to device units on both axes when no
             // special mega mode is set. Example: a left edge at 100 becomes PosX 400.
-            double adjustXDegree = 4;
-            double adjustYDegree = 4;
+            double xScale = 4;
+            double yScale = 4;
             if (_megaMode == 2)//30fps mode
             {
                 // In mode 2 the X and Y scales differ, so a square drawn on the canvas does not
                 // stay square on the device.
-                adjustXDegree = 6.0;
-                adjustYDegree = 4.21875;
+                xScale = 6.0;
+                yScale = 4.21875;
             }
             else if (_megaMode == 3)//query mode
             {
-                adjustXDegree = 6.4;
-                adjustYDegree = 6.0;
+                xScale = 6.4;
+                yScale = 6.0;
             }
             // The wide setting replaces the Y scale from whichever mode is active and adds a
             // vertical offset of 152. Example: top 100 becomes 100 × 2.8125 = 281, plus 152,
             // giving 433.
             if (_iswide)
             {
-                adjustYDegree = 2.8125;
+                yScale = 2.8125;
                 yOffset = 152;
             }
 
@@ -75,14 +75,14 @@ namespace WebViewer
                 if (_privacyRect[areanum] == null)
                     xmlstring.Append("0");
                 else
-                    xmlstring.Append((int)((double)_privacyRect[areanum].GetValue(Canvas.LeftProperty) * adjustXDegree));
+                    xmlstring.Append((int)((double)_privacyRect[areanum].GetValue(Canvas.LeftProperty) * xScale));
 
                 xmlstring.AppendLine("</PosX>");
                 xmlstring.Append("<PosY>");
                 if (_privacyRect[areanum] == null)
                     xmlstring.Append("0");
                 else
-                    xmlstring.Append((int)((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) * adjustYDegree) + yOffset);
+                    xmlstring.Append((int)((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) * yScale) + yOffset);
 
                 xmlstring.AppendLine("</PosY>");
                 xmlstring.Append("</MDPoint0>");
@@ -91,14 +91,14 @@ namespace WebViewer
                 if (_privacyRect[areanum] == null)
                     xmlstring.Append("0");
                 else
-                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.LeftProperty) + _privacyRect[areanum].Width) * adjustXDegree));
+                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.LeftProperty) + _privacyRect[areanum].Width) * xScale));
 
                 xmlstring.AppendLine("</PosX>");
                 xmlstring.Append("<PosY>");
                 if (_privacyRect[areanum] == null)
                     xmlstring.Append("0");
                 else
-                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) + _privacyRect[areanum].Height) * adjustYDegree) + yOffset);
+                    xmlstring.Append((int)(((double)_privacyRect[areanum].GetValue(Canvas.TopProperty) + _privacyRect[areanum].Height) * yScale) + yOffset);
 
                 xmlstring.AppendLine("</PosY>");
                 xmlstring.Append("</MDPoint1>");
@@ -110,7 +110,7 @@ namespace WebViewer
             // rewritten to one less, so a rectangle touching the right edge reports the last valid
             // pixel instead of one past it. This is a plain text replace over the whole XML, so
             // any other value with the same digits, including a Y value, is changed as well.
-            xmlstring.Replace((this.Width * adjustXDegree).ToString(), (this.Width * adjustXDegree - 1).ToString());
+            xmlstring.Replace((this.Width * xScale).ToString(), (this.Width * xScale - 1).ToString());
             _xmldata = xmlstring.ToString();
             Debug.WriteLine("SetMDArea() : " + _xmldata);
         }
