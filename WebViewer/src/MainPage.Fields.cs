@@ -26,7 +26,7 @@ namespace WebViewer
         string _ipAddress, _username, _password;
         bool _isNoAudio;
         Thread _DisplayHandler, _jpegDecoder, _lowTemp;
-        int _isLivePlayTime;
+        int _livePlayMinutes;
         volatile bool _isRunning;
         bool _isreconnect, _isDisconnect, _isFailedPlay, _isFailStatus, _isJpegDecodeError, _isJpegFrameControl, reduceJpegFrame;
         int _jpegCycleCount;

@@ -148,22 +148,22 @@ namespace WebViewer
         {
             Debug.WriteLine("[SNx-5200] StartDisplayHandler()");
             // Dropping the old reference does not stop a thread started earlier. A second call
-            // leaves two counters running against the same _isLivePlayTime.
+            // leaves two counters running against the same _livePlayMinutes.
             _DisplayHandler = null;
             _DisplayHandler = new Thread(DisplayReconnect);
             _DisplayHandler.IsBackground = true;
             _DisplayHandler.Start();
             // Counting starts at 1, so the loop in DisplayReconnect reaches 180 after about 179
             // one-minute sleeps.
-            _isLivePlayTime = 1;
+            _livePlayMinutes = 1;
         }
         private void DisplayReconnect()
         {
-            Debug.WriteLine("[SNx-5200] DisplayReconnect() _isLivePlayTime : " + _isLivePlayTime);
+            Debug.WriteLine("[SNx-5200] DisplayReconnect() _livePlayMinutes : " + _livePlayMinutes);
             while (true)
             {
-                // A negative _isLivePlayTime is the only exit from this loop.
-                if (_isLivePlayTime < 0)
+                // A negative _livePlayMinutes is the only exit from this loop.
+                if (_livePlayMinutes < 0)
                     break;
                 else
                 {
@@ -172,16 +172,16 @@ namespace WebViewer
                     // When the counter reaches 180 minutes (3 hours) the stream is dropped on
                     // purpose through OnDisconnect(1). That path goes through the normal reconnect
                     // flow in OnDisconnect.
-                    if (_isLivePlayTime == 180)//3hour calculation OnError, not reconnect now. wait 1 minutes and reconnect~!
+                    if (_livePlayMinutes == 180)//3hour calculation OnError, not reconnect now. wait 1 minutes and reconnect~!
                     {
                         OnDisconnect(1);
                         Debug.WriteLine("[SNx-5200] The time is now. Reconnect !!!!");
                         // The counter is reset to 1 and then incremented to 2 below, so the next
                         // forced reconnect comes after 178 more minutes.
-                        _isLivePlayTime = 1;
+                        _livePlayMinutes = 1;
                     }
-                    _isLivePlayTime++;
-                    Debug.WriteLine("[SNx-5200] DisplayReconnect()2 _isLivePlayTime : " + _isLivePlayTime);
+                    _livePlayMinutes++;
+                    Debug.WriteLine("[SNx-5200] DisplayReconnect()2 _livePlayMinutes : " + _livePlayMinutes);
                 }
             }
         }
