@@ -47,9 +47,7 @@ namespace WebViewer
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
 
-            SilverlightHost host = Application.Current.Host;
-            
-            if (host.Settings.EnableGPUAcceleration)
+            if (Application.Current.Host.Settings.EnableGPUAcceleration)
                 Debug.WriteLine("This Client supports GPU acceleration");
             else
                 Debug.WriteLine("This client doesn't support GPU acceleration");
@@ -61,8 +59,7 @@ namespace WebViewer
         private void Application_Exit(object sender, EventArgs e)
         {
             // RootVisual is always a MainPage, because Application_Startup sets it.
-            MainPage mp = (MainPage)this.RootVisual;
-            mp.Close();
+            ((MainPage)this.RootVisual).Close();
         }
 
         private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
