@@ -605,7 +605,7 @@ namespace WebViewer
             else
                 privacyPolygonWin = new MaskPolygonWindow(isModifying, id);
             privacyPolygonWin.Show();
-            privacyPolygonWin.Closed += delegate(object eaWin_s, EventArgs eaWin_e)
+            privacyPolygonWin.Closed += delegate(object privacyPolygonWin_s, EventArgs privacyPolygonWin_e)
             {
                 if (privacyPolygonWin.DialogResult == true)
                 {
