@@ -564,7 +564,7 @@ namespace WebViewer
             VirtualLineWindow vlWin = new VirtualLineWindow(_vLine[i]._vl_rt, _vLine[i]._vl_lt);
             vlWin.Show();
 
-            vlWin.Closed += delegate(object swin_s, EventArgs swin_e)
+            vlWin.Closed += delegate(object vlWin_s, EventArgs vlWin_e)
             {
                 HtmlPage.Window.Invoke("DisableIVSelect", "0");
                 if (vlWin.DialogResult == true)
